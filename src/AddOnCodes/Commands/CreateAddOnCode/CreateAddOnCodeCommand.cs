@@ -1,0 +1,18 @@
+using MeldaLix.Application.AddOnCodes.Dtos.Responses;
+using MeldaLix.Domain.Enums;
+using Shared.Wrapper;
+using MediatR;
+
+namespace MeldaLix.Application.AddOnCodes.Commands.CreateAddOnCode;
+
+/// <summary>
+/// MediatR request that returns the new code's Guid; dates default to null, IsActive to true.
+/// </summary>
+public record CreateAddOnCodeCommand(
+    string Code,
+    string ShortDescription,
+    string LongDescription,
+    CptHcpcsCodeType CodeType,
+    DateTime? EffectiveStartDate = null,
+    DateTime? EffectiveEndDate = null,
+    bool IsActive = true) : IRequest<Guid>;

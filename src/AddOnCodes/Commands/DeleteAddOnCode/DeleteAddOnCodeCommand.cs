@@ -1,0 +1,8 @@
+using MediatR;
+
+namespace MeldaLix.Application.AddOnCodes.Commands.DeleteAddOnCode;
+
+/// <summary>
+/// Only the identifier is sent; the request returns no value.
+/// </summary>
+public record DeleteAddOnCodeCommand(Guid Id) : IRequest;

@@ -1,0 +1,55 @@
+namespace MeldaLix.Application.InsuranceArAnalysis.Queries.GetArAnalysisDiagnostics;
+
+/// <summary>
+/// Positional record, so the parameter order is the constructor and deconstruction order, and
+/// inserting or reordering a parameter changes every positional call. Counts, statuses, totals and
+/// file paths are nullable, so null stays distinct from zero or an empty string. Generated equality
+/// compares the list members by reference, not by their contents.
+/// </summary>
+public record ArAnalysisDiagnosticsDto(
+    Guid SessionId,
+    string SessionName,
+    string PracticeName,
+    string SessionStatus,
+    string? CurrentStage,
+    DateTimeOffset UploadedAt,
+    string UploadedByUserId,
+    Guid OrganizationId,
+    string SourceType,
+    string? IntakeFileName,
+    string? IntakeFileStoragePath,
+    int? TotalRowCount,
+    IReadOnlyList<string> PmSourceFiles,
+    int? ColumnValidatedCount,
+    int? ColumnErrorCount,
+    int? RowValidatedCount,
+    int? RowErrorCount,
+    int? ClaimsPassedCount,
+    int? ConflictsDetectedCount,
+    string? PayerValidationStatus,
+    string? PlanValidationStatus,
+    string? ProviderParticipationValidationStatus,
+    string? FacilityParticipationValidationStatus,
+    string? CategorizationStatus,
+    string? ValueCalculationStatus,
+    string? UnderpaymentStatus,
+    string? RecoveryCalculationStatus,
+    string? ConflictFileStoragePath,
+    string? PayerNotFoundFileStoragePath,
+    string? PlanNotFoundFileStoragePath,
+    string? ProviderParticipationNotFoundFileStoragePath,
+    string? FacilityParticipationNotFoundFileStoragePath,
+    string? DataValidationErrorsFileStoragePath,
+    IReadOnlyList<string> ExcludedClaimIds,
+    IReadOnlyList<string> ConflictingClaimIds,
+    IReadOnlyList<CategoryBreakdownEntry> ClaimCategoryBreakdown,
+    decimal? TotalUnderpayment,
+    decimal? MaxPotentialRecovery,
+    decimal? RiskAdjustedRecovery,
+    decimal? HistoricalCollectionRatePct,
+    int? UnderbilledClaimCount,
+    decimal? TotalUnderbilledAmount,
+    IReadOnlyList<PriorityEntry> UnderpaymentByPriority,
+    IReadOnlyList<ContingencyEntry> ContingencyFeeSchedule,
+    IReadOnlyList<DiagClaimDetailDto> Claims,
+    DiagConfigSnapshot Config);

@@ -1,0 +1,9 @@
+namespace MeldaLix.Application.Common.Exceptions;
+
+public class NotFoundException : Exception
+{
+    public NotFoundException(string name, object key)
+        : base($"Entity \"{name}\" ({key}) was not found.")
+    {
+    }
+}

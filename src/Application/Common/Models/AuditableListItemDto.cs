@@ -1,0 +1,11 @@
+namespace MeldaLix.Application.Common.Models;
+
+/// <summary>
+/// Audit fields shown on every list row; the creator's id is resolved to a display name.
+/// </summary>
+public abstract record AuditableListItemDto
+{
+    public DateTime CreatedAt { get; init; }
+    public DateTime? UpdatedAt { get; init; }
+    public string? CreatedByName { get; init; }
+}

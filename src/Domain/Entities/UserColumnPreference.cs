@@ -1,0 +1,7 @@
+using MeldaLix.Domain.Common;
+
+namespace MeldaLix.Domain.Entities;
+
+public class UserColumnPreference : BaseAuditableEntity
+{
+}

@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum ModifierType
+{
+    Pricing = 1,
+    Informational = 2
+}

@@ -1,0 +1,100 @@
+using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Domain.Common;
+using MeldaLix.Domain.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace MeldaLix.Infrastructure.Data;
+
+public class ApplicationDbContext : DbContext, IApplicationDbContext
+{
+    private readonly IUser _user;
+    private readonly TimeProvider _timeProvider;
+
+    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options, IUser user, TimeProvider timeProvider)
+        : base(options)
+    {
+        _user = user;
+        _timeProvider = timeProvider;
+    }
+
+    public DbSet<User> Users => Set<User>();
+    public DbSet<UserInvite> UserInvites => Set<UserInvite>();
+    public DbSet<Organization> Organizations => Set<Organization>();
+    public DbSet<Token> Tokens => Set<Token>();
+    public DbSet<OrganizationSetting> OrganizationSettings => Set<OrganizationSetting>();
+    public DbSet<UserSession> UserSessions => Set<UserSession>();
+    public DbSet<Role> Roles => Set<Role>();
+    public DbSet<Module> Modules => Set<Module>();
+    public DbSet<RolePermission> RolePermissions => Set<RolePermission>();
+    public DbSet<UserModule> UserModules => Set<UserModule>();
+    public DbSet<Entity> Entities => Set<Entity>();
+    public DbSet<EntityProvider> EntityProviders => Set<EntityProvider>();
+    public DbSet<EntityLocation> EntityLocations => Set<EntityLocation>();
+    public DbSet<EntityProviderLink> EntityProviderLinks => Set<EntityProviderLink>();
+    public DbSet<EntityLocationLink> EntityLocationLinks => Set<EntityLocationLink>();
+    public DbSet<EntityFeeSchedule> EntityFeeSchedules => Set<EntityFeeSchedule>();
+    public DbSet<EntityFeeScheduleCustomLine> EntityFeeScheduleCustomLines => Set<EntityFeeScheduleCustomLine>();
+    public DbSet<Facility> Facilities => Set<Facility>();
+    public DbSet<Payer> Payers => Set<Payer>();
+    public DbSet<PayerAddress> PayerAddresses => Set<PayerAddress>();
+    public DbSet<PayerPhone> PayerPhones => Set<PayerPhone>();
+    public DbSet<PayerEmail> PayerEmails => Set<PayerEmail>();
+    public DbSet<Plan> Plans => Set<Plan>();
+    public DbSet<GroupProviderPlanParticipation> GroupProviderPlanParticipations => Set<GroupProviderPlanParticipation>();
+    public DbSet<EntityPlanParticipation> EntityPlanParticipations => Set<EntityPlanParticipation>();
+    public DbSet<FacilityPlanParticipation> FacilityPlanParticipations => Set<FacilityPlanParticipation>();
+    public DbSet<RenderingProviderPlanParticipation> RenderingProviderPlanParticipations => Set<RenderingProviderPlanParticipation>();
+    public DbSet<FeeSchedule> FeeSchedules => Set<FeeSchedule>();
+    public DbSet<FeeScheduleLine> FeeScheduleLines => Set<FeeScheduleLine>();
+    public DbSet<ZipGeoMapping> ZipGeoMappings => Set<ZipGeoMapping>();
+    public DbSet<FeeScheduleApplicabilityRule> FeeScheduleApplicabilityRules => Set<FeeScheduleApplicabilityRule>();
+    public DbSet<IcdCode> IcdCodes => Set<IcdCode>();
+    public DbSet<NdcCode> NdcCodes => Set<NdcCode>();
+    public DbSet<CptHcpcsCode> CptHcpcsCodes => Set<CptHcpcsCode>();
+    public DbSet<AddOnCode> AddOnCodes => Set<AddOnCode>();
+    public DbSet<Modifier> Modifiers => Set<Modifier>();
+    public DbSet<FinancialModifier> FinancialModifiers => Set<FinancialModifier>();
+    public DbSet<BundlingReductionRule> BundlingReductionRules => Set<BundlingReductionRule>();
+    public DbSet<ProcedureGroupingRule> ProcedureGroupingRules => Set<ProcedureGroupingRule>();
+    public DbSet<ARAnalysisSession> ARAnalysisSessions => Set<ARAnalysisSession>();
+    public DbSet<ArAnalysisClaimDetail> ArAnalysisClaimDetails => Set<ArAnalysisClaimDetail>();
+    public DbSet<ArAnalysisClaimLineDetail> ArAnalysisClaimLineDetails => Set<ArAnalysisClaimLineDetail>();
+    public DbSet<ARAnalysisStageSummary> ARAnalysisStageSummaries => Set<ARAnalysisStageSummary>();
+    public DbSet<ARAnalysisSessionEvent> ARAnalysisSessionEvents => Set<ARAnalysisSessionEvent>();
+    public DbSet<RecoveryServiceFeeTier> RecoveryServiceFeeTiers => Set<RecoveryServiceFeeTier>();
+    public DbSet<ArSessionCustomFeeScheduleLine> ArSessionCustomFeeScheduleLines => Set<ArSessionCustomFeeScheduleLine>();
+    public DbSet<ArMerSkipLog> ArMerSkipLogs => Set<ArMerSkipLog>();
+    public DbSet<MfaAuditLog> MfaAuditLogs => Set<MfaAuditLog>();
+    public DbSet<GeneralAuditLog> GeneralAuditLogs => Set<GeneralAuditLog>();
+    public DbSet<UserColumnPreference> UserColumnPreferences => Set<UserColumnPreference>();
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+        modelBuilder.ApplyConfigurationsFromAssembly(typeof(ApplicationDbContext).Assembly);
+    }
+
+    /// <summary>
+    /// Stamps the audit columns of every added or changed row with the signed-in user and the
+    /// clock before writing.
+    /// </summary>
+    public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
+    {
+        var now = _timeProvider.GetUtcNow().UtcDateTime;
+        foreach (var entry in ChangeTracker.Entries<BaseAuditableEntity>())
+        {
+            if (entry.State == EntityState.Added)
+            {
+                entry.Entity.CreatedAt = now;
+                entry.Entity.CreatedBy = _user.Id;
+            }
+            else if (entry.State == EntityState.Modified)
+            {
+                entry.Entity.UpdatedAt = now;
+                entry.Entity.UpdatedBy = _user.Id;
+            }
+        }
+
+        return base.SaveChangesAsync(cancellationToken);
+    }
+}

@@ -55,7 +55,7 @@ public class CreateArAnalysisSessionCommandHandler(
             UploadedByUserId = currentUser.UserId,
             UploadedAt = uploadedAt,
             SourceType = request.SourceType,
-            SessionStatus = request.IntakeFileStream != null ? ArAnalysisSessionStatus.Uploaded : ArAnalysisSessionStatus.Draft,
+            SessionStatus = request.IntakeFileStream != null ? ArAnalysisSessionStatus.IntakeUploaded : ArAnalysisSessionStatus.Draft,
             CurrentStage = null,
             TotalRowCount = null,
             IntakeFileName = null,
@@ -91,7 +91,7 @@ public class CreateArAnalysisSessionCommandHandler(
             // Validation reads the stored copy rather than the request stream, which the upload
             // has already consumed.
             await using var validationStream = await fileStorage.OpenReadAsync(uploadResult.Key, cancellationToken);
-            // If the stored file cannot be reopened, the session stays Uploaded with no counts and
+            // If the stored file cannot be reopened, the session stays IntakeUploaded with no counts and
             // no validation summary is written.
             if (validationStream != null)
             {
@@ -103,7 +103,7 @@ public class CreateArAnalysisSessionCommandHandler(
                 session.ColumnErrorCount = validationResult.ColumnErrors.Count;
                 session.RowValidatedCount = validationResult.RowValidatedCount;
                 session.RowErrorCount = validationResult.RowErrors.Count;
-                session.SessionStatus = validationResult.Success ? ArAnalysisSessionStatus.Imported : ArAnalysisSessionStatus.Flagged;
+                session.SessionStatus = validationResult.Success ? ArAnalysisSessionStatus.ValidationCompleted : ArAnalysisSessionStatus.ValidationFailed;
 
                 if (!validationResult.Success)
                 {
@@ -144,7 +144,7 @@ public class CreateArAnalysisSessionCommandHandler(
             {
                 Id = Guid.NewGuid(),
                 ARAnalysisSessionId = sessionId,
-                Stage = ArAnalysisPipelineStage.Validation,
+                Stage = ArAnalysisPipelineStage.ValidationResults,
                 RowsAnalyzed = validationResult.TotalRows,
                 RowsFlagged = rowsFlagged,
                 RowsCorrected = 0,
@@ -159,7 +159,7 @@ public class CreateArAnalysisSessionCommandHandler(
         if (!string.IsNullOrEmpty(session.IntakeFileName) && !string.IsNullOrEmpty(session.IntakeFileStoragePath))
             await eventLogger.LogAsync(sessionId, ArSessionEventType.FileArtifactGenerated,
                 fileName: session.IntakeFileName,
-                filePathOrStorageKey: session.IntakeFileStoragePath,
+                fileStoragePath: session.IntakeFileStoragePath,
                 fileKind: ArSessionFileKind.SourceUpload,
                 cancellationToken: cancellationToken);
 

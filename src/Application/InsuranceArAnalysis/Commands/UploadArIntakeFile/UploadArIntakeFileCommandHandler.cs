@@ -11,7 +11,7 @@ namespace MeldaLix.Application.InsuranceArAnalysis.Commands.UploadArIntakeFile;
 
 /// <summary>
 /// Stores the uploaded intake workbook, validates it, and records the counts, status, error report
-/// and Intake stage summary on the session. Nothing is persisted until the single SaveChangesAsync
+/// and validation-results stage summary on the session. Nothing is persisted until the single SaveChangesAsync
 /// near the end.
 /// </summary>
 public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFileCommand, Result<ArIntakeValidationResult>>
@@ -77,7 +77,7 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             session.ColumnErrorCount = validationResult.ColumnErrors.Count;
             session.RowValidatedCount = validationResult.RowValidatedCount;
             session.RowErrorCount = validationResult.RowErrors.Count;
-            session.SessionStatus = validationResult.Success ? ArAnalysisSessionStatus.Validated : ArAnalysisSessionStatus.ValidationError;
+            session.SessionStatus = validationResult.Success ? ArAnalysisSessionStatus.ValidationCompleted : ArAnalysisSessionStatus.ValidationFailed;
 
             if (!validationResult.Success)
             {
@@ -107,12 +107,12 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             }
 
             // Reset acknowledgment so the next stage acknowledgment starts fresh (must-acknowledge)
-            StageAcknowledgmentHelper.Unacknowledge(session, ArAnalysisPipelineStage.Intake);
+            StageAcknowledgmentHelper.Unacknowledge(session, ArAnalysisPipelineStage.ValidationResults);
 
-            // Existing Intake summaries are removed before adding one, so each save leaves exactly
+            // Existing validation-results summaries are removed before adding one, so each save leaves exactly
             // one per session.
             var existing = await _context.ARAnalysisStageSummaries
-                .Where(s => s.ARAnalysisSessionId == request.SessionId && s.Stage == ArAnalysisPipelineStage.Intake)
+                .Where(s => s.ARAnalysisSessionId == request.SessionId && s.Stage == ArAnalysisPipelineStage.ValidationResults)
                 .ToListAsync(cancellationToken);
             if (existing.Count > 0)
                 _context.ARAnalysisStageSummaries.RemoveRange(existing);
@@ -120,7 +120,7 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             {
                 Id = Guid.NewGuid(),
                 ARAnalysisSessionId = request.SessionId,
-                Stage = ArAnalysisPipelineStage.Intake,
+                Stage = ArAnalysisPipelineStage.ValidationResults,
                 RowsAnalyzed = validationResult.TotalRows,
                 RowsFlagged = validationResult.RowErrors.Where(e => e.RowIndex.HasValue).Select(e => e.RowIndex!.Value).Distinct().Count(),
                 RowsCorrected = 0,

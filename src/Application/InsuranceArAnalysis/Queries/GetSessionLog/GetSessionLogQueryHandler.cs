@@ -51,7 +51,7 @@ public class GetSessionLogQueryHandler : IRequestHandler<GetSessionLogQuery, Res
 
         // User identity is joined in the same query; only rows with a non-null
         // ActorUserId resolve. AI / system / anonymous rows fall back to NULL.
-        var eventsRaw = await _context.ARSessionLogEvents
+        var eventsRaw = await _context.ARAnalysisSessionEvents
             .AsNoTracking()
             .Where(e => e.SessionId == request.SessionId)
             .LeftJoin(
@@ -87,22 +87,25 @@ public class GetSessionLogQueryHandler : IRequestHandler<GetSessionLogQuery, Res
             e.FileKind?.ToString(),
             e.DetailsJson)).ToList();
 
-        // A second query over the same events so grouping runs in the database. Stages are ordered
-        // by their first event, so for one event per stage at 09:00, 09:05 and 10:00 the summary
-        // lists those stages in that order.
-        var grouped = await _context.ARSessionLogEvents
+        // The stage summaries of the session, in the order they were first written.
+        var summaries = await _context.ARAnalysisStageSummaries
             .AsNoTracking()
-            .Where(e => e.SessionId == request.SessionId)
-            .GroupBy(e => e.Stage)
-            .OrderBy(g => g.Min(e => e.OccurredAt))
-            .Select(g => new ArSessionStageSummaryDto(
-                g.Key,
-                g.Count(),
-                g.Min(e => e.OccurredAt),
-                g.Max(e => e.OccurredAt)))
+            .Where(s => s.ARAnalysisSessionId == request.SessionId)
+            .OrderBy(s => s.CreatedAt)
             .ToListAsync(cancellationToken);
+        var grouped = summaries.Select(s => new ArSessionStageSummaryDto(
+                s.Stage.ToString(),
+                s.RowsAnalyzed,
+                s.RowsFlagged,
+                s.RowsCorrected,
+                s.RowsFinalized,
+                s.ItemsNotFound,
+                s.ItemsAdded,
+                s.ItemsProcessed,
+                s.AcknowledgedAt))
+            .ToList();
 
         // A session with no events still succeeds, with an empty summary and an empty event list.
-        return Result<ArSessionLogResponseDto>.Success(new ArSessionLogResponseDto(grouped, events));
+        return Result<ArSessionLogResponseDto>.Success(new ArSessionLogResponseDto(events, grouped));
     }
 }

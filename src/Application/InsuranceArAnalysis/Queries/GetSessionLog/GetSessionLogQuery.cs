@@ -1,0 +1,6 @@
+using Ardalis.Result;
+using MediatR;
+
+namespace MeldaLix.Application.InsuranceArAnalysis.Queries.GetSessionLog;
+
+public record GetSessionLogQuery(Guid SessionId) : IRequest<Result<ArSessionLogResponseDto>>;

@@ -1,6 +1,7 @@
 using MeldaLix.Application.Common.Exceptions;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.ProcedureGroupingRules.Queries.GetProcedureGroupingRules;
+using MeldaLix.Domain.Entities;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
@@ -10,8 +11,6 @@ namespace MeldaLix.Application.ProcedureGroupingRules.Queries.GetProcedureGroupi
 /// Read-only lookup of one grouping rule; an unknown id surfaces as NotFoundException rather than a
 /// null result.
 /// </summary>
-public record GetProcedureGroupingRuleByIdQuery(Guid Id) : IRequest<ProcedureGroupingRuleDto>;
-
 public class GetProcedureGroupingRuleByIdQueryHandler : IRequestHandler<GetProcedureGroupingRuleByIdQuery, ProcedureGroupingRuleDto>
 {
     private readonly IApplicationDbContext _context;

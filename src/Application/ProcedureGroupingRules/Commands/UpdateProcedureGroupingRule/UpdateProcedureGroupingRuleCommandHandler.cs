@@ -1,19 +1,9 @@
 using MeldaLix.Application.Common.Exceptions;
 using MeldaLix.Application.Common.Interfaces;
-using FluentValidation;
+using MeldaLix.Domain.Entities;
 using MediatR;
 
 namespace MeldaLix.Application.ProcedureGroupingRules.Commands.UpdateProcedureGroupingRule;
-
-public record UpdateProcedureGroupingRuleCommand(
-    Guid Id,
-    string GroupCode,
-    string GroupName,
-    string CptHcpcsCode,
-    int SortOrder,
-    DateTime? EffectiveStartDate,
-    DateTime? EffectiveEndDate,
-    bool IsActive) : IRequest;
 
 public class UpdateProcedureGroupingRuleCommandHandler : IRequestHandler<UpdateProcedureGroupingRuleCommand>
 {
@@ -31,7 +21,7 @@ public class UpdateProcedureGroupingRuleCommandHandler : IRequestHandler<UpdateP
         var entity = await _context.ProcedureGroupingRules.FindAsync([request.Id], cancellationToken)
             ?? throw new NotFoundException(nameof(ProcedureGroupingRule), request.Id);
 
-        // Values are trimmed before storage, so the length limits below apply to the untrimmed
+        // Values are trimmed before storage, so the validator's length limits apply to the untrimmed
         // input and whitespace-only codes pass NotEmpty only if they have other characters.
         entity.GroupCode = request.GroupCode.Trim();
         entity.GroupName = request.GroupName.Trim();
@@ -44,35 +34,5 @@ public class UpdateProcedureGroupingRuleCommandHandler : IRequestHandler<UpdateP
         entity.IsActive = request.IsActive;
 
         await _context.SaveChangesAsync(cancellationToken);
-    }
-}
-
-public class UpdateProcedureGroupingRuleCommandValidator : AbstractValidator<UpdateProcedureGroupingRuleCommand>
-{
-    public UpdateProcedureGroupingRuleCommandValidator()
-    {
-        RuleFor(c => c.Id)
-            .NotEmpty();
-
-        RuleFor(c => c.GroupCode)
-            .NotEmpty()
-            .MaximumLength(50);
-
-        RuleFor(c => c.GroupName)
-            .NotEmpty()
-            .MaximumLength(200);
-
-        RuleFor(c => c.CptHcpcsCode)
-            .NotEmpty()
-            .MaximumLength(20);
-
-        RuleFor(c => c.SortOrder)
-            .GreaterThanOrEqualTo(0);
-
-        // End must not precede start; the check runs only when both dates are set, so an
-        // open-ended period on either side passes.
-        RuleFor(c => c.EffectiveEndDate)
-            .GreaterThanOrEqualTo(c => c.EffectiveStartDate!.Value)
-            .When(c => c.EffectiveStartDate.HasValue && c.EffectiveEndDate.HasValue);
     }
 }

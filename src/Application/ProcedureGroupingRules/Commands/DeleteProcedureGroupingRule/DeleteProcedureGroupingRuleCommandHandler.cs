@@ -1,11 +1,9 @@
 using MeldaLix.Application.Common.Exceptions;
 using MeldaLix.Application.Common.Interfaces;
-using FluentValidation;
+using MeldaLix.Domain.Entities;
 using MediatR;
 
 namespace MeldaLix.Application.ProcedureGroupingRules.Commands.DeleteProcedureGroupingRule;
-
-public record DeleteProcedureGroupingRuleCommand(Guid Id) : IRequest;
 
 public class DeleteProcedureGroupingRuleCommandHandler : IRequestHandler<DeleteProcedureGroupingRuleCommand>
 {
@@ -25,15 +23,5 @@ public class DeleteProcedureGroupingRuleCommandHandler : IRequestHandler<DeleteP
 
         _context.ProcedureGroupingRules.Remove(entity);
         await _context.SaveChangesAsync(cancellationToken);
-    }
-}
-
-public class DeleteProcedureGroupingRuleCommandValidator : AbstractValidator<DeleteProcedureGroupingRuleCommand>
-{
-    public DeleteProcedureGroupingRuleCommandValidator()
-    {
-        // Rejects Guid.Empty before the handler runs, so it never looks up the default id.
-        RuleFor(c => c.Id)
-            .NotEmpty();
     }
 }

@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum MerCalculationScope
+{
+    FullAllowedAmount = 1,
+    PlanResponsibilityOnly = 2
+}

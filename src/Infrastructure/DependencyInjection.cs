@@ -1,5 +1,7 @@
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Infrastructure.Data;
+using MeldaLix.Infrastructure.Email;
+using MeldaLix.Infrastructure.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,6 +21,21 @@ public static class DependencyInjection
         services.AddScoped<IApplicationDbContext>(provider => provider.GetRequiredService<ApplicationDbContext>());
         services.AddScoped<ApplicationDbContextInitialiser>();
         services.AddSingleton(TimeProvider.System);
+
+        services.Configure<JwtSettings>(configuration.GetSection(JwtSettings.SectionName));
+        services.Configure<EmailSettings>(configuration.GetSection(EmailSettings.SectionName));
+        services.Configure<ClientAppSettings>(configuration.GetSection(ClientAppSettings.SectionName));
+        services.AddSingleton<IPasswordHasher, PasswordHasher>();
+        services.AddSingleton<IJwtTokenService, JwtTokenService>();
+        services.AddScoped<IAuthenticationService, AuthenticationService>();
+        services.AddScoped<IIdentityService, IdentityService>();
+        services.AddScoped<ICurrentUserContextService, CurrentUserContextService>();
+        services.AddScoped<ICurrentOrganizationIdProvider, CurrentOrganizationIdProvider>();
+        services.AddScoped<IUserLastAccessService, UserLastAccessService>();
+        services.AddScoped<ISessionSettingsService, SessionSettingsService>();
+        services.AddTransient<IEmailService, EmailService>();
+        services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
+        services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
 
         return services;
     }

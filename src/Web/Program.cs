@@ -2,6 +2,7 @@ using MeldaLix.Application;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Infrastructure;
 using MeldaLix.Infrastructure.Data;
+using MeldaLix.Web.Authentication;
 using MeldaLix.Web.Endpoints;
 using MeldaLix.Web.Services;
 
@@ -16,6 +17,8 @@ builder.Services.ConfigureHttpJsonOptions(options =>
         options.SerializerOptions.Converters.Add(converter);
 });
 builder.Services.AddScoped<IUser, CurrentUser>();
+builder.Services.AddScoped<ITenantContext, TenantContext>();
+builder.Services.AddJwtSignIn(builder.Configuration);
 
 var app = builder.Build();
 
@@ -24,6 +27,10 @@ using (var scope = app.Services.CreateScope())
     await scope.ServiceProvider.GetRequiredService<ApplicationDbContextInitialiser>().InitialiseAsync();
 }
 
+app.UseAuthentication();
+app.UseAuthorization();
+
+app.MapAuthEndpoint();
 app.MapRequestEndpoint();
 
 app.Run();

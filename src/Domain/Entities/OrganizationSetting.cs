@@ -4,4 +4,6 @@ namespace MeldaLix.Domain.Entities;
 
 public class OrganizationSetting : BaseAuditableEntity
 {
+    public Guid OrganizationId { get; set; }
+    public int InactivityTimeoutMinutes { get; set; }
 }

@@ -9,13 +9,18 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
 {
     private readonly IUser _user;
     private readonly TimeProvider _timeProvider;
+    private readonly ITenantContext _tenantContext;
 
-    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options, IUser user, TimeProvider timeProvider)
+    public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options, IUser user, TimeProvider timeProvider, ITenantContext tenantContext)
         : base(options)
     {
         _user = user;
         _timeProvider = timeProvider;
+        _tenantContext = tenantContext;
     }
+
+    /// <summary>The organization the tenant filters keep to; null when no tenant is set or the filter is bypassed.</summary>
+    private Guid? TenantOrganizationId => _tenantContext.BypassTenantFilter ? null : _tenantContext.CurrentOrganizationId;
 
     public DbSet<User> Users => Set<User>();
     public DbSet<UserInvite> UserInvites => Set<UserInvite>();
@@ -72,6 +77,12 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
     {
         base.OnModelCreating(modelBuilder);
         modelBuilder.ApplyConfigurationsFromAssembly(typeof(ApplicationDbContext).Assembly);
+
+        // Tenant filters: a signed-in user sees their own organization, its users and its roles
+        // besides the shared ones; queries that must reach further call IgnoreQueryFilters().
+        modelBuilder.Entity<Organization>().HasQueryFilter(o => TenantOrganizationId == null || o.Id == TenantOrganizationId);
+        modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
     }
 
     /// <summary>

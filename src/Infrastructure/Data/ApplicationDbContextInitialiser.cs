@@ -1,3 +1,4 @@
+using MeldaLix.Domain.Constants;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
@@ -36,6 +37,12 @@ public class ApplicationDbContextInitialiser
                 Description = modifier.Description,
                 IsActive = true
             });
+        }
+
+        var roles = await _context.Roles.Select(r => r.Name).ToListAsync(cancellationToken);
+        foreach (var role in new[] { Roles.SuperAdmin, Roles.Admin, Roles.User }.Where(r => !roles.Contains(r)))
+        {
+            _context.Roles.Add(new Role { Id = Guid.NewGuid(), Name = role });
         }
 
         await _context.SaveChangesAsync(cancellationToken);

@@ -24,7 +24,7 @@ public static class RequestEndpoint
 
     public static IEndpointRouteBuilder MapRequestEndpoint(this IEndpointRouteBuilder app)
     {
-        app.MapPost("/api/{name}", HandleAsync);
+        app.MapPost("/api/{name}", HandleAsync).RequireAuthorization();
         return app;
     }
 
@@ -66,6 +66,10 @@ public static class RequestEndpoint
         catch (UnauthorizedAccessException)
         {
             return Results.Unauthorized();
+        }
+        catch (ForbiddenAccessException)
+        {
+            return Results.StatusCode(StatusCodes.Status403Forbidden);
         }
     }
 }

@@ -1,4 +1,5 @@
-using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Authentication.Commands;
+using MeldaLix.Application.Authentication.Commands.RefreshToken;
 using FluentValidation;
 
 namespace MeldaLix.Application.Auth.Validators;

@@ -1,6 +1,5 @@
 using Ardalis.Result;
 using MeldaLix.Application.Authentication.Commands;
-using MeldaLix.Application.Authentication.Queries;
 using MeldaLix.Application.Authentication.Models;
 using MeldaLix.Application.Authentication.Commands.RefreshToken;
 using MeldaLix.Application.Authentication.Commands.Register;

@@ -5,9 +5,9 @@ namespace MeldaLix.Application.Common.Interfaces;
 /// </summary>
 public interface ICurrentUserContextService {
     /// <summary>
-    /// Current user's context.
+    /// Current user's context, or null when no user is signed in.
     /// </summary>
-    Task<CurrentUserContextDto> GetCurrentUserAsync(CancellationToken cancellationToken = default);
+    Task<CurrentUserContextDto?> GetCurrentUserAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Gets the current user's parent, or null if none.

@@ -1,10 +1,7 @@
 namespace MeldaLix.Application.Common.Interfaces;
 
-using MeldaLix.Application.Common.Models;
+using Ardalis.Result;
 
-/// <summary>
-/// This Result is from MeldaLix.Application.Common.Models, not Ardalis.Result.
-/// </summary>
 public interface IIdentityService
 {
     Task<string?> GetUserNameAsync(string userId);

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Commands;
+
+public record ForgotPasswordRequest(string Email);

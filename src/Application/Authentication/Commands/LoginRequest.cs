@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Commands;
+
+public record LoginRequest(string Email, string Password);

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Commands.RefreshToken;
+
+public record RefreshTokenRequest(string Token);

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Commands.Register;
+
+public record RegisterRequest(string UserName, string Email, string Password);

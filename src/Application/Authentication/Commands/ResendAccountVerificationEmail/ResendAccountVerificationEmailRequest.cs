@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Commands.ResendAccountVerificationEmail;
+
+public record ResendAccountVerificationEmailRequest(string Email);

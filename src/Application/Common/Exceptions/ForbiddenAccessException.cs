@@ -1,0 +1,6 @@
+namespace MeldaLix.Application.Common.Exceptions;
+
+public class ForbiddenAccessException : Exception
+{
+    public ForbiddenAccessException() : base() { }
+}

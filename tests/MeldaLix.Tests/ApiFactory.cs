@@ -1,10 +1,15 @@
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
+using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Domain.Entities;
+using MeldaLix.Domain.Enums;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Web.Endpoints;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 
@@ -12,10 +17,27 @@ namespace MeldaLix.Tests;
 
 /// <summary>
 /// The real program on a database of its own, made fresh for the run and dropped at its end.
+/// Calls go out signed in as a SuperAdmin made for the run, unless another client is given; mail
+/// lands in a pickup folder of the run's own.
 /// </summary>
 public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 {
+    public const string AdminEmail = "admin@meldalix.test";
+    public const string AdminPassword = "admin-secret";
+
     private readonly string _database = $"meldalix_test_{Guid.NewGuid():N}";
+    private readonly Lazy<Task<HttpClient>> _adminClient;
+
+    public ApiFactory()
+    {
+        _adminClient = new Lazy<Task<HttpClient>>(async () =>
+        {
+            await CreateUserAsync(AdminEmail, AdminPassword, "SuperAdmin");
+            return await SignInAsync(AdminEmail, AdminPassword);
+        });
+    }
+
+    public string MailDirectory { get; } = Path.Combine(Path.GetTempPath(), $"meldalix_mail_{Guid.NewGuid():N}");
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
@@ -27,7 +49,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
                 .GetConnectionString("DefaultConnection");
             config.AddInMemoryCollection(new Dictionary<string, string?>
             {
-                ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(connectionString) { Database = _database }.ConnectionString
+                ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(connectionString) { Database = _database }.ConnectionString,
+                ["EmailSettings:PickupDirectory"] = MailDirectory
             });
         });
     }
@@ -41,12 +64,74 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             await scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureDeletedAsync();
         }
         await base.DisposeAsync();
+        if (Directory.Exists(MailDirectory))
+            Directory.Delete(MailDirectory, true);
     }
 
-    /// <summary>Posts the request of the given name as a client would.</summary>
-    public Task<HttpResponseMessage> PostAsync(string name, object? body = null, HttpClient? client = null)
+    /// <summary>Posts the request of the given name as a client would, by default signed in as the SuperAdmin.</summary>
+    public async Task<HttpResponseMessage> PostAsync(string name, object? body = null, HttpClient? client = null)
     {
-        return (client ?? CreateClient()).PostAsJsonAsync($"/api/{name}", body ?? new { }, RequestEndpoint.JsonOptions);
+        return await (client ?? await _adminClient.Value).PostAsJsonAsync($"/api/{name}", body ?? new { }, RequestEndpoint.JsonOptions);
+    }
+
+    /// <summary>Posts to POST /api/auth/{action}, anonymously unless a client is given.</summary>
+    public Task<HttpResponseMessage> PostAuthAsync(string action, object body, HttpClient? client = null)
+    {
+        return (client ?? CreateClient()).PostAsJsonAsync($"/api/auth/{action}", body, RequestEndpoint.JsonOptions);
+    }
+
+    /// <summary>A client carrying the access token of a password sign-in.</summary>
+    public async Task<HttpClient> SignInAsync(string email, string password)
+    {
+        var tokens = await ReadAsync<JsonElement>(await PostAuthAsync("Authenticate", new { email, password }));
+        return ClientWithToken(tokens.GetProperty("accessToken").GetString()!);
+    }
+
+    public HttpClient ClientWithToken(string accessToken)
+    {
+        var client = CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+        return client;
+    }
+
+    /// <summary>Writes an active user straight into the database, with the named role if any.</summary>
+    public Task<Guid> CreateUserAsync(string email, string password, string? role = null, Action<User>? setUp = null)
+    {
+        return WithDbAsync(async db =>
+        {
+            var roleEntity = role == null ? null : await db.Roles.SingleAsync(r => r.Name == role);
+            var user = new User
+            {
+                Id = Guid.NewGuid(),
+                UserName = email,
+                Email = email,
+                HashedPassword = Services.GetRequiredService<IPasswordHasher>().Hash(password),
+                Status = UserStatus.Active,
+                RoleId = roleEntity?.Id,
+                Role = roleEntity?.Name
+            };
+            setUp?.Invoke(user);
+            db.Users.Add(user);
+            await db.SaveChangesAsync();
+            return user.Id;
+        });
+    }
+
+    public async Task<T> WithDbAsync<T>(Func<ApplicationDbContext, Task<T>> work)
+    {
+        using var scope = Services.CreateScope();
+        return await work(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
+    }
+
+    /// <summary>The body of the newest mail to the address whose subject holds the given text.</summary>
+    public string ReadMail(string to, string subject)
+    {
+        return Directory.GetFiles(MailDirectory, "*.eml")
+            .Select(f => (File: f, Text: File.ReadAllText(f)))
+            .Where(m => m.Text.Contains($"To: {to}") && m.Text.Contains($"Subject: {subject}"))
+            .OrderByDescending(m => File.GetLastWriteTimeUtc(m.File))
+            .Select(m => m.Text)
+            .First();
     }
 
     public static async Task<T> ReadAsync<T>(HttpResponseMessage response)

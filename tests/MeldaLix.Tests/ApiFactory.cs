@@ -17,14 +17,11 @@ namespace MeldaLix.Tests;
 
 /// <summary>
 /// The real program on a database of its own, made fresh for the run and dropped at its end.
-/// Calls go out signed in as a SuperAdmin made for the run, unless another client is given; mail
+/// Calls go out signed in as the SuperAdmin that the start makes for an empty database, unless another client is given; mail
 /// lands in a pickup folder of the run's own.
 /// </summary>
 public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 {
-    public const string AdminEmail = "admin@meldalix.test";
-    public const string AdminPassword = "admin-secret";
-
     private readonly string _database = $"meldalix_test_{Guid.NewGuid():N}";
     private readonly Lazy<Task<HttpClient>> _adminClient;
 
@@ -32,8 +29,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
     {
         _adminClient = new Lazy<Task<HttpClient>>(async () =>
         {
-            await CreateUserAsync(AdminEmail, AdminPassword, "SuperAdmin");
-            return await SignInAsync(AdminEmail, AdminPassword);
+            var firstUser = Services.GetRequiredService<IConfiguration>().GetSection("FirstUser");
+            return await SignInAsync(firstUser["Email"]!, firstUser["Password"]!);
         });
     }
 

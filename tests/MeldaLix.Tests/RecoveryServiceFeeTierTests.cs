@@ -53,7 +53,10 @@ public class RecoveryServiceFeeTierTests
     public async Task Replacing_fee_tiers_needs_an_organization_and_at_least_one_tier()
     {
         var tiers = new { tiers = new[] { Tier("all", 0, null, 30m, 0) } };
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", tiers)).StatusCode);
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await _api.CreateUserAsync(email, "secret1", "Admin");
+        var withoutOrganization = await _api.SignInAsync(email, "secret1");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", tiers, withoutOrganization)).StatusCode);
 
         var empty = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new { tiers = Array.Empty<object>() }, await OrganizationClientAsync());
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);

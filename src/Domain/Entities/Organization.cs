@@ -4,4 +4,6 @@ namespace MeldaLix.Domain.Entities;
 
 public class Organization : BaseAuditableEntity
 {
+    public string Name { get; set; } = string.Empty;
+    public bool IsActive { get; set; }
 }

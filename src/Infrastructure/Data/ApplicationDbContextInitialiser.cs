@@ -1,7 +1,9 @@
+using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Constants;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 
 namespace MeldaLix.Infrastructure.Data;
 
@@ -12,10 +14,14 @@ namespace MeldaLix.Infrastructure.Data;
 public class ApplicationDbContextInitialiser
 {
     private readonly ApplicationDbContext _context;
+    private readonly IPasswordHasher _passwordHasher;
+    private readonly IConfiguration _configuration;
 
-    public ApplicationDbContextInitialiser(ApplicationDbContext context)
+    public ApplicationDbContextInitialiser(ApplicationDbContext context, IPasswordHasher passwordHasher, IConfiguration configuration)
     {
         _context = context;
+        _passwordHasher = passwordHasher;
+        _configuration = configuration;
     }
 
     public async Task InitialiseAsync(CancellationToken cancellationToken = default)
@@ -44,6 +50,38 @@ public class ApplicationDbContextInitialiser
         {
             _context.Roles.Add(new Role { Id = Guid.NewGuid(), Name = role });
         }
+
+        await _context.SaveChangesAsync(cancellationToken);
+        await SeedFirstUserAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// A database with no user gets the organization and SuperAdmin that FirstUser in the settings
+    /// names, so that it can be signed in to.
+    /// </summary>
+    private async Task SeedFirstUserAsync(CancellationToken cancellationToken)
+    {
+        var settings = _configuration.GetSection("FirstUser");
+        var email = settings["Email"];
+        var password = settings["Password"];
+        if (string.IsNullOrWhiteSpace(email) || string.IsNullOrWhiteSpace(password)
+            || await _context.Users.IgnoreQueryFilters().AnyAsync(cancellationToken))
+            return;
+
+        var organization = new Organization { Id = Guid.NewGuid(), Name = settings["OrganizationName"] ?? email, IsActive = true };
+        var role = await _context.Roles.SingleAsync(r => r.Name == Roles.SuperAdmin && r.OrganizationId == null, cancellationToken);
+        _context.Organizations.Add(organization);
+        _context.Users.Add(new User
+        {
+            Id = Guid.NewGuid(),
+            UserName = email,
+            Email = email,
+            HashedPassword = _passwordHasher.Hash(password),
+            Status = UserStatus.Active,
+            OrganizationId = organization.Id,
+            RoleId = role.Id,
+            Role = role.Name
+        });
 
         await _context.SaveChangesAsync(cancellationToken);
     }

@@ -1,6 +1,8 @@
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Infrastructure.ArAnalysis;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Infrastructure.Email;
+using MeldaLix.Infrastructure.Files;
 using MeldaLix.Infrastructure.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -36,6 +38,12 @@ public static class DependencyInjection
         services.AddTransient<IEmailService, EmailService>();
         services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
         services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
+
+        services.Configure<StorageSettings>(configuration.GetSection(StorageSettings.SectionName));
+        services.AddSingleton<IFileStorageService, LocalFileStorageService>();
+        services.AddScoped<IArIntakeValidationService, ArIntakeValidationService>();
+        services.AddScoped<IArAnalysisFileService, ArAnalysisFileService>();
+        services.AddScoped<IArSessionEventLogger, ArSessionEventLogger>();
 
         return services;
     }

@@ -85,6 +85,7 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<RecoveryServiceFeeTier>().HasQueryFilter(t => TenantOrganizationId == null || t.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<ARAnalysisSession>().HasQueryFilter(s => TenantOrganizationId == null || s.OrganizationId == TenantOrganizationId);
     }
 
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)

@@ -11,7 +11,7 @@ public interface IArAnalysisFileService
     /// <summary>
     /// Returns the stored intake file for the session.
     /// </summary>
-    Task<ArAnalysisFileResponse> GetIntakeFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetIntakeFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
     /// <summary>
     /// The Get...FileAsync methods load session data by id, while the Generate... methods build a
     /// file from rows the caller already holds.
@@ -24,7 +24,7 @@ public interface IArAnalysisFileService
     /// <summary>Generate Excel for concatenated data validation errors from session intake file.</summary>
     Task<ArAnalysisFileResponse> GetDataValidationErrorsFileAsync(Guid sessionId, IReadOnlyList<ArValidationError> errors, CancellationToken cancellationToken = default);
     /// <summary>Retrieve stored data validation errors file from session record (set during upload via storage).</summary>
-    Task<ArAnalysisFileResponse> GetDataValidationErrorsFileForDownloadAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetDataValidationErrorsFileForDownloadAsync(Guid sessionId, CancellationToken cancellationToken = default);
     /// <summary>Generate Excel for Claim Integrity Check conflicts (IntakeClaimId, reasons). Used when refreshing after removals.</summary>
     ArAnalysisFileResponse GenerateClaimIntegrityConflictsFile(IReadOnlyList<ClaimIntegrityConflictRowDto> rows);
     /// <summary>Generate Excel for Payer Not Found (IntakeClaimId, IntakePayerName). Used when refreshing after removals.</summary>

@@ -64,7 +64,7 @@ public class GetSessionLogQueryHandler : IRequestHandler<GetSessionLogQuery, Res
                     e.EventType,
                     e.Stage,
                     e.ActorUserId,
-                    ActorName = u != null ? u.FullName : null,
+                    ActorName = u != null ? u.UserName : null,
                     ActorEmail = u != null ? u.Email : null,
                     e.OccurredAt,
                     e.FileName,

@@ -115,6 +115,7 @@ public class ArAnalysisSessionTests
         }));
         Assert.True(uploaded.GetProperty("success").GetBoolean());
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("DownloadDataValidationErrorsFileQuery", new { sessionId })).StatusCode);
+        Assert.False(File.Exists(Path.Combine(SessionFolder(sessionId), "DataValidationErrors.xlsx")));
 
         var log = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }));
         var events = log.GetProperty("events").EnumerateArray().ToList();

@@ -75,7 +75,7 @@ public class ArIntakeValidationService : IArIntakeValidationService
                     if (text.Length == 0)
                     {
                         if (ValueRequired.Contains(header))
-                            rowErrors.Add(new ArValidationError(r, header, $"'{header}' is required."));
+                            rowErrors.Add(new ArValidationError(r, header, $"{header} is required."));
                         continue;
                     }
 
@@ -84,9 +84,9 @@ public class ArIntakeValidationService : IArIntakeValidationService
 
                     var message = kind switch
                     {
-                        ValueKind.Date when !IsDate(cell.Value, text) => $"'{header}' must be a date (MM/DD/YYYY).",
-                        ValueKind.Amount when !IsNumber(cell.Value, text.Replace("$", string.Empty), NumberStyles.Currency) => $"'{header}' must be an amount.",
-                        ValueKind.Number when !IsNumber(cell.Value, text, NumberStyles.Number) => $"'{header}' must be a number.",
+                        ValueKind.Date when !IsDate(cell.Value, text) => $"{header} must be a date (MM/DD/YYYY).",
+                        ValueKind.Amount when !IsNumber(cell.Value, text.Replace("$", string.Empty), NumberStyles.Currency) => $"{header} must be an amount.",
+                        ValueKind.Number when !IsNumber(cell.Value, text, NumberStyles.Number) => $"{header} must be a number.",
                         _ => null
                     };
                     if (message != null)

@@ -70,6 +70,7 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
                 return Result.Error("Could not read uploaded file.");
 
             var validationResult = await _validationService.ValidateAsync(readStream, request.FileName, cancellationToken);
+            string? staleErrorsFile = null;
 
             //// Save summary counts
             session.TotalRowCount = validationResult.TotalRows;
@@ -102,7 +103,9 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             }
             else
             {
-                // Clears any report path left by an earlier failed upload.
+                // Clears any report left by an earlier failed upload; the file goes once the session
+                // is saved.
+                staleErrorsFile = session.DataValidationErrorsFileStoragePath;
                 session.DataValidationErrorsFileStoragePath = null;
             }
 
@@ -133,6 +136,8 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             try
             {
                 await _context.SaveChangesAsync(cancellationToken);
+                if (staleErrorsFile != null)
+                    await _fileStorage.DeleteAsync(staleErrorsFile, cancellationToken);
                 return Result.Success(validationResult);
             }
             catch (DbUpdateException dbEx)

@@ -1,7 +1,9 @@
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Support.Common;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Infrastructure.Email;
 using MeldaLix.Infrastructure.Identity;
+using MeldaLix.Infrastructure.Storage;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,6 +38,8 @@ public static class DependencyInjection
         services.AddTransient<IEmailService, EmailService>();
         services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
         services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
+        services.Configure<SupportSettings>(configuration.GetSection(SupportSettings.SectionName));
+        services.AddSingleton<IFileStorageService, LocalFileStorageService>();
 
         return services;
     }

@@ -91,7 +91,7 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return client;
     }
 
-    /// <summary>Writes an active user straight into the database, with the named role if any.</summary>
+    /// <summary>Writes an active user straight into the database, with the named role if any, and their organization if missing.</summary>
     public Task<Guid> CreateUserAsync(string email, string password, string? role = null, Action<User>? setUp = null)
     {
         return WithDbAsync(async db =>
@@ -108,6 +108,9 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
                 Role = roleEntity?.Name
             };
             setUp?.Invoke(user);
+            // A user's organization must exist; one named only by its id is made here.
+            if (user.OrganizationId is { } organizationId && !await db.Organizations.AnyAsync(o => o.Id == organizationId))
+                db.Organizations.Add(new Organization { Id = organizationId, Name = $"Organization {organizationId:N}", IsActive = true });
             db.Users.Add(user);
             await db.SaveChangesAsync();
             return user.Id;

@@ -8,9 +8,11 @@ public class User : BaseAuditableEntity
     public string? UserName { get; set; }
     public string Email { get; set; } = string.Empty;
     public string HashedPassword { get; set; } = string.Empty;
+    public string? Phone { get; set; }
     public UserStatus Status { get; set; }
 
     public Guid? OrganizationId { get; set; }
+    public Organization? Organization { get; set; }
 
     public Guid? RoleId { get; set; }
     public Role? RoleEntity { get; set; }
@@ -27,4 +29,5 @@ public class User : BaseAuditableEntity
     public DateTime? LastAccessAt { get; set; }
 
     public ICollection<Token> Tokens { get; set; } = new List<Token>();
+    public ICollection<UserModule> UserModules { get; set; } = new List<UserModule>();
 }

@@ -85,6 +85,9 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<RecoveryServiceFeeTier>().HasQueryFilter(t => TenantOrganizationId == null || t.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<OrganizationSetting>().HasQueryFilter(s => TenantOrganizationId == null || s.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<GeneralAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<MfaAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
     }
 
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
@@ -100,6 +103,9 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
     public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = default)
     {
         var now = _timeProvider.GetUtcNow().UtcDateTime;
+        if (Guid.TryParse(_user.Id, out var userId))
+            AddGeneralAuditLogs(userId, now);
+
         foreach (var entry in ChangeTracker.Entries<BaseAuditableEntity>())
         {
             if (entry.State == EntityState.Added)
@@ -115,5 +121,39 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         }
 
         return base.SaveChangesAsync(cancellationToken);
+    }
+
+    /// <summary>
+    /// Adds to the acting organization's general audit log one row for each row the signed-in
+    /// user adds, changes or deletes; sign-in bookkeeping and the logs themselves are not logged.
+    /// </summary>
+    private void AddGeneralAuditLogs(Guid userId, DateTime now)
+    {
+        var logs = ChangeTracker.Entries<BaseAuditableEntity>()
+            .Where(e => e.State is EntityState.Added or EntityState.Modified or EntityState.Deleted
+                && e.Entity is not (GeneralAuditLog or MfaAuditLog or Token or UserSession))
+            .Select(e =>
+            {
+                var action = e.State switch
+                {
+                    EntityState.Added => "Created",
+                    EntityState.Modified => "Updated",
+                    _ => "Deleted"
+                };
+                var entityName = e.Metadata.ClrType.Name;
+                return new GeneralAuditLog
+                {
+                    Id = Guid.NewGuid(),
+                    OrganizationId = _tenantContext.CurrentOrganizationId,
+                    EntityName = entityName,
+                    EntityId = e.Entity.Id.ToString(),
+                    Action = action,
+                    Summary = $"{action} {entityName} {e.Entity.Id}",
+                    PerformedByUserId = userId,
+                    PerformedAt = now
+                };
+            })
+            .ToList();
+        GeneralAuditLogs.AddRange(logs);
     }
 }

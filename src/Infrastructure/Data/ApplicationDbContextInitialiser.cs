@@ -13,6 +13,16 @@ namespace MeldaLix.Infrastructure.Data;
 /// </summary>
 public class ApplicationDbContextInitialiser
 {
+    /// <summary>
+    /// The application's areas that role permissions and user access are given for.
+    /// </summary>
+    private static readonly string[] ModuleNames =
+    [
+        "Organization", "Users", "Roles", "Security", "Audit Logs", "Payers", "Plans", "Entities",
+        "Providers", "Locations", "Facilities", "Participations", "Fee Schedules", "Code Sets",
+        "Billing Rules", "Insurance A/R Analysis"
+    ];
+
     private readonly ApplicationDbContext _context;
     private readonly IPasswordHasher _passwordHasher;
     private readonly IConfiguration _configuration;
@@ -49,6 +59,12 @@ public class ApplicationDbContextInitialiser
         foreach (var role in new[] { Roles.SuperAdmin, Roles.Admin, Roles.User }.Where(r => !roles.Contains(r)))
         {
             _context.Roles.Add(new Role { Id = Guid.NewGuid(), Name = role });
+        }
+
+        var modules = await _context.Modules.Select(m => m.Name).ToListAsync(cancellationToken);
+        foreach (var module in ModuleNames.Where(m => !modules.Contains(m)))
+        {
+            _context.Modules.Add(new Module { Id = Guid.NewGuid(), Name = module });
         }
 
         await _context.SaveChangesAsync(cancellationToken);

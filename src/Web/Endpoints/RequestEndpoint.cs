@@ -3,6 +3,7 @@ using System.Text.Json.Serialization;
 using Ardalis.Result.AspNetCore;
 using MediatR;
 using MeldaLix.Application.Common.Exceptions;
+using MeldaLix.Application.Users.Commands.SetInitialPassword;
 using MeldaLix.Web.Json;
 
 namespace MeldaLix.Web.Endpoints;
@@ -25,6 +26,9 @@ public static class RequestEndpoint
     public static IEndpointRouteBuilder MapRequestEndpoint(this IEndpointRouteBuilder app)
     {
         app.MapPost("/api/{name}", HandleAsync).RequireAuthorization();
+        // The invited user sets a first password from the mailed link before they can sign in.
+        app.MapPost($"/api/{nameof(SetInitialPasswordCommand)}", (HttpRequest httpRequest, ISender sender, CancellationToken cancellationToken)
+            => HandleAsync(nameof(SetInitialPasswordCommand), httpRequest, sender, cancellationToken)).AllowAnonymous();
         return app;
     }
 

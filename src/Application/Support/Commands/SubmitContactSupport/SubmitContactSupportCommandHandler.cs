@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using MediatR;
 using Microsoft.Extensions.Options;
-using Shared.AppSettings;
 
 namespace MeldaLix.Application.Support.Commands.SubmitContactSupport;
 

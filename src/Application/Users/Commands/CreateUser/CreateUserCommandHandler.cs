@@ -39,7 +39,8 @@ public class CreateUserCommandHandler : IRequestHandler<CreateUserCommand, Resul
         Guard.Against.NullOrWhiteSpace(request.UserName, nameof(request.UserName));
         Guard.Against.NullOrWhiteSpace(request.Email, nameof(request.Email));
 
-        var emailExists = await _context.Users.AnyAsync(u => u.Email == request.Email.Trim(), cancellationToken);
+        // Every organization's users are searched: the e-mail signs in, so it is unique overall.
+        var emailExists = await _context.Users.IgnoreQueryFilters().AnyAsync(u => u.Email == request.Email.Trim(), cancellationToken);
         if (emailExists)
             return Result.Conflict("Email already registered.");
 

@@ -36,8 +36,10 @@ public class UpdateUserCommandHandler : IRequestHandler<UpdateUserCommand, Resul
             return Result.NotFound();
 
         // The e-mail is compared trimmed because it is stored trimmed below; the current user is
-        // excluded so keeping the same address is not a conflict.
+        // excluded so keeping the same address is not a conflict. Every organization's users are
+        // searched, as the e-mail signs in.
         var emailTaken = await _context.Users
+            .IgnoreQueryFilters()
             .FirstOrDefaultAsync(u => u.Email == request.Email.Trim() && u.Id != request.Id, cancellationToken);
         if (emailTaken != null)
             return Result.Conflict("Email already in use.");

@@ -1,19 +1,11 @@
 using Ardalis.GuardClauses;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
-using FluentValidation;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.Organizations.Commands.CreateOrganization;
 
-// --- Command ---
-public record CreateOrganizationCommand(
-    string Name,
-    bool IsActive = false
-) : IRequest<Guid>;
-
-// --- Handler ---
 public class CreateOrganizationCommandHandler : IRequestHandler<CreateOrganizationCommand, Guid>
 {
     private readonly IApplicationDbContext _context;
@@ -41,16 +33,5 @@ public class CreateOrganizationCommandHandler : IRequestHandler<CreateOrganizati
         await _context.SaveChangesAsync(cancellationToken);
 
         return entity.Id;
-    }
-}
-
-// --- Validator ---
-public class CreateOrganizationCommandValidator : AbstractValidator<CreateOrganizationCommand>
-{
-    public CreateOrganizationCommandValidator()
-    {
-        RuleFor(c => c.Name)
-            .NotEmpty()
-            .MaximumLength(200);
     }
 }

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Organizations.Queries.GetOrganizations;
+
+public record OrganizationDto(Guid Id, string Name, bool IsActive);

@@ -1,0 +1,6 @@
+using Ardalis.Result;
+using MediatR;
+
+namespace MeldaLix.Application.Users.Queries.GetUserDetail;
+
+public record GetUserDetailQuery(Guid Id) : IRequest<Result<UserDetailDto>>;

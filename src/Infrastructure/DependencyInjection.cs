@@ -1,5 +1,6 @@
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Infrastructure.Data;
+using MeldaLix.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,6 +20,8 @@ public static class DependencyInjection
         services.AddScoped<IApplicationDbContext>(provider => provider.GetRequiredService<ApplicationDbContext>());
         services.AddScoped<ApplicationDbContextInitialiser>();
         services.AddSingleton(TimeProvider.System);
+        services.AddScoped<IFeeScheduleImportService, FeeScheduleImportService>();
+        services.AddScoped<IZipGeoMappingImportService, ZipGeoMappingImportService>();
 
         return services;
     }

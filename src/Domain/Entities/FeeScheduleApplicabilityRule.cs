@@ -4,4 +4,5 @@ namespace MeldaLix.Domain.Entities;
 
 public class FeeScheduleApplicabilityRule : BaseAuditableEntity
 {
+    public Guid? PrimaryFeeScheduleId { get; set; }
 }

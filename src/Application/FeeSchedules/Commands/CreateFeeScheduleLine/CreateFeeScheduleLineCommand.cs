@@ -8,9 +8,9 @@ namespace MeldaLix.Application.FeeSchedules.Commands.CreateFeeScheduleLine;
 /// </summary>
 public record CreateFeeScheduleLineCommand(
     Guid FeeScheduleId,
-    string Zip,
+    string? Zip,
     string CptHcpcs,
-    string Modifier,
+    string? Modifier,
     decimal FeeAmount,
     decimal? Rv,
     PctcIndicator? PctcIndicator,

@@ -8,25 +8,6 @@ using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.FeeSchedules.Commands.CreateFeeScheduleLine;
 
-public record CreateFeeScheduleLineCommand : IRequest<Guid>
-{
-    public Guid FeeScheduleId { get; set; }
-    public string? Zip { get; set; }
-    public string CptHcpcs { get; set; } = null!;
-    public string? Modifier { get; set; }
-    public decimal FeeAmount { get; set; }
-    public decimal? Rv { get; set; }
-    public PctcIndicator? PctcIndicator { get; set; }
-    public decimal? Fee50th { get; set; }
-    public decimal? Fee60th { get; set; }
-    public decimal? Fee70th { get; set; }
-    public decimal? Fee75th { get; set; }
-    public decimal? Fee80th { get; set; }
-    public decimal? Fee85th { get; set; }
-    public decimal? Fee90th { get; set; }
-    public decimal? Fee95th { get; set; }
-}
-
 public class CreateFeeScheduleLineCommandHandler : IRequestHandler<CreateFeeScheduleLineCommand, Guid>
 {
     private readonly IApplicationDbContext _context;
@@ -74,39 +55,5 @@ public class CreateFeeScheduleLineCommandHandler : IRequestHandler<CreateFeeSche
 
         // The key comes from Guid.NewGuid here, not from the database.
         return entity.Id;
-    }
-}
-
-public class CreateFeeScheduleLineCommandValidator : AbstractValidator<CreateFeeScheduleLineCommand>
-{
-    public CreateFeeScheduleLineCommandValidator()
-    {
-        RuleFor(c => c.FeeScheduleId)
-            .NotEmpty();
-
-        // The 20-character limit is also checked before trimming.
-        RuleFor(c => c.CptHcpcs)
-            .NotEmpty()
-            .MaximumLength(20);
-
-        // The length check applies to the raw, untrimmed value, so padded input can fail even
-        // though the stored value would fit.
-        RuleFor(c => c.Modifier)
-            .MaximumLength(10)
-            .When(c => !string.IsNullOrEmpty(c.Modifier));
-
-        // Zero is allowed; only negative fees are rejected. The percentile fees have no rule, so
-        // any value passes.
-        RuleFor(c => c.FeeAmount)
-            .GreaterThanOrEqualTo(0);
-
-        RuleFor(c => c.Rv)
-            .GreaterThanOrEqualTo(0)
-            .When(c => c.Rv.HasValue);
-
-        // The enum check stops out-of-range integers cast to PctcIndicator; null skips it.
-        RuleFor(c => c.PctcIndicator)
-            .IsInEnum()
-            .When(c => c.PctcIndicator.HasValue);
     }
 }

@@ -1,7 +1,6 @@
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
-using MeldaLix.Domain.Events;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 

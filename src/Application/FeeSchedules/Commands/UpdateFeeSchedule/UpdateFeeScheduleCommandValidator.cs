@@ -2,7 +2,6 @@ using MeldaLix.Application.Common.Exceptions;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
-using MeldaLix.Domain.Events;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using MediatR;

@@ -1,4 +1,5 @@
 using MeldaLix.Application.Common.Models;
+using MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleLines;
 using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleById;

@@ -1,5 +1,6 @@
 using MeldaLix.Application.Common.Exceptions;
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleLines;
 using MeldaLix.Domain.Entities;
 using MediatR;
 using Microsoft.EntityFrameworkCore;

@@ -1,3 +1,5 @@
+using MeldaLix.Application.Common.Models;
+
 namespace MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleLookups;
 
 /// <summary>

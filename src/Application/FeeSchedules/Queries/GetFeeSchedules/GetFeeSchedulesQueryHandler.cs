@@ -44,7 +44,7 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
     {
         // The normalized page and size are used both for the query and for the returned list, so
         // the two always agree.
-        var (page, pageSize) = Constants.PaginationDefaults.Normalize(request.PageNumber, request.PageSize);
+        var (page, pageSize) = Common.Constants.PaginationDefaults.Normalize(request.PageNumber, request.PageSize);
 
         // The read is untracked. The Include is needed because each DTO reads
         // AdoptFeeSchedule?.ScheduleCode after the rows are loaded.
@@ -248,7 +248,7 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
         return query;
     }
 
-    private IOrderedQueryable<FeeSchedule> ApplySort(IQueryable<FeeSchedule> query, string? sortBy, string? sortOrder)
+    private IQueryable<FeeSchedule> ApplySort(IQueryable<FeeSchedule> query, string? sortBy, string? sortOrder)
     {
         // Only "desc", in any letter case, sorts descending. Null or any other value sorts
         // ascending.

@@ -1,4 +1,4 @@
-using MeldaLix.Domain.Enums;
+using MeldaLix.Application.Common.Models;
 
 namespace MeldaLix.Application.GeographyResolution.Queries.GetZipGeoMappingLookups;
 
@@ -16,12 +16,3 @@ public record ZipGeoMappingLookupsDto(
     IReadOnlyList<LookupItemDto> MappingTypes,
     IReadOnlyList<LookupItemDto> Sources,
     IReadOnlyList<LookupItemDto> FsCategories);
-
-/// <summary>
-/// Represents a lookup item.
-/// </summary>
-/// <param name="Value">The lookup value.</param>
-/// <param name="Name">The lookup display name.</param>
-public record LookupItemDto(
-    int Value,
-    string Name);

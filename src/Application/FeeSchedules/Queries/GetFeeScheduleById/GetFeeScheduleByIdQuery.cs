@@ -1,0 +1,5 @@
+using MediatR;
+
+namespace MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleById;
+
+public record GetFeeScheduleByIdQuery(Guid Id) : IRequest<FeeScheduleDetailDto>;

@@ -1,0 +1,5 @@
+using MediatR;
+
+namespace MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleLinesTemplate;
+
+public record GetFeeScheduleLinesTemplateQuery(FeeScheduleLinesTemplateType TemplateType) : IRequest<FeeScheduleTemplateResponse>;

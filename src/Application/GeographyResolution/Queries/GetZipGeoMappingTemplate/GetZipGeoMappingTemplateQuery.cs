@@ -1,0 +1,6 @@
+using MeldaLix.Domain.Enums;
+using MediatR;
+
+namespace MeldaLix.Application.GeographyResolution.Queries.GetZipGeoMappingTemplate;
+
+public record GetZipGeoMappingTemplateQuery(ZipGeoFsCategory FsCategory) : IRequest<ZipGeoMappingTemplateResponse>;

@@ -20,6 +20,7 @@ public static class DependencyInjection
         services.AddScoped<IApplicationDbContext>(provider => provider.GetRequiredService<ApplicationDbContext>());
         services.AddScoped<ApplicationDbContextInitialiser>();
         services.AddSingleton(TimeProvider.System);
+        services.AddScoped<ICurrentUserContextService, CurrentUserContextService>();
         services.AddScoped<IFeeScheduleImportService, FeeScheduleImportService>();
         services.AddScoped<IZipGeoMappingImportService, ZipGeoMappingImportService>();
 

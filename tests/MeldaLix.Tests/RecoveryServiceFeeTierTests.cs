@@ -1,11 +1,5 @@
 using System.Net;
 using System.Text.Json;
-using MeldaLix.Application.Common.Interfaces;
-using MeldaLix.Domain.Entities;
-using MeldaLix.Infrastructure.Data;
-using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace MeldaLix.Tests;
 
@@ -19,25 +13,15 @@ public class RecoveryServiceFeeTierTests
         _api = api;
     }
 
-    private sealed class OrganizationUser(string id) : IUser
-    {
-        public string? Id => id;
-        public List<string> Roles => new();
-    }
-
     /// <summary>
-    /// The program acting for a user of an organization: the fee tiers are kept per organization.
+    /// A client signed in as an admin of an organization of its own: the fee tiers are kept per
+    /// organization.
     /// </summary>
-    private async Task<WebApplicationFactory<Program>> OrganizationHostAsync()
+    private async Task<HttpClient> OrganizationClientAsync()
     {
-        var userId = Guid.NewGuid();
-        var host = _api.WithWebHostBuilder(builder => builder.ConfigureTestServices(services =>
-            services.AddScoped<IUser>(_ => new OrganizationUser(userId.ToString()))));
-        using var scope = host.Services.CreateScope();
-        var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
-        context.Users.Add(new User { Id = userId, Email = $"{userId:N}@example.com", OrganizationId = Guid.NewGuid() });
-        await context.SaveChangesAsync();
-        return host;
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
+        return await _api.SignInAsync(email, "secret1");
     }
 
     private static object Tier(string label, int from, int? to, decimal feePct, int sortOrder) =>
@@ -50,8 +34,7 @@ public class RecoveryServiceFeeTierTests
         Assert.Equal(new[] { "<=1y", "1-2y", "2-3y", "4+y" }, defaults.EnumerateArray().Select(t => t.GetProperty("label").GetString()));
         Assert.Equal(JsonValueKind.Null, defaults[0].GetProperty("id").ValueKind);
 
-        await using var host = await OrganizationHostAsync();
-        var client = host.CreateClient();
+        var client = await OrganizationClientAsync();
         var first = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand",
             new { tiers = new[] { Tier("<=1y", 0, 12, 20m, 0), Tier(">1y", 12, null, 35m, 1) } }, client);
         Assert.True(first.IsSuccessStatusCode, await first.Content.ReadAsStringAsync());
@@ -70,10 +53,12 @@ public class RecoveryServiceFeeTierTests
     public async Task Replacing_fee_tiers_needs_an_organization_and_at_least_one_tier()
     {
         var tiers = new { tiers = new[] { Tier("all", 0, null, 30m, 0) } };
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", tiers)).StatusCode);
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await _api.CreateUserAsync(email, "secret1", "Admin");
+        var withoutOrganization = await _api.SignInAsync(email, "secret1");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", tiers, withoutOrganization)).StatusCode);
 
-        await using var host = await OrganizationHostAsync();
-        var empty = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new { tiers = Array.Empty<object>() }, host.CreateClient());
+        var empty = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new { tiers = Array.Empty<object>() }, await OrganizationClientAsync());
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
     }
 }

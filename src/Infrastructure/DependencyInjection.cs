@@ -13,12 +13,13 @@ public static class DependencyInjection
 {
     public static IServiceCollection AddInfrastructure(this IServiceCollection services, IConfiguration configuration)
     {
-        var connectionString = configuration.GetConnectionString("DefaultConnection")
-            ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
-
         // Dates of any kind are stored as timestamp without time zone, as SQL Server's datetime2 took them.
         AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
-        services.AddDbContext<ApplicationDbContext>(options => options.UseNpgsql(connectionString));
+        // The connection string is read from the built configuration, so settings a host adds
+        // after this call (as the tests' own database) are the ones used.
+        services.AddDbContext<ApplicationDbContext>((provider, options) => options.UseNpgsql(
+            provider.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
+            ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.")));
         services.AddScoped<IApplicationDbContext>(provider => provider.GetRequiredService<ApplicationDbContext>());
         services.AddScoped<ApplicationDbContextInitialiser>();
         services.AddSingleton(TimeProvider.System);

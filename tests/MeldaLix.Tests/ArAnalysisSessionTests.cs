@@ -1,6 +1,9 @@
 using System.Net;
 using System.Text.Json;
 using ClosedXML.Excel;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace MeldaLix.Tests;
 
@@ -68,7 +71,9 @@ public class ArAnalysisSessionTests
     private static IXLWorksheet Sheet(JsonElement fileResponse) =>
         new XLWorkbook(new MemoryStream(fileResponse.GetProperty("content").GetBytesFromBase64())).Worksheet(1);
 
-    private static string SessionFolder(Guid id) => Path.Combine(AppContext.BaseDirectory, "storage", "ARAnalysis", id.ToString());
+    private string SessionFolder(Guid id) => Path.Combine(
+        _api.Services.GetRequiredService<IHostEnvironment>().ContentRootPath,
+        _api.Services.GetRequiredService<IConfiguration>()["Storage:RootPath"]!, "ARAnalysis", id.ToString());
 
     [Fact]
     public async Task Intake_template_has_every_column_and_a_sample_row_that_validates()
@@ -115,7 +120,7 @@ public class ArAnalysisSessionTests
         }));
         Assert.True(uploaded.GetProperty("success").GetBoolean());
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("DownloadDataValidationErrorsFileQuery", new { sessionId })).StatusCode);
-        Assert.False(File.Exists(Path.Combine(SessionFolder(sessionId), "DataValidationErrors.xlsx")));
+        Assert.Empty(Directory.GetFiles(SessionFolder(sessionId), "*DataValidationErrors.xlsx"));
 
         var log = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }));
         var events = log.GetProperty("events").EnumerateArray().ToList();

@@ -70,7 +70,8 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
                 return Result.Error("Could not read uploaded file.");
 
             var validationResult = await _validationService.ValidateAsync(readStream, request.FileName, cancellationToken);
-            string? staleErrorsFile = null;
+            // The errors file of an earlier upload goes once the session is saved pointing elsewhere.
+            var staleErrorsFile = session.DataValidationErrorsFileStoragePath;
 
             //// Save summary counts
             session.TotalRowCount = validationResult.TotalRows;
@@ -103,9 +104,7 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             }
             else
             {
-                // Clears any report left by an earlier failed upload; the file goes once the session
-                // is saved.
-                staleErrorsFile = session.DataValidationErrorsFileStoragePath;
+                // Clears any report path left by an earlier failed upload.
                 session.DataValidationErrorsFileStoragePath = null;
             }
 
@@ -136,7 +135,7 @@ public class UploadArIntakeFileCommandHandler : IRequestHandler<UploadArIntakeFi
             try
             {
                 await _context.SaveChangesAsync(cancellationToken);
-                if (staleErrorsFile != null)
+                if (staleErrorsFile != null && staleErrorsFile != session.DataValidationErrorsFileStoragePath)
                     await _fileStorage.DeleteAsync(staleErrorsFile, cancellationToken);
                 return Result.Success(validationResult);
             }

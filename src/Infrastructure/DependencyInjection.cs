@@ -1,5 +1,6 @@
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Support.Common;
+using MeldaLix.Infrastructure.ArAnalysis;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Infrastructure.Email;
 using MeldaLix.Infrastructure.Identity;
@@ -44,6 +45,10 @@ public static class DependencyInjection
         services.AddSingleton<IFileStorageService, LocalFileStorageService>();
         services.AddScoped<IFeeScheduleImportService, FeeScheduleImportService>();
         services.AddScoped<IZipGeoMappingImportService, ZipGeoMappingImportService>();
+
+        services.AddScoped<IArIntakeValidationService, ArIntakeValidationService>();
+        services.AddScoped<IArAnalysisFileService, ArAnalysisFileService>();
+        services.AddScoped<IArSessionEventLogger, ArSessionEventLogger>();
 
         return services;
     }

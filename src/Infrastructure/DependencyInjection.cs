@@ -1,4 +1,5 @@
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.InsuranceArAnalysis;
 using MeldaLix.Application.Support.Common;
 using MeldaLix.Infrastructure.ArAnalysis;
 using MeldaLix.Infrastructure.Data;
@@ -9,6 +10,7 @@ using MeldaLix.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 
 namespace MeldaLix.Infrastructure;
 
@@ -49,6 +51,19 @@ public static class DependencyInjection
         services.AddScoped<IArIntakeValidationService, ArIntakeValidationService>();
         services.AddScoped<IArAnalysisFileService, ArAnalysisFileService>();
         services.AddScoped<IArSessionEventLogger, ArSessionEventLogger>();
+        services.Configure<ArDiagnosticsOptions>(configuration.GetSection(ArDiagnosticsOptions.SectionName));
+        services.AddScoped<IArCalculationDiagnostics>(provider =>
+            provider.GetRequiredService<IOptionsSnapshot<ArDiagnosticsOptions>>().Value.Enabled
+                ? ActivatorUtilities.CreateInstance<ArCalculationDiagnostics>(provider)
+                : new NoOpArCalculationDiagnostics());
+        services.AddScoped<IFeeScheduleSelectionService, FeeScheduleSelectionService>();
+        services.AddScoped<IArNoPayDenialService, ArNoPayDenialService>();
+        services.AddScoped<IArPriorityTierService, ArPriorityTierService>();
+        services.AddScoped<IArMerCalculationService, ArMerCalculationService>();
+        services.AddScoped<ArClaimCategorizer>();
+        services.AddScoped<ArValueCalculator>();
+        services.AddScoped<ArValueStage>();
+        services.AddScoped<IArDryRunService, ArDryRunService>();
 
         return services;
     }

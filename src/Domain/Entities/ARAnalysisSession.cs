@@ -61,6 +61,9 @@ public class ARAnalysisSession : BaseAuditableEntity
     public string? ContingencyFeeScheduleJson { get; set; }
     public string? EstimationContingencyFeesJson { get; set; }
 
+    public FeeScheduleApplicationMode? FsApplicationMode { get; set; }
+    public CommercialInStrategy? CommercialInStrategy { get; set; }
+    /// <summary>The Medicare percentage in-network commercial claims are priced at, e.g. 150 for 150%.</summary>
     public decimal? CommercialMedicareMultiplierPct { get; set; }
     public decimal? TotalUnderpayment { get; set; }
     public int? UnderbilledClaimCount { get; set; }

@@ -7,5 +7,6 @@ public enum ArSessionEventType
 {
     SessionCreated = 0,
     FileUpload = 1,
-    FileArtifactGenerated = 2
+    FileArtifactGenerated = 2,
+    RecoveryServiceEstimated = 3
 }

@@ -69,6 +69,7 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
     public DbSet<RecoveryServiceFeeTier> RecoveryServiceFeeTiers => Set<RecoveryServiceFeeTier>();
     public DbSet<ArSessionCustomFeeScheduleLine> ArSessionCustomFeeScheduleLines => Set<ArSessionCustomFeeScheduleLine>();
     public DbSet<ArMerSkipLog> ArMerSkipLogs => Set<ArMerSkipLog>();
+    public DbSet<ArDiagnosticEntry> ArDiagnosticEntries => Set<ArDiagnosticEntry>();
     public DbSet<MfaAuditLog> MfaAuditLogs => Set<MfaAuditLog>();
     public DbSet<GeneralAuditLog> GeneralAuditLogs => Set<GeneralAuditLog>();
     public DbSet<UserColumnPreference> UserColumnPreferences => Set<UserColumnPreference>();

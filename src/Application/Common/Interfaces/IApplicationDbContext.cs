@@ -66,6 +66,8 @@ public interface IApplicationDbContext
     DbSet<ArSessionCustomFeeScheduleLine> ArSessionCustomFeeScheduleLines { get; }
     /// <summary>Audit log for claims skipped in MER calculation due to invalid dates.</summary>
     DbSet<ArMerSkipLog> ArMerSkipLogs { get; }
+    /// <summary>Steps of the value calculation recorded while AR diagnostics are enabled.</summary>
+    DbSet<ArDiagnosticEntry> ArDiagnosticEntries { get; }
     DbSet<MfaAuditLog> MfaAuditLogs { get; }
     DbSet<GeneralAuditLog> GeneralAuditLogs { get; }
     DbSet<UserColumnPreference> UserColumnPreferences { get; }

@@ -1,4 +1,4 @@
-using MeldaLix.Domain.Enums;
+using MeldaLix.Domain.Entities;
 
 namespace MeldaLix.Application.Common.Interfaces;
 

@@ -29,11 +29,13 @@ public record ArValidationError(
     string? InvalidValue = null);
 
 /// <summary>
-/// Row-level merge/CPT input.
+/// Row-level merge/CPT input. AllowedAmount is the payer's allowed amount, left null for a line
+/// that was not paid or was denied.
 /// </summary>
 public record ArMerCptLineInput(
     string CptHcpcs,
     string? Modifiers,
     decimal Units,
     decimal BilledAmount,
-    decimal PaidAmount);
+    decimal PaidAmount,
+    decimal? AllowedAmount = null);

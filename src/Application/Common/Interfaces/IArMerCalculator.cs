@@ -2,7 +2,8 @@ namespace MeldaLix.Application.Common.Interfaces;
 
 /// <summary>
 /// Record equality compares LineResults by list reference, not by contents, so two results with
-/// equal lines can still be unequal.
+/// equal lines can still be unequal. SkipReason is set, and every amount zero, for a claim the
+/// calculation could not price.
 /// </summary>
 public record ArMerClaimResult(
     decimal ClaimMerFs,
@@ -11,7 +12,8 @@ public record ArMerClaimResult(
     decimal ClaimUnderpayment,
     IReadOnlyList<ArMerCptLineResult> LineResults,
     bool IsUnderbilled,
-    decimal UnderbilledAmount);
+    decimal UnderbilledAmount,
+    string? SkipReason = null);
 
 /// <summary>
 /// Fee schedule code and percentile amounts default to null, so a line can be built from its first

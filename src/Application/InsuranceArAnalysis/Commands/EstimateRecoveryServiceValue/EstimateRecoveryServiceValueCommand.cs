@@ -1,4 +1,13 @@
+using Ardalis.Result;
+
 namespace MeldaLix.Application.InsuranceArAnalysis.Commands.EstimateRecoveryServiceValue;
+
+/// <summary>
+/// Estimates the recovery service value of a session; Tiers, when given, replace the
+/// organization's recovery service fee tiers.
+/// </summary>
+public record EstimateRecoveryServiceValueCommand(Guid SessionId, IReadOnlyList<RecoveryFeeTierInput>? Tiers = null)
+    : IRequest<Result<RecoveryServiceEstimationResult>>;
 
 /// <summary>
 /// Input for one recovery fee tier.

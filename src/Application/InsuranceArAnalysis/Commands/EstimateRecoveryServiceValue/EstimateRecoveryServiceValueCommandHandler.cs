@@ -1,5 +1,8 @@
 using System.Globalization;
 using System.Text.Json;
+using Ardalis.Result;
+using MeldaLix.Application.Common.Interfaces;
+using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.InsuranceArAnalysis.Commands.EstimateRecoveryServiceValue;
 
@@ -31,7 +34,7 @@ public class EstimateRecoveryServiceValueCommandHandler
     /// contiguous and the last is open-ended, so every age from 0 up matches one band. For example,
     /// a 30-month-old claim lands in "2-3y" at 40%.
     /// </summary>
-    private static readonly RecoveryFeeTierInput[] DefaultTiers =
+    public static readonly RecoveryFeeTierInput[] DefaultTiers =
     {
         new("<=1y", 0, 12, 20m),
         new("1-2y", 12, 24, 30m),
@@ -158,7 +161,7 @@ public class EstimateRecoveryServiceValueCommandHandler
         await _eventLogger.LogAsync(
             request.SessionId,
             Domain.Enums.ArSessionEventType.RecoveryServiceEstimated,
-            detail: logPayload,
+            detailsJson: logPayload,
             cancellationToken: cancellationToken);
 
         // The session figures are only written here, after the event has been logged.
@@ -185,7 +188,7 @@ public class EstimateRecoveryServiceValueCommandHandler
     /// Resolution order: request tiers → org tiers → built-in defaults. Tiers are sorted
     /// by FromMonths ascending and are entirely client-defined (any bands, any fees) —
     /// nothing here assumes a specific number of bands or specific boundaries.
-    private static List<RecoveryFeeTierInput> NormalizeTiers(
+    public static List<RecoveryFeeTierInput> NormalizeTiers(
         IReadOnlyList<RecoveryFeeTierInput>? requestTiers,
         IReadOnlyList<RecoveryFeeTierInput> orgTiers)
     {
@@ -205,7 +208,7 @@ public class EstimateRecoveryServiceValueCommandHandler
     /// band the claim falls into on its service age (inclusive FromMonths, exclusive
     /// ToMonths; ToMonths = null means open-ended). Claims matching no band fall into the
     /// last band. -1 only if the tier list is empty.
-    private static int ResolveTierIndex(IReadOnlyList<RecoveryFeeTierInput> tiers, int months)
+    public static int ResolveTierIndex(IReadOnlyList<RecoveryFeeTierInput> tiers, int months)
     {
         for (int i = 0; i < tiers.Count; i++)
         {
@@ -223,7 +226,7 @@ public class EstimateRecoveryServiceValueCommandHandler
 
     /// Age of a claim in whole months relative to the date of analysis. Claims with an
     /// unparseable DateOfService are treated as 0 months old rather than being dropped.
-    private static int ClaimAgeInMonths(string dateOfService, DateTimeOffset asOf)
+    public static int ClaimAgeInMonths(string dateOfService, DateTimeOffset asOf)
     {
         if (string.IsNullOrWhiteSpace(dateOfService)
             || !DateTime.TryParse(dateOfService, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out var dos))

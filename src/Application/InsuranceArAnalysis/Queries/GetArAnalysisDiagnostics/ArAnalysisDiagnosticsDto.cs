@@ -52,4 +52,5 @@ public record ArAnalysisDiagnosticsDto(
     IReadOnlyList<PriorityEntry> UnderpaymentByPriority,
     IReadOnlyList<ContingencyEntry> ContingencyFeeSchedule,
     IReadOnlyList<DiagClaimDetailDto> Claims,
-    DiagConfigSnapshot Config);
+    DiagConfigSnapshot Config,
+    IReadOnlyList<DiagEntryDto> Entries);

@@ -1,7 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Ardalis.Result;
 
 namespace MeldaLix.Application.InsuranceArAnalysis.Queries.GetArAnalysisDiagnostics;
+
+/// <summary>
+/// A read-only snapshot of a session for diagnosis: its state and totals, its claims as stored, the
+/// configuration they were priced with and the recorded calculation steps.
+/// </summary>
+public record GetArAnalysisDiagnosticsQuery(Guid SessionId) : IRequest<Result<ArAnalysisDiagnosticsDto>>;
 
 /// <summary>
 /// Either coverage share can be null without the other.

@@ -201,6 +201,15 @@ public class GetArAnalysisDiagnosticsQueryHandler
             )).ToList()
         )).ToList();
 
+        // Runs follow each other by time; the steps of one run by the order they were recorded in.
+        var entries = await _context.ArDiagnosticEntries
+            .AsNoTracking()
+            .Where(e => e.SessionId == request.SessionId)
+            .OrderBy(e => e.CreatedAt)
+            .ThenBy(e => e.Sequence)
+            .Select(e => new DiagEntryDto(e.ClientClaimId, e.CptHcpcs, e.Step, e.Message, e.Amount, e.CreatedAt))
+            .ToListAsync(cancellationToken);
+
         // The DTO is built positionally, so this argument order must match its constructor
         // parameter for parameter. Swapping two values of the same type, such as two counts or two
         // storage paths, would still compile.
@@ -250,7 +259,8 @@ public class GetArAnalysisDiagnosticsQueryHandler
             ParsePriority(session.UnderpaymentByPriorityJson),
             ParseContingency(session.ContingencyFeeScheduleJson),
             diagClaims,
-            config));
+            config,
+            entries));
     }
 
     /// <summary>

@@ -1,0 +1,97 @@
+using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Common.Models;
+using MeldaLix.Domain.Entities;
+using MeldaLix.Domain.Enums;
+using Microsoft.EntityFrameworkCore;
+
+namespace MeldaLix.Infrastructure.ArAnalysis;
+
+/// <summary>
+/// The pipeline's value stage: waits (saving the waiting status and returning false) until the
+/// session has a fee schedule application mode, and in CustomFs mode a custom fee schedule and, for
+/// the Medicare percentage strategy, the percentage. Then prices the claims, replaces the session's
+/// earlier results with them, sets the value, underpayment and recovery steps done with their stage
+/// summaries and the session's totals, and completes the session. Diagnostics, when enabled, are
+/// written after the results.
+/// </summary>
+public class ArValueStage
+{
+    private readonly IApplicationDbContext _context;
+    private readonly ArValueCalculator _calculator;
+    private readonly IArCalculationDiagnostics _diagnostics;
+
+    public ArValueStage(IApplicationDbContext context, ArValueCalculator calculator, IArCalculationDiagnostics diagnostics)
+    {
+        _context = context;
+        _calculator = calculator;
+        _diagnostics = diagnostics;
+    }
+
+    /// <summary>Returns whether the stage ran to the end; false when it waits for the user.</summary>
+    public async Task<bool> RunAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
+    {
+        session.CurrentStage = nameof(ArAnalysisPipelineStage.ValueCalculation);
+        var waitingFor = await WaitingForAsync(session, cancellationToken);
+        if (waitingFor != null)
+        {
+            session.ValueCalculationStatus = waitingFor;
+            await _context.SaveChangesAsync(cancellationToken);
+            return false;
+        }
+
+        _diagnostics.BeginSession(session.Id, session.OrganizationId);
+        var calculation = await _calculator.CalculateAsync(session, rows, cancellationToken);
+
+        await _context.ArAnalysisClaimDetails.Where(d => d.ArAnalysisSessionId == session.Id).ExecuteDeleteAsync(cancellationToken);
+        await _context.ArMerSkipLogs.Where(s => s.ArAnalysisSessionId == session.Id).ExecuteDeleteAsync(cancellationToken);
+        _context.ArAnalysisClaimDetails.AddRange(calculation.Claims);
+        _context.ArMerSkipLogs.AddRange(calculation.SkipLogs);
+
+        var claims = calculation.Claims;
+        var priced = claims.Where(c => c.IsMerApplicable).ToList();
+        AddSummary(session, ArAnalysisPipelineStage.ValueCalculation, claims.Count, calculation.SkipLogs.Count, priced.Count, claims.Sum(c => c.ServiceLineCount));
+        AddSummary(session, ArAnalysisPipelineStage.Underpayment, priced.Count, priced.Count(c => c.ClaimUnderpayment > 0m), priced.Count, priced.Count);
+        AddSummary(session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, calculation.ContingencyFeeSchedule.Count);
+
+        session.TotalUnderpayment = calculation.TotalUnderpayment;
+        session.UnderbilledClaimCount = calculation.UnderbilledClaimCount;
+        session.TotalUnderbilledAmount = calculation.TotalUnderbilledAmount;
+        session.UnderpaymentByPriorityJson = ArValueCalculation.Json(calculation.UnderpaymentByPriority);
+        session.ContingencyFeeScheduleJson = ArValueCalculation.Json(calculation.ContingencyFeeSchedule);
+        session.ClaimCategoryBreakdownJson = ArValueCalculation.Json(calculation.ClaimCategoryBreakdown);
+        session.ValueCalculationStatus = calculation.SkipLogs.Count > 0 ? ArValidationStepStatus.CompletedWithErrors : ArValidationStepStatus.Completed;
+        session.UnderpaymentStatus = ArValidationStepStatus.Completed;
+        session.RecoveryCalculationStatus = ArValidationStepStatus.Completed;
+        session.SessionStatus = ArAnalysisSessionStatus.Completed;
+        session.CurrentStage = nameof(ArAnalysisSessionStatus.Completed);
+        await _context.SaveChangesAsync(cancellationToken);
+
+        await _diagnostics.FlushAsync(cancellationToken);
+        return true;
+    }
+
+    private async Task<ArValidationStepStatus?> WaitingForAsync(ARAnalysisSession session, CancellationToken cancellationToken)
+    {
+        if (session.FsApplicationMode == null)
+            return ArValidationStepStatus.AwaitingFsModeSelection;
+        if (session.FsApplicationMode != FeeScheduleApplicationMode.CustomFs)
+            return null;
+        if (!await _context.ArSessionCustomFeeScheduleLines.AnyAsync(l => l.ArAnalysisSessionId == session.Id, cancellationToken))
+            return ArValidationStepStatus.AwaitingCustomFs;
+        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent && session.CommercialMedicareMultiplierPct == null)
+            return ArValidationStepStatus.AwaitingMedicarePercentage;
+        return null;
+    }
+
+    private void AddSummary(ARAnalysisSession session, ArAnalysisPipelineStage stage, int analyzed, int flagged, int finalized, int processed) =>
+        _context.ARAnalysisStageSummaries.Add(new ARAnalysisStageSummary
+        {
+            Id = Guid.NewGuid(),
+            ARAnalysisSessionId = session.Id,
+            Stage = stage,
+            RowsAnalyzed = analyzed,
+            RowsFlagged = flagged,
+            RowsFinalized = finalized,
+            ItemsProcessed = processed
+        });
+}

@@ -2,6 +2,7 @@ using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Infrastructure.Email;
 using MeldaLix.Infrastructure.Identity;
+using MeldaLix.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,6 +37,7 @@ public static class DependencyInjection
         services.AddTransient<IEmailService, EmailService>();
         services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
         services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
+        services.AddSingleton<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
 
         return services;
     }

@@ -4,4 +4,5 @@ namespace MeldaLix.Domain.Entities;
 
 public class Organization : BaseAuditableEntity
 {
+    public string Name { get; set; } = string.Empty;
 }

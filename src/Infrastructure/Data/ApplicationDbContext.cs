@@ -84,6 +84,14 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<Organization>().HasQueryFilter(o => TenantOrganizationId == null || o.Id == TenantOrganizationId);
         modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Entity>().HasQueryFilter(e => TenantOrganizationId == null || e.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityProvider>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityProviderLink>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityLocation>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityLocationLink>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Facility>().HasQueryFilter(f => TenantOrganizationId == null || f.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityFeeSchedule>().HasQueryFilter(f => TenantOrganizationId == null || f.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityFeeScheduleCustomLine>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
     }
 
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)

@@ -1,16 +1,12 @@
 namespace MeldaLix.Application.Common.Interfaces;
 
 /// <summary>
-/// Modifier and RelativeValue may be null per row, but Fee is always required.
+/// Contract for reading custom fee schedule spreadsheets and supplying a blank template.
 /// </summary>
-public record CustomFeeScheduleParseResult(
-    bool Success,
-    int RowCount,
-    IReadOnlyList<CustomFeeScheduleParsedLine> Lines,
-    IReadOnlyList<string> Errors);
+public interface ICustomFeeScheduleParser {
+    /// <summary>Parses an Excel stream.</summary>
+    Task<CustomFeeScheduleParseResult> ParseAsync(Stream fileStream, CancellationToken cancellationToken = default);
 
-public record CustomFeeScheduleParsedLine(
-    string Cpt,
-    string? Modifier,
-    decimal? RelativeValue,
-    decimal Fee);
+    /// <summary>Returns a blank template workbook.</summary>
+    Task<CustomFeeScheduleTemplateResponse> GetTemplateAsync(CancellationToken cancellationToken = default);
+}

@@ -1,3 +1,6 @@
+using Ardalis.Result;
+using MeldaLix.Domain.Enums;
+
 namespace MeldaLix.Application.Entities.Commands.CreateEntity;
 
 /// <summary>

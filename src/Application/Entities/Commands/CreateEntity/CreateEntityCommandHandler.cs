@@ -37,7 +37,7 @@ public class CreateEntityCommandHandler : IRequestHandler<CreateEntityCommand, R
         if (organization == null)
             return Result.NotFound();
             
-        // Type-specific fields are kept only for their matching type: specialties for Clinical,
+        // Type-specific fields are kept only for their matching type: specialties for MedicalPractice,
         // facility type for StateLicensedFacility, description for Other; everything else is
         // stored empty or null.
         var entity = new Entity
@@ -49,7 +49,7 @@ public class CreateEntityCommandHandler : IRequestHandler<CreateEntityCommand, R
             GroupNpi = request.GroupNpi.Trim(),
             TaxId = request.TaxId.Trim(),
             Type = request.Type,
-            Specialties = request.Type != EntityType.Clinical
+            Specialties = request.Type != EntityType.MedicalPractice
                 ? new List<Specialty>()
                 : request.Specialties ?? new List<Specialty>(),
             StateLicensedFacilityType = request.Type == EntityType.StateLicensedFacility

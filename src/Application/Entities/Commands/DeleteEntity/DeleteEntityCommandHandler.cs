@@ -1,3 +1,4 @@
+using Ardalis.Result;
 using MeldaLix.Application.Common.Interfaces;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -50,12 +50,12 @@ public class UpdateEntityCommandHandler : IRequestHandler<UpdateEntityCommand, R
         entity.GroupNpi = request.GroupNpi.Trim();
         entity.TaxId = request.TaxId.Trim();
         entity.Type = request.Type;
-        // Only Medical entities keep the incoming specialties; every other type clears the field.
-        entity.Specialties = request.Type == EntityType.Medical
+        // Only medical practices keep the incoming specialties; every other type clears the field.
+        entity.Specialties = request.Type == EntityType.MedicalPractice
             ? request.Specialties ?? []
             : [];
         // Clear conditional fields when the type doesn't use them
-        entity.StateLicensedFacilityType = request.Type == EntityType.FacilityBased
+        entity.StateLicensedFacilityType = request.Type == EntityType.StateLicensedFacility
             ? request.StateLicensedFacilityType?.Trim()
             : null;
         // Together with the two assignments above, fields that belong to another type are cleared,

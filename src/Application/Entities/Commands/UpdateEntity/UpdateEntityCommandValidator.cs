@@ -35,7 +35,7 @@ public class UpdateEntityCommandValidator : AbstractValidator<UpdateEntityComman
 
         // The required check applies only to FacilityBased; for other types the value may be
         // anything within 200 characters, since the handler discards it.
-        When(x => x.Type == EntityType.FacilityBased, () =>
+        When(x => x.Type == EntityType.StateLicensedFacility, () =>
         {
             RuleFor(x => x.StateLicensedFacilityType)
                 .NotEmpty();

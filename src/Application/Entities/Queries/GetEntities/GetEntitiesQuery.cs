@@ -2,7 +2,6 @@ using Ardalis.Result;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using MeldaLix.Application.Common.Interfaces;
-using MeldaLix.Application.Common.Mappings;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Constants;
 using MeldaLix.Domain.Enums;

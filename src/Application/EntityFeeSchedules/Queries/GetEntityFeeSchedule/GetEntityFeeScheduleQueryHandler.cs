@@ -38,11 +38,11 @@ public class GetEntityFeeScheduleQueryHandler(IApplicationDbContext context)
                     BillableCommercialInStrategy: default,
                     BillableMedicarePercent: null,
                     BillableCustomFsFileName: null,
-                    BillableCustomFsItemCount: 0,
+                    BillableCustomLineCount: 0,
                     ExpectedCommercialInStrategy: default,
                     ExpectedMedicarePercent: null,
                     ExpectedCustomFsFileName: null,
-                    ExpectedCustomFsItemCount: 0));
+                    ExpectedCustomLineCount: 0));
 
         // Counting is grouped in the database, so one round trip returns at most one row per kind
         // and no line rows are loaded.
@@ -55,10 +55,9 @@ public class GetEntityFeeScheduleQueryHandler(IApplicationDbContext context)
 
         var billableCount = customLineCounts
             .FirstOrDefault(c => c.Kind == EntityFeeScheduleAmountKind.Billable)?.Count ?? 0;
-        // Expected counts come from lines of kind Allowed, not a kind named Expected; a kind with
-        // no lines is absent from the grouped list, so it falls back to 0.
+        // A kind with no lines is absent from the grouped list, so it falls back to 0.
         var expectedCount = customLineCounts
-            .FirstOrDefault(c => c.Kind == EntityFeeScheduleAmountKind.Allowed)?.Count ?? 0;
+            .FirstOrDefault(c => c.Kind == EntityFeeScheduleAmountKind.Expected)?.Count ?? 0;
 
         return Ardalis.Result.Result<EntityFeeScheduleDto>.Success(
             new EntityFeeScheduleDto(

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MediatR;
-using Shared.Common;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using MeldaLix.Application.Common.Interfaces;

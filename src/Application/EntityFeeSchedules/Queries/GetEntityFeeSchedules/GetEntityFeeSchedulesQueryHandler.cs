@@ -87,7 +87,7 @@ public class GetEntityFeeSchedulesQueryHandler
             r.EntityName,
             r.Dba,
             r.EntityType,
-            HasFeeSchedule: true,
+            IsConfigured: true,
             r.BillableStrategy,
             r.BillableMedicarePercent,
             r.ExpectedStrategy,

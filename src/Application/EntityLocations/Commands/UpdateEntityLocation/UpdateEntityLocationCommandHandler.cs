@@ -32,7 +32,7 @@ public class UpdateEntityLocationCommandHandler
         if (location is null)
             return Result.NotFound();
 
-        var name = request.Name.Trim();
+        var name = request.LocationName.Trim();
         var posCode = string.IsNullOrWhiteSpace(request.PosCode) ? null : request.PosCode.Trim();
 
         // Name uniqueness is case-insensitive and scoped to the location's organization, excluding
@@ -67,7 +67,7 @@ public class UpdateEntityLocationCommandHandler
             return Result.Error("One or more entities are invalid for this organization.");
 
         location.LocationName = name;
-        location.LocationType = string.IsNullOrWhiteSpace(request.LocationType) ? null : request.LocationType.Trim();
+        location.LocationType = request.LocationType;
         location.PhysicalAddress = string.IsNullOrWhiteSpace(request.PhysicalAddress) ? null : request.PhysicalAddress.Trim();
         location.PosCode = posCode;
         location.IsActive = request.IsActive;

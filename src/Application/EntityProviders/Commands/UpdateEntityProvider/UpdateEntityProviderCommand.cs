@@ -3,10 +3,7 @@ using Ardalis.GuardClauses;
 using Ardalis.Result;
 using AutoMapper;
 using MeldaLix.Application.Common.Interfaces;
-using MeldaLix.Application.Common.Interfaces.Data;
-using MeldaLix.Domain.Aggregates.EntityAggregate;
 using MeldaLix.Domain.Enums;
-using MeldaLix.Domain.Interfaces.Persistence;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 

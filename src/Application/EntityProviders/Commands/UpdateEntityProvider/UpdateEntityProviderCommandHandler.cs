@@ -61,9 +61,8 @@ public class UpdateEntityProviderCommandHandler : IRequestHandler<UpdateEntityPr
         // unchanged.
         provider.SetNpi(npi);
         provider.SetSsn(request.Ssn);
-        provider.SetStatus(request.Status);
-        provider.Update(request.ProviderName, providerType, effectiveSpecialty, request.MobilePhone, request.WorkPhone,
-            request.Email, request.Website);
+        provider.SetStatus(request.IsActive);
+        provider.Update(request.ProviderName, providerType, effectiveSpecialty);
 
         // Links are staged before the single save so that the provider fields and the links are
         // written together.
@@ -117,11 +116,11 @@ public class UpdateEntityProviderCommandHandler : IRequestHandler<UpdateEntityPr
         var type = ProviderCredentialInfo.GetProviderType(credential);
         var rule = ProviderCredentialInfo.Rule(credential);
 
-        // A Forced rule ignores the requested specialty. A Required rule rejects null. Any other
+        // A Locked rule ignores the requested specialty. A Required rule rejects null. Any other
         // rule passes the request through, null included.
         return rule switch
         {
-            SpecialtyRule.Forced => (type, ProviderCredentialInfo.DefaultSpecialty(credential), null),
+            SpecialtyRule.Locked => (type, ProviderCredentialInfo.DefaultSpecialty(credential), null),
             SpecialtyRule.Required when requested is null => (type, null, "Primary Specialty is required for the selected provider type."),
             _ => (type, requested, null)
         };

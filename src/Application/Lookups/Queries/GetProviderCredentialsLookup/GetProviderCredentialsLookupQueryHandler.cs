@@ -27,13 +27,13 @@ public class GetProviderCredentialsLookupQueryHandler : IRequestHandler<GetProvi
         return new ProviderCredentialLookupDto(
 Value: ((int)c).ToString(),
             Label: LookupLabels.Credentials[c],
-            ProviderTypeValue: (int)providerType,
+            ProviderType: (int)providerType,
             ProviderTypeLabel: providerType == ProviderType.Physician ? "Physician" : "Non-Physician Practitioner",
-            CategoryValue: (int)category,
+            Category: (int)category,
             CategoryLabel: LookupLabels.Categories[category],
             SpecialtyRule: rule.ToString(),
-            DefaultValue: specialty.HasValue ? ((int)specialty.Value).ToString() : null,
-            DefaultLabel: specialty.HasValue ? LookupLabels.Specialties[specialty.Value] : null);
+            DefaultSpecialtyValue: specialty.HasValue ? ((int)specialty.Value).ToString() : null,
+            DefaultSpecialtyLabel: specialty.HasValue ? LookupLabels.Specialties[specialty.Value] : null);
     }
 
     /// <summary>

@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.EntityProviders.Commands.LinkEntityProviders;
+
+public record LinkEntityProviderItem(Guid EntityProviderId);

@@ -1,0 +1,8 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum EntityStatus
+{
+    Active = 1,
+    Inactive = 2,
+    Verified = 3
+}

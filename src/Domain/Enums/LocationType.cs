@@ -1,0 +1,7 @@
+namespace MeldaLix.Domain.Enums;
+
+public enum LocationType
+{
+    MedicalOffice = 1,
+    PayToAddress = 2
+}

@@ -1,0 +1,53 @@
+namespace MeldaLix.Domain.Enums;
+
+/// <summary>
+/// Medical specialties, numbered by their Medicare provider specialty code.
+/// </summary>
+public enum Specialty
+{
+    GeneralPractice = 1,
+    GeneralSurgery = 2,
+    AllergyImmunology = 3,
+    Otolaryngology = 4,
+    Anesthesiology = 5,
+    Cardiology = 6,
+    Dermatology = 7,
+    FamilyPractice = 8,
+    Gastroenterology = 10,
+    InternalMedicine = 11,
+    Neurology = 13,
+    Neurosurgery = 14,
+    SpeechLanguagePathology = 15,
+    ObstetricsGynecology = 16,
+    Ophthalmology = 18,
+    OrthopedicSurgery = 20,
+    Pathology = 22,
+    PlasticSurgery = 24,
+    PhysicalMedicineRehabilitation = 25,
+    Psychiatry = 26,
+    PulmonaryDisease = 29,
+    DiagnosticRadiology = 30,
+    Urology = 34,
+    Chiropractic = 35,
+    Pediatrics = 37,
+    Nephrology = 39,
+    Optometry = 41,
+    CertifiedNurseMidwife = 42,
+    CertifiedRegisteredNurseAnesthetist = 43,
+    InfectiousDisease = 44,
+    Endocrinology = 46,
+    Podiatry = 48,
+    NursePractitioner = 50,
+    Audiology = 64,
+    PhysicalTherapy = 65,
+    Rheumatology = 66,
+    OccupationalTherapy = 67,
+    ClinicalPsychology = 68,
+    RegisteredDietitian = 71,
+    PainManagement = 72,
+    ClinicalSocialWork = 80,
+    HematologyOncology = 83,
+    ClinicalNurseSpecialist = 89,
+    EmergencyMedicine = 93,
+    PhysicianAssistant = 97
+}

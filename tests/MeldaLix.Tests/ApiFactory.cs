@@ -36,6 +36,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 
     public string MailDirectory { get; } = Path.Combine(Path.GetTempPath(), $"meldalix_mail_{Guid.NewGuid():N}");
 
+    public string StorageDirectory { get; } = Path.Combine(Path.GetTempPath(), $"meldalix_storage_{Guid.NewGuid():N}");
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.ConfigureAppConfiguration((_, config) =>
@@ -47,7 +49,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             config.AddInMemoryCollection(new Dictionary<string, string?>
             {
                 ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(connectionString) { Database = _database }.ConnectionString,
-                ["EmailSettings:PickupDirectory"] = MailDirectory
+                ["EmailSettings:PickupDirectory"] = MailDirectory,
+                ["Storage:RootPath"] = StorageDirectory
             });
         });
     }
@@ -61,8 +64,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             await scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureDeletedAsync();
         }
         await base.DisposeAsync();
-        if (Directory.Exists(MailDirectory))
-            Directory.Delete(MailDirectory, true);
+        foreach (var directory in new[] { MailDirectory, StorageDirectory }.Where(Directory.Exists))
+            Directory.Delete(directory, true);
     }
 
     /// <summary>Posts the request of the given name as a client would, by default signed in as the SuperAdmin.</summary>

@@ -1,7 +1,10 @@
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Application.Support.Common;
+using MeldaLix.Infrastructure.ArAnalysis;
 using MeldaLix.Infrastructure.Data;
 using MeldaLix.Infrastructure.Email;
 using MeldaLix.Infrastructure.Identity;
+using MeldaLix.Infrastructure.Storage;
 using MeldaLix.Infrastructure.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -13,12 +16,13 @@ public static class DependencyInjection
 {
     public static IServiceCollection AddInfrastructure(this IServiceCollection services, IConfiguration configuration)
     {
-        var connectionString = configuration.GetConnectionString("DefaultConnection")
-            ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.");
-
         // Dates of any kind are stored as timestamp without time zone, as SQL Server's datetime2 took them.
         AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
-        services.AddDbContext<ApplicationDbContext>(options => options.UseNpgsql(connectionString));
+        // The connection string is read from the built configuration, so settings a host adds
+        // after this call (as the tests' own database) are the ones used.
+        services.AddDbContext<ApplicationDbContext>((provider, options) => options.UseNpgsql(
+            provider.GetRequiredService<IConfiguration>().GetConnectionString("DefaultConnection")
+            ?? throw new InvalidOperationException("ConnectionStrings:DefaultConnection is not set.")));
         services.AddScoped<IApplicationDbContext>(provider => provider.GetRequiredService<ApplicationDbContext>());
         services.AddScoped<ApplicationDbContextInitialiser>();
         services.AddSingleton(TimeProvider.System);
@@ -38,6 +42,14 @@ public static class DependencyInjection
         services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
         services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
         services.AddSingleton<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
+        services.Configure<SupportSettings>(configuration.GetSection(SupportSettings.SectionName));
+        services.AddSingleton<IFileStorageService, LocalFileStorageService>();
+        services.AddScoped<IFeeScheduleImportService, FeeScheduleImportService>();
+        services.AddScoped<IZipGeoMappingImportService, ZipGeoMappingImportService>();
+
+        services.AddScoped<IArIntakeValidationService, ArIntakeValidationService>();
+        services.AddScoped<IArAnalysisFileService, ArAnalysisFileService>();
+        services.AddScoped<IArSessionEventLogger, ArSessionEventLogger>();
 
         return services;
     }

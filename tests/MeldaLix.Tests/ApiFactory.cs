@@ -17,14 +17,11 @@ namespace MeldaLix.Tests;
 
 /// <summary>
 /// The real program on a database of its own, made fresh for the run and dropped at its end.
-/// Calls go out signed in as a SuperAdmin made for the run, unless another client is given; mail
+/// Calls go out signed in as the SuperAdmin that the start makes for an empty database, unless another client is given; mail
 /// lands in a pickup folder of the run's own.
 /// </summary>
 public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 {
-    public const string AdminEmail = "admin@meldalix.test";
-    public const string AdminPassword = "admin-secret";
-
     private readonly string _database = $"meldalix_test_{Guid.NewGuid():N}";
     private readonly Lazy<Task<HttpClient>> _adminClient;
 
@@ -32,12 +29,14 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
     {
         _adminClient = new Lazy<Task<HttpClient>>(async () =>
         {
-            await CreateUserAsync(AdminEmail, AdminPassword, "SuperAdmin");
-            return await SignInAsync(AdminEmail, AdminPassword);
+            var firstUser = Services.GetRequiredService<IConfiguration>().GetSection("FirstUser");
+            return await SignInAsync(firstUser["Email"]!, firstUser["Password"]!);
         });
     }
 
     public string MailDirectory { get; } = Path.Combine(Path.GetTempPath(), $"meldalix_mail_{Guid.NewGuid():N}");
+
+    public string StorageDirectory { get; } = Path.Combine(Path.GetTempPath(), $"meldalix_storage_{Guid.NewGuid():N}");
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
@@ -50,7 +49,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             config.AddInMemoryCollection(new Dictionary<string, string?>
             {
                 ["ConnectionStrings:DefaultConnection"] = new NpgsqlConnectionStringBuilder(connectionString) { Database = _database }.ConnectionString,
-                ["EmailSettings:PickupDirectory"] = MailDirectory
+                ["EmailSettings:PickupDirectory"] = MailDirectory,
+                ["Storage:RootPath"] = StorageDirectory
             });
         });
     }
@@ -64,8 +64,8 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             await scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureDeletedAsync();
         }
         await base.DisposeAsync();
-        if (Directory.Exists(MailDirectory))
-            Directory.Delete(MailDirectory, true);
+        foreach (var directory in new[] { MailDirectory, StorageDirectory }.Where(Directory.Exists))
+            Directory.Delete(directory, true);
     }
 
     /// <summary>Posts the request of the given name as a client would, by default signed in as the SuperAdmin.</summary>
@@ -94,7 +94,7 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return client;
     }
 
-    /// <summary>Writes an active user straight into the database, with the named role if any.</summary>
+    /// <summary>Writes an active user straight into the database, with the named role if any, and their organization if missing.</summary>
     public Task<Guid> CreateUserAsync(string email, string password, string? role = null, Action<User>? setUp = null)
     {
         return WithDbAsync(async db =>
@@ -111,6 +111,9 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
                 Role = roleEntity?.Name
             };
             setUp?.Invoke(user);
+            // A user's organization must exist; one named only by its id is made here.
+            if (user.OrganizationId is { } organizationId && !await db.Organizations.AnyAsync(o => o.Id == organizationId))
+                db.Organizations.Add(new Organization { Id = organizationId, Name = $"Organization {organizationId:N}", IsActive = true });
             db.Users.Add(user);
             await db.SaveChangesAsync();
             return user.Id;

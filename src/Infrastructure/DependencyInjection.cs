@@ -43,6 +43,7 @@ public static class DependencyInjection
         services.AddTransient<IEmailService, EmailService>();
         services.AddSingleton<IEmailTemplateLoader, EmailTemplateLoader>();
         services.AddSingleton<IInviteLinkGenerator, InviteLinkGenerator>();
+        services.AddSingleton<ICustomFeeScheduleParser, CustomFeeScheduleParser>();
         services.Configure<SupportSettings>(configuration.GetSection(SupportSettings.SectionName));
         services.AddSingleton<IFileStorageService, LocalFileStorageService>();
         services.AddScoped<IFeeScheduleImportService, FeeScheduleImportService>();

@@ -66,7 +66,7 @@ public class GetArAnalysisClaimDetailsQueryHandler
     d.TotalAllowedAmount,
     d.PayerEntityType.ToString(),
     d.PlanCategory.ToString(),
-    d.CommercialSubCategory.ToString(),
+    d.CommercialSubCategory,
     d.ServiceType.ToString(),
     d.IsMerApplicable,
     d.ClaimMerFs,

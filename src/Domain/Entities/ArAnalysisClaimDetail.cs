@@ -4,4 +4,6 @@ namespace MeldaLix.Domain.Entities;
 
 public class ArAnalysisClaimDetail : BaseAuditableEntity
 {
+    public Guid OrganizationId { get; set; }
+    public string? PayerName { get; set; }
 }

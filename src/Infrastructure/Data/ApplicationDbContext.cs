@@ -85,6 +85,10 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<RecoveryServiceFeeTier>().HasQueryFilter(t => TenantOrganizationId == null || t.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Payer>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Plan>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityPlanParticipation>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<FacilityPlanParticipation>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
     }
 
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)

@@ -11,9 +11,9 @@ public class GetNsaCategoriesLookupQueryHandler : IRequestHandler<GetNsaCategori
     /// </summary>
     private static readonly List<ValueLabelDto> Categories = new()
     {
-        new(((int)PayerNsaCategory.No).ToString(), "No"),
-        new(((int)PayerNsaCategory.State).ToString(), "State"),
-        new(((int)PayerNsaCategory.Federal).ToString(), "Federal"),
+        new(((int)NsaCategory.NotApplicable).ToString(), "No"),
+        new(((int)NsaCategory.State).ToString(), "State"),
+        new(((int)NsaCategory.Federal).ToString(), "Federal"),
     };
 
     /// <summary>

@@ -12,9 +12,9 @@ public class GetParticipationSourcesLookupQueryHandler : IRequestHandler<GetPart
     /// </summary>
     private static readonly List<ValueLabelDto> Sources = new()
     {
-        new(((int)CredentialingParticipationSource.Credentialing).ToString(), "Credentialing"),
-        new(((int)CredentialingParticipationSource.EntityProvided).ToString(), "Entity Provided"),
-        new(((int)CredentialingParticipationSource.InferredOrAssumed).ToString(), "Inferred / Assumed"),
+        new(((int)ParticipationSource.Credentialing).ToString(), "Credentialing"),
+        new(((int)ParticipationSource.EntityProvided).ToString(), "Entity Provided"),
+        new(((int)ParticipationSource.InferredOrAssumed).ToString(), "Inferred / Assumed"),
     };
 
     /// <summary>

@@ -12,9 +12,9 @@ public class GetParticipationStatusesLookupQueryHandler : IRequestHandler<GetPar
     /// </summary>
     private static readonly List<ValueLabelDto> Statuses = new()
     {
-        new(((int)CredentialingParticipationStatus.InNetwork).ToString(), "In Network"),
-        new(((int)CredentialingParticipationStatus.OutOfNetwork).ToString(), "Out-of-Network"),
-        new(((int)CredentialingParticipationStatus.UnknownOrNotVerified).ToString(), "Unknown / Not Verified"),
+        new(((int)ParticipationStatus.InNetwork).ToString(), "In Network"),
+        new(((int)ParticipationStatus.OutOfNetwork).ToString(), "Out-of-Network"),
+        new(((int)ParticipationStatus.UnknownOrNotVerified).ToString(), "Unknown / Not Verified"),
     };
 
     /// <summary>

@@ -1,3 +1,5 @@
+using MeldaLix.Application.Common.Models;
+
 namespace MeldaLix.Application.Lookups.Queries.GetPlanCategoriesLookup;
 
 public class GetPlanCategoriesLookupQueryHandler : IRequestHandler<GetPlanCategoriesLookupQuery, List<ValueLabelDto>>

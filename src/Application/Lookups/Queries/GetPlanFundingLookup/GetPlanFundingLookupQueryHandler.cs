@@ -1,3 +1,5 @@
+using MeldaLix.Application.Common.Models;
+
 namespace MeldaLix.Application.Lookups.Queries.GetPlanFundingLookup;
 
 public class GetPlanFundingLookupQueryHandler : IRequestHandler<GetPlanFundingLookupQuery, List<ValueLabelDto>>
@@ -9,7 +11,7 @@ public class GetPlanFundingLookupQueryHandler : IRequestHandler<GetPlanFundingLo
     [
         new(((int)Domain.Enums.PlanFunding.FullyInsured).ToString(), "Fully Insured"),
         new(((int)Domain.Enums.PlanFunding.SelfFunded).ToString(), "Self Funded"),
-        new(((int)Domain.Enums.PlanFunding.NA).ToString(), "N/A")
+        new(((int)Domain.Enums.PlanFunding.NotApplicable).ToString(), "N/A")
     ];
 
     public Task<List<ValueLabelDto>> Handle(GetPlanFundingLookupQuery request, CancellationToken cancellationToken)

@@ -1,3 +1,5 @@
+using MeldaLix.Application.Common.Models;
+
 namespace MeldaLix.Application.Lookups.Queries.GetPlanProductsLookup;
 
 public class GetPlanProductsLookupQueryHandler : IRequestHandler<GetPlanProductsLookupQuery, List<ValueLabelDto>>
@@ -16,7 +18,7 @@ public class GetPlanProductsLookupQueryHandler : IRequestHandler<GetPlanProducts
         new(((int)Domain.Enums.PlanProduct.PartD_Prescription).ToString(), "Part D (Prescription)"),
         new(((int)Domain.Enums.PlanProduct.CHAMPUS).ToString(), "CHAMPUS"),
         new(((int)Domain.Enums.PlanProduct.CHAMPVA).ToString(), "CHAMPVA"),
-        new(((int)Domain.Enums.PlanProduct.NA).ToString(), "N/A")
+        new(((int)Domain.Enums.PlanProduct.NotApplicable).ToString(), "N/A")
     ];
 
     public Task<List<ValueLabelDto>> Handle(GetPlanProductsLookupQuery request, CancellationToken cancellationToken)

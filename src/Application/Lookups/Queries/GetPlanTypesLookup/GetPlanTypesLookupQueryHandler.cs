@@ -23,7 +23,7 @@ public class GetPlanTypesLookupQueryHandler : IRequestHandler<GetPlanTypesLookup
         new(((int)PlanType.ManagedCare).ToString(), "Managed Care"),
         new(((int)PlanType.Prime).ToString(), "Prime"),
         new(((int)PlanType.Select).ToString(), "Select"),
-        new(((int)PlanType.Na).ToString(), "N/A")
+        new(((int)PlanType.NotApplicable).ToString(), "N/A")
     };
 
     /// <summary>

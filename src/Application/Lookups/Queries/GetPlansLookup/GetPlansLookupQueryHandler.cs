@@ -1,3 +1,4 @@
+using MeldaLix.Application.Common.Interfaces;
 using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.Lookups.Queries.GetPlansLookup;

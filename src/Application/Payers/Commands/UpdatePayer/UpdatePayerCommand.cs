@@ -2,7 +2,6 @@ using Ardalis.Result;
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Application.Payers;
 using MeldaLix.Application.Payers.Models;
-using MeldaLix.Domain.Entities.Payers;
 using MeldaLix.Domain.Enums;
 using MediatR;
 

@@ -1,5 +1,4 @@
 using MeldaLix.Application.Common.Interfaces;
-using MeldaLix.Application.Common.Mappings;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Enums;
 using MediatR;

@@ -36,5 +36,5 @@ public record CreatePlanCommand : IRequest<Result<Guid>>
     public int? TimelyFilingInitialDays { get; init; }
     public int? TimelyFilingResubmissionDays { get; init; }
     public int? TimelyFilingAppealDays { get; init; }
-    public PlanStatus Status { get; init; }
+    public PayerStatus Status { get; init; }
 }

@@ -18,9 +18,9 @@ public class CreatePlanCommandValidator : AbstractValidator<CreatePlanCommand>
         RuleFor(x => x.PlanProduct).IsInEnum();
         RuleFor(x => x.PlanFunding).IsInEnum();
         RuleFor(x => x.Status).IsInEnum();
-        // NsaCategory is required and must not be None only when NsaEligible is true; otherwise
-        // any value, including None, passes.
-        RuleFor(x => x.NsaCategory).NotNull().NotEqual(Domain.Enums.NsaCategory.None)
+        // NsaCategory is required and must not be NotApplicable only when NsaEligible is true;
+        // otherwise any value, including NotApplicable, passes.
+        RuleFor(x => x.NsaCategory).NotNull().NotEqual(Domain.Enums.NsaCategory.NotApplicable)
             .When(x => x.NsaEligible);
     }
 }

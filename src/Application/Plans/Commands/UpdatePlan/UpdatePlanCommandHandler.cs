@@ -40,12 +40,12 @@ public class UpdatePlanCommandHandler : IRequestHandler<UpdatePlanCommand, Resul
 
         // A null PayerId leaves payer null, so a plan without a payer is treated as insurance and
         // keeps the requested category, type and product.
-        var isNonInsurance = payer != null && payer.EntityType != EntityType.Insurance;
+        var isNonInsurance = payer != null && payer.EntityType != PayerEntityType.Insurance;
 
-        // Non-insurance payers always get Exempt, whatever category the request sends, so
+        // Non-insurance payers always get NotApplicable, whatever category the request sends, so
         // isCommercial below is false for them too.
         var effectiveCategory = isNonInsurance
-            ? PlanCategory.Exempt
+            ? PlanCategory.NotApplicable
             : request.PlanCategory;
 
         var isCommercial = effectiveCategory == PlanCategory.Commercial;
@@ -53,8 +53,8 @@ public class UpdatePlanCommandHandler : IRequestHandler<UpdatePlanCommand, Resul
         // NSA Category is required when NSA Eligible is set to Yes.
         if (request.NsaEligible)
         {
-            // Unknown counts as missing, so eligible plans must name Federal or State.
-            if (!request.NsaCategory.HasValue || request.NsaCategory.Value == NsaCategory.Unknown)
+            // NotApplicable counts as missing, so eligible plans must name Federal or State.
+            if (!request.NsaCategory.HasValue || request.NsaCategory.Value == NsaCategory.NotApplicable)
             {
                 var errors = new List<ValidationError> { new("NSA Category (Federal or State) is required when NSA Eligible is Yes.") };
                 return Result.Invalid(errors);
@@ -75,11 +75,11 @@ public class UpdatePlanCommandHandler : IRequestHandler<UpdatePlanCommand, Resul
         plan.Aliases = request.Aliases?.Trim();
         plan.PlanIdPrefix = request.PlanIdPrefix?.Trim();
         plan.PlanCategory = effectiveCategory;
-        plan.PlanType = isNonInsurance ? PlanType.Unknown : request.PlanType;
-        plan.PlanProduct = isNonInsurance ? PlanProduct.Unknown : request.PlanProduct;
+        plan.PlanType = isNonInsurance ? PlanType.NotApplicable : request.PlanType;
+        plan.PlanProduct = isNonInsurance ? PlanProduct.NotApplicable : request.PlanProduct;
         // Funding and out-of-network benefits apply only to commercial plans; any other category
-        // stores Unknown and false even if the request sets them.
-        plan.PlanFunding = isCommercial ? request.PlanFunding : PlanFunding.Unknown;
+        // stores NotApplicable and false even if the request sets them.
+        plan.PlanFunding = isCommercial ? request.PlanFunding : PlanFunding.NotApplicable;
         plan.OonBenefits = isCommercial && request.OonBenefits;
         plan.TypicalCopay = request.TypicalCopay;
         plan.PlanResponsibilityPct = request.PlanResponsibilityPct;

@@ -21,10 +21,10 @@ public class UpdatePlanCommandValidator : AbstractValidator<UpdatePlanCommand>
         RuleFor(x => x.PlanProduct).IsInEnum();
         RuleFor(x => x.PlanFunding).IsInEnum();
         RuleFor(x => x.Status).IsInEnum();
-        // When NsaEligible is true, the category must be supplied and cannot be NotSet.
+        // When NsaEligible is true, the category must be supplied and cannot be NotApplicable.
         RuleFor(x => x.NsaCategory)
             .NotNull()
-            .NotEqual(NsaCategory.NotSet)
+            .NotEqual(NsaCategory.NotApplicable)
             .When(x => x.NsaEligible);
     }
 }

@@ -1,4 +1,3 @@
-using MeldaLix.Application.Common.Mappings;
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;

@@ -1,0 +1,17 @@
+using MeldaLix.Domain.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace MeldaLix.Infrastructure.Data.Configurations;
+
+public class EntityPlanParticipationConfiguration : IEntityTypeConfiguration<EntityPlanParticipation>
+{
+    public void Configure(EntityTypeBuilder<EntityPlanParticipation> builder)
+    {
+        // A payer that participations still name cannot be deleted.
+        builder.HasOne(p => p.Payer)
+            .WithMany()
+            .HasForeignKey(p => p.PayerId)
+            .OnDelete(DeleteBehavior.Restrict);
+    }
+}

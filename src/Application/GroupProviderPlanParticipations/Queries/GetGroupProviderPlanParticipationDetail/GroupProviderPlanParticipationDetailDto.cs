@@ -1,7 +1,5 @@
 using AutoMapper;
-using MeldaLix.Application.Common.Mappings.Core;
 using MeldaLix.Application.Common.Models;
-using MeldaLix.Domain.Entities.GroupProviderPlanParticipationAggregate;
 using MeldaLix.Domain.Enums;
 
 namespace MeldaLix.Application.GroupProviderPlanParticipations.Queries.GetGroupProviderPlanParticipationDetail;

@@ -58,7 +58,8 @@ public class PayerPlanTests
 
         var list = await ReadAsync("GetPayersQuery", new { filterPayerName = name });
         Assert.Equal(1, list.GetProperty("totalCount").GetInt32());
-        Assert.Equal("MeldaLix", list.GetProperty("items")[0].GetProperty("organizationName").GetString());
+        Assert.Equal(organizationId, list.GetProperty("items")[0].GetProperty("organizationId").GetGuid());
+        Assert.NotNull(list.GetProperty("items")[0].GetProperty("organizationName").GetString());
 
         var plan = await CreatePlanAsync(_api, await CreatePayerAsync(_api, $"Other {Guid.NewGuid():N}"), "Moved plan");
         var update = await _api.PostAsync("UpdatePayerCommand", new

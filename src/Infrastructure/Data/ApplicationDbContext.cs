@@ -92,6 +92,7 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<OrganizationSetting>().HasQueryFilter(s => TenantOrganizationId == null || s.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<GeneralAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<MfaAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<ARAnalysisSession>().HasQueryFilter(s => TenantOrganizationId == null || s.OrganizationId == TenantOrganizationId);
     }
 
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)

@@ -55,11 +55,12 @@ public class LocalFileStorageService : IFileStorageService
         return Task.FromResult(new FileOperationResult(true));
     }
 
+    /// <summary>Returns null (despite the signature) when no file has the key, as every caller checks.</summary>
     public Task<Stream> OpenReadAsync(string key, CancellationToken cancellationToken = default)
     {
         var path = PathOf(key);
         if (path == null || !File.Exists(path))
-            throw new FileNotFoundException("File not found.", key);
+            return Task.FromResult<Stream>(null!);
 
         return Task.FromResult<Stream>(File.OpenRead(path));
     }

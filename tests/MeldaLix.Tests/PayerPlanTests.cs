@@ -191,6 +191,21 @@ public class PayerPlanTests
     }
 
     [Fact]
+    public async Task Payers_and_plans_of_another_organization_are_out_of_reach()
+    {
+        var payerId = await CreatePayerAsync(_api, $"Private {Guid.NewGuid():N}");
+        var planId = await CreatePlanAsync(_api, payerId, "Private plan");
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
+        var other = await _api.SignInAsync(email, "secret1");
+
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPayerDetailQuery", new { id = payerId }, other)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPlanDetailQuery", new { id = planId }, other)).StatusCode);
+        Assert.Equal(0, (await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetPayersQuery", new { }, other))).GetProperty("totalCount").GetInt32());
+        Assert.Empty((await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetPlansLookupQuery", new { }, other))).EnumerateArray());
+    }
+
+    [Fact]
     public async Task Lookups_answer_with_payers_plans_and_the_fixed_lists()
     {
         var name = $"Lookup {Guid.NewGuid():N}";

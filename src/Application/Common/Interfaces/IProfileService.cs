@@ -18,3 +18,12 @@ public record ProfileRoleDto(
     Guid? Id,
     string Name,
     string? Description);
+
+public interface IProfileService {
+    Task<Result<UserProfileResponse>> GetProfileAsync(Guid userId, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Optional values may be null. newPassword is only one of several optional parameters, so pass
+    /// it by name.
+    /// </summary>
+    Task<Result> UpdateProfileAsync(Guid userId, string userName, string email, string? profilePictureUrl = null, string? newPassword = null, string? phone = null, CancellationToken cancellationToken = default);
+}

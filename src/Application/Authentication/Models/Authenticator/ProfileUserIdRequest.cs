@@ -1,0 +1,3 @@
+namespace MeldaLix.Application.Authentication.Models.Authenticator;
+
+public record ProfileUserIdRequest(Guid UserId);

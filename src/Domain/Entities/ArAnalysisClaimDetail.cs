@@ -10,10 +10,12 @@ namespace MeldaLix.Domain.Entities;
 public class ArAnalysisClaimDetail : BaseAuditableEntity
 {
     public Guid ArAnalysisSessionId { get; set; }
+    public Guid OrganizationId { get; set; }
     /// <summary>The intake row of the claim's first line.</summary>
     public int SourceRowIndex { get; set; }
     public string ClientClaimId { get; set; } = string.Empty;
     public string DateOfService { get; set; } = string.Empty;
+    /// <summary>The name of the organization's payer the claim matched, else the intake's primary payer name.</summary>
     public string PayerName { get; set; } = string.Empty;
     public string PlanName { get; set; } = string.Empty;
     public string RenderingProviderName { get; set; } = string.Empty;

@@ -4,7 +4,7 @@ using MeldaLix.Domain.Enums;
 namespace MeldaLix.Domain.Entities;
 
 /// <summary>
-/// One line of a custom fee schedule uploaded to a session, priced per unit.
+/// One line of the custom fee schedule uploaded for an AR analysis session.
 /// </summary>
 public class ArSessionCustomFeeScheduleLine : BaseAuditableEntity
 {

@@ -1,11 +1,11 @@
 namespace MeldaLix.Domain.Enums;
 
 /// <summary>
-/// Which claims a custom fee schedule uploaded to a session prices: the in-network commercial
-/// claims, or every claim.
+/// Which amounts a session's custom fee schedule gives, as an entity fee schedule's custom lines
+/// do; each scope holds its own lines.
 /// </summary>
 public enum CustomFeeScheduleScope
 {
-    CommercialIn = 1,
-    AllClaims = 2
+    Billable = 1,
+    Expected = 2
 }

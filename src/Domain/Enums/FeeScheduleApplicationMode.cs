@@ -1,11 +1,12 @@
 namespace MeldaLix.Domain.Enums;
 
 /// <summary>
-/// How a session's claims are priced: from the system fee schedules the applicability rules pick,
-/// or from the custom fee schedule uploaded to the session.
+/// Which fee schedules the value stage prices a session's claims from: the entities' own, or a
+/// custom schedule uploaded for the session (with commercial in-network claims priced by the
+/// session's commercial-in strategy).
 /// </summary>
 public enum FeeScheduleApplicationMode
 {
-    SystemFs = 1,
+    EntityFs = 1,
     CustomFs = 2
 }

@@ -85,17 +85,21 @@ public class ArDryRunService : IArDryRunService
     {
         if (session.FsApplicationMode == null)
             return [new DryRunIssue(DryRunIssueSeverity.Warning, null,
-                "No fee schedule application mode is chosen; the system fee schedules are used.", DryRunActionType.UpdateConfig)];
+                "No fee schedule application mode is chosen; in-network commercial claims are priced by the applicability rules.", DryRunActionType.UpdateConfig)];
         if (session.FsApplicationMode != FeeScheduleApplicationMode.CustomFs)
             return [];
 
-        var issues = new List<DryRunIssue>();
-        if (!await _context.ArSessionCustomFeeScheduleLines.AnyAsync(l => l.ArAnalysisSessionId == session.Id, cancellationToken))
-            issues.Add(new DryRunIssue(DryRunIssueSeverity.Error, null, "No custom fee schedule is uploaded.", DryRunActionType.UploadCorrectedFile));
-        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent && session.CommercialMedicareMultiplierPct == null)
-            issues.Add(new DryRunIssue(DryRunIssueSeverity.Warning, null,
-                "No Medicare percentage is given for in-network commercial claims; their rule multipliers are used.", DryRunActionType.UpdateConfig));
-        return issues;
+        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent)
+        {
+            return session.CommercialMedicareMultiplierPct != null ? [] :
+                [new DryRunIssue(DryRunIssueSeverity.Warning, null,
+                    "No Medicare percentage is given for in-network commercial claims; their rule multipliers are used.", DryRunActionType.UpdateConfig)];
+        }
+        return await _context.ArSessionCustomFeeScheduleLines.AnyAsync(
+                l => l.ArAnalysisSessionId == session.Id && l.Scope == CustomFeeScheduleScope.Expected, cancellationToken)
+            ? []
+            : [new DryRunIssue(DryRunIssueSeverity.Error, null,
+                "No custom fee schedule of expected amounts is uploaded for in-network commercial claims.", DryRunActionType.UploadCorrectedFile)];
     }
 
     private static ArAnalysisClaimDetailDto ToDto(ArAnalysisClaimDetail d) => new(

@@ -8,11 +8,11 @@ namespace MeldaLix.Infrastructure.ArAnalysis;
 /// <summary>
 /// Expected reimbursement (MER) and underpayment of a claim, line by line:
 /// <list type="bullet">
-/// <item>The fee: from the session's custom fee schedule when the session is in CustomFs mode
-/// (except in-network commercial claims priced at a Medicare percentage), else from the schedule the
-/// applicability rules pick for the line, for its units, times the rule's multiplier or, for an
-/// in-network commercial claim, the claim's Medicare multiplier. A line with no fee leaves the whole
-/// claim unpriced (SkipReason).</item>
+/// <item>The fee, for the line's units: from the schedule the applicability rules pick for the
+/// line, times the rule's multiplier; an in-network commercial claim is priced as the session's fee
+/// schedule mode says (a Medicare percentage in place of the rule's multiplier, or contracted custom
+/// lines). A line priced nowhere else takes the session's custom fee schedule as its fallback; a
+/// line with no fee at all leaves the whole claim unpriced (SkipReason).</item>
 /// <item>Reductions on that fee: each financial modifier the line carries multiplies it by the
 /// modifier's factor; a bundling rule whose primary code is on another line of the claim prices a
 /// secondary line at nothing (Bundled) or at its reduction factor (Reduction), unless the rule
@@ -51,12 +51,13 @@ public class ArMerCalculationService : IArMerCalculationService
 
     public async Task<ArMerClaimResult> CalculateMerAndUnderpaymentAsync(ArMerClaimInput input, CancellationToken cancellationToken = default)
     {
-        // MERGE-TODO: the plan's responsibility share once plans are in.
-        var planResponsibilityFactor = 1m;
+        var plan = input.PlanId is { } planId
+            ? await _context.Plans.AsNoTracking().FirstOrDefaultAsync(p => p.Id == planId, cancellationToken)
+            : null;
         var context = new ArMerClaimContext(
             input.PlanCategory.ToString(),
             input.IsCommercialOon,
-            planResponsibilityFactor,
+            PlanResponsibilityFactor(plan),
             input.ServiceState ?? string.Empty,
             input.ServiceZip ?? string.Empty,
             string.Empty,
@@ -65,6 +66,13 @@ public class ArMerCalculationService : IArMerCalculationService
         return await CalculateMerForClaimAsync(input.Lines, context, cancellationToken);
     }
 
+    /// <summary>
+    /// The plan's share of an out-of-network claim as a fraction: none without out-of-network
+    /// benefits, else its plan responsibility percentage (all of it when that is not set).
+    /// </summary>
+    public static decimal PlanResponsibilityFactor(Plan? plan) =>
+        plan == null ? 1m : plan.OonBenefits ? (plan.PlanResponsibilityPct ?? 100m) / 100m : 0m;
+
     public async Task<ArMerClaimResult> CalculateMerForClaimAsync(
         IReadOnlyList<ArMerCptLineInput> cptLines,
         ArMerClaimContext context,
@@ -72,21 +80,24 @@ public class ArMerCalculationService : IArMerCalculationService
     {
         await LoadRulesAsync(ct);
         var session = context.SessionId is { } sessionId ? await GetSessionPricingAsync(sessionId, ct) : null;
-        var useCustom = session?.Mode == FeeScheduleApplicationMode.CustomFs
-            && !(context.IsCommercialIn && session.Strategy == CommercialInStrategy.MedicarePercent);
+        var commercialIn = context.IsCommercialIn ? await CommercialInPricingAsync(session, context.EntityId, ct) : null;
+        var medicareMultiplier = context.CommercialMedicareMultiplierOverride ?? commercialIn?.MedicareMultiplier;
 
         var fees = new List<(decimal Fee, string? ScheduleCode, CptFeePercentiles? Percentiles)>();
         foreach (var line in cptLines)
         {
-            var fee = useCustom
-                ? CustomFee(session!, context, line, null)
-                : await SystemFeeAsync(session, context, line, ct);
+            var fee = commercialIn?.Lines is { } contracted
+                ? CustomFee(contracted, line, null)
+                : await SystemFeeAsync(session, context, line, medicareMultiplier, ct);
+            // The session's custom fee schedule is the fallback of a line priced nowhere else.
+            if (fee.Amount == null && session?.ExpectedLines.Count > 0)
+                fee = CustomFee(session.ExpectedLines, line, null) is { Amount: not null } fallback ? fallback : fee;
             if (fee.Amount == null)
             {
                 Record(context, line.CptHcpcs, "Skip", fee.Message!);
                 return new ArMerClaimResult(0m, 0m, null, 0m, [], false, 0m, fee.Message);
             }
-            Record(context, line.CptHcpcs, "Fee", $"{line.Units} unit(s) from {fee.ScheduleCode ?? "the session's custom fee schedule"}", fee.Amount);
+            Record(context, line.CptHcpcs, "Fee", $"{line.Units} unit(s) from {fee.ScheduleCode ?? "a custom fee schedule"}", fee.Amount);
             fees.Add((fee.Amount.Value, fee.ScheduleCode, fee.Percentiles));
         }
 
@@ -130,7 +141,37 @@ public class ArMerCalculationService : IArMerCalculationService
         return new ArMerClaimResult(claimMerFs, claimMerAllowed, claimMerOon, underpayment, lineResults, underbilled > 0m, underbilled);
     }
 
-    private async Task<Fee> SystemFeeAsync(SessionPricing? session, ArMerClaimContext context, ArMerCptLineInput line, CancellationToken ct)
+    /// <summary>
+    /// How an in-network commercial claim is priced: in CustomFs mode by the session's strategy
+    /// (its Medicare percentage, else its custom fee schedule of expected amounts); in EntityFs mode
+    /// by the expected side of its entity's fee schedule, where the entity has one. Null leaves the
+    /// claim to the applicability rules as any other.
+    /// </summary>
+    private async Task<CommercialInPricing?> CommercialInPricingAsync(SessionPricing? session, Guid? entityId, CancellationToken ct)
+    {
+        if (session?.Mode == FeeScheduleApplicationMode.CustomFs)
+        {
+            return session.Strategy == CommercialInStrategy.MedicarePercent
+                ? new CommercialInPricing(session.MedicarePercent / 100m, null)
+                : new CommercialInPricing(null, session.ExpectedLines);
+        }
+        if (session?.Mode != FeeScheduleApplicationMode.EntityFs || entityId == null)
+            return null;
+
+        var entityFs = await _context.EntityFeeSchedules.AsNoTracking()
+            .Include(f => f.CustomLines)
+            .FirstOrDefaultAsync(f => f.EntityId == entityId, ct);
+        if (entityFs == null)
+            return null;
+        return entityFs.ExpectedCommercialInStrategy == CommercialInStrategy.MedicarePercent
+            ? new CommercialInPricing(entityFs.ExpectedMedicarePercent / 100m, null)
+            : new CommercialInPricing(null, entityFs.CustomLines
+                .Where(l => l.Kind == EntityFeeScheduleAmountKind.Expected)
+                .Select(l => new CustomLine(l.Cpt, l.Modifier, l.Fee))
+                .ToList());
+    }
+
+    private async Task<Fee> SystemFeeAsync(SessionPricing? session, ArMerClaimContext context, ArMerCptLineInput line, decimal? medicareMultiplier, CancellationToken ct)
     {
         var request = new FeeScheduleSelectionRequest(
             context.PayerEntityTypeOverride ?? InsurancePayerEntityType,
@@ -152,41 +193,35 @@ public class ArMerCalculationService : IArMerCalculationService
         {
             return session == null
                 ? Fee.NotFound($"The applicability rule for {line.CptHcpcs} names the custom fee schedule, which only a session has.")
-                : CustomFee(session, context, line, selection.RuleMultiplierPct);
+                : CustomFee(session.ExpectedLines, line, selection.RuleMultiplierPct);
         }
         if (selection.FeeScheduleId == Guid.Empty)
             return Fee.NotFound($"No fee schedule applies to {line.CptHcpcs}.");
 
         Record(context, line.CptHcpcs, "FeeSchedule", $"{selection.ScheduleCode} ({selection.Category}, {selection.BillingType})");
-        var multiplier = (context.IsCommercialIn ? context.CommercialMedicareMultiplierOverride : null) ?? selection.RuleMultiplierPct;
+        // An in-network commercial claim priced at a Medicare percentage takes it in place of the rule's multiplier.
         var fee = await _feeScheduleSelection.GetCptFeeAsync(
             selection.FeeScheduleId, line.CptHcpcs, line.Modifiers, context.ServiceZip, line.Units, ct,
-            ruleMultiplierPctOverride: multiplier);
+            ruleMultiplierPctOverride: medicareMultiplier ?? selection.RuleMultiplierPct);
         return fee.Found
             ? new Fee(fee.FeeAmount, fee.ActualFeeScheduleCode ?? selection.ScheduleCode, fee.Percentiles, null)
             : Fee.NotFound(fee.Message ?? $"No fee for {line.CptHcpcs}.");
     }
 
-    /// <summary>
-    /// The session's custom line for the code: one for a modifier the line carries before one with
-    /// none; for an in-network commercial claim the lines uploaded for those claims before the ones
-    /// for all claims.
-    /// </summary>
-    private static Fee CustomFee(SessionPricing session, ArMerClaimContext context, ArMerCptLineInput line, decimal? multiplier)
+    /// <summary>The custom line for the code, one for a modifier the line carries before one with none, for the line's units.</summary>
+    private static Fee CustomFee(IReadOnlyList<CustomLine> lines, ArMerCptLineInput line, decimal? multiplier)
     {
         var modifiers = FeeScheduleSelectionService.ModifierCodes(line.Modifiers);
-        var custom = session.CustomLines
+        var custom = lines
             .Where(l => string.Equals(l.Cpt.Trim(), line.CptHcpcs.Trim(), StringComparison.OrdinalIgnoreCase))
-            .Where(l => l.Scope == CustomFeeScheduleScope.AllClaims || context.IsCommercialIn)
             .Select(l => (Line: l,
                 ModifierRank: string.IsNullOrWhiteSpace(l.Modifier) ? 1 : modifiers.Contains(l.Modifier.Trim(), StringComparer.OrdinalIgnoreCase) ? 0 : -1))
             .Where(c => c.ModifierRank >= 0)
-            .OrderBy(c => c.Line.Scope == CustomFeeScheduleScope.CommercialIn ? 0 : 1)
-            .ThenBy(c => c.ModifierRank)
+            .OrderBy(c => c.ModifierRank)
             .Select(c => c.Line)
             .FirstOrDefault();
         return custom == null
-            ? Fee.NotFound($"No fee for {line.CptHcpcs} in the session's custom fee schedule.")
+            ? Fee.NotFound($"No fee for {line.CptHcpcs} in the custom fee schedule.")
             : new Fee(custom.Fee * line.Units * (multiplier ?? 1m), null, null, null);
     }
 
@@ -253,12 +288,15 @@ public class ArMerCalculationService : IArMerCalculationService
         {
             var session = await _context.ARAnalysisSessions.AsNoTracking()
                 .Where(s => s.Id == sessionId)
-                .Select(s => new { s.FsApplicationMode, s.CommercialInStrategy })
+                .Select(s => new { s.FsApplicationMode, s.CommercialInStrategy, s.CommercialMedicareMultiplierPct })
                 .FirstOrDefaultAsync(ct);
             var lines = await _context.ArSessionCustomFeeScheduleLines.AsNoTracking()
-                .Where(l => l.ArAnalysisSessionId == sessionId)
+                .Where(l => l.ArAnalysisSessionId == sessionId && l.Scope == CustomFeeScheduleScope.Expected)
+                .Select(l => new CustomLine(l.Cpt, l.Modifier, l.Fee))
                 .ToListAsync(ct);
-            pricing = session == null ? null : new SessionPricing(session.FsApplicationMode, session.CommercialInStrategy, lines);
+            pricing = session == null
+                ? null
+                : new SessionPricing(session.FsApplicationMode, session.CommercialInStrategy, session.CommercialMedicareMultiplierPct, lines);
             _sessions[sessionId] = pricing;
         }
         return pricing;
@@ -285,10 +323,17 @@ public class ArMerCalculationService : IArMerCalculationService
     private static bool Same(string? a, string? b) =>
         string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 
+    private sealed record CustomLine(string Cpt, string? Modifier, decimal Fee);
+
+    /// <summary>The session's fee schedule choices and its custom lines of expected amounts.</summary>
     private sealed record SessionPricing(
         FeeScheduleApplicationMode? Mode,
         CommercialInStrategy? Strategy,
-        IReadOnlyList<ArSessionCustomFeeScheduleLine> CustomLines);
+        decimal? MedicarePercent,
+        IReadOnlyList<CustomLine> ExpectedLines);
+
+    /// <summary>A Medicare multiplier (a fraction) on the rules' fee schedule, or contracted lines in its place.</summary>
+    private sealed record CommercialInPricing(decimal? MedicareMultiplier, IReadOnlyList<CustomLine>? Lines);
 
     private sealed record Fee(decimal? Amount, string? ScheduleCode, CptFeePercentiles? Percentiles, string? Message)
     {

@@ -50,12 +50,6 @@ public class ArValueCalculator
         var tiers = EstimateRecoveryServiceValueCommandHandler.NormalizeTiers(null, orgTiers);
         var tierFees = new decimal[tiers.Count];
 
-        // The Medicare percentage prices in-network commercial claims only when the session chose it.
-        decimal? medicareMultiplier = session.FsApplicationMode == FeeScheduleApplicationMode.CustomFs
-            && session.CommercialInStrategy == CommercialInStrategy.MedicarePercent
-            && session.CommercialMedicareMultiplierPct is { } pct
-                ? pct / 100m
-                : null;
         var billingTypes = await _context.FeeSchedules.AsNoTracking()
             .Where(s => s.ScheduleCode != null)
             .Select(s => new { s.ScheduleCode, s.BillingType })
@@ -68,7 +62,7 @@ public class ArValueCalculator
             var lines = group.OrderBy(r => r.RowIndex).ToList();
             var first = lines[0];
             var hasDate = DateTime.TryParseExact(first.DateOfService.Trim(), DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var serviceDate);
-            var category = await _categorizer.CategorizeAsync(first, hasDate ? serviceDate : null, cancellationToken);
+            var category = await _categorizer.CategorizeAsync(session, first, hasDate ? serviceDate : null, cancellationToken);
             var noPay = _noPayDenial.ComputeForClaim(lines.Select(r => new ArCptLineNoPayDenialInput(
                 r.CptHcpcs, Amount(r.InsurancePayment), ArIntakeRowReader.Amount(r.AdjustmentAmount), ArIntakeRowReader.Amount(r.InsuranceWriteOff),
                 ArIntakeRowReader.Amount(r.InsuranceBalanceAmount), ArIntakeRowReader.Amount(r.PatientResponsibility))).ToList());
@@ -77,11 +71,12 @@ public class ArValueCalculator
             {
                 Id = Guid.NewGuid(),
                 ArAnalysisSessionId = session.Id,
+                OrganizationId = session.OrganizationId,
                 SourceRowIndex = first.RowIndex,
                 ClientClaimId = group.Key,
                 DateOfService = first.DateOfService,
-                PayerName = Responsible(first.PayerName, first.PrimaryPayerName),
-                PlanName = Responsible(first.PlanName, first.PrimaryPlanName),
+                PayerName = category.PayerName,
+                PlanName = first.PrimaryPlanName,
                 RenderingProviderName = first.RenderingProviderName,
                 ServiceLineCount = lines.Count,
                 TotalBilledAmount = lines.Sum(r => Amount(r.BilledAmount)),
@@ -131,11 +126,12 @@ public class ArValueCalculator
                     first.Pos,
                     session.OrganizationId,
                     serviceDate,
-                    category.IsCommercialIn ? medicareMultiplier : null,
+                    null,
                     category.IsCommercialIn,
                     session.Id,
                     category.PayerEntityType,
-                    group.Key);
+                    group.Key,
+                    category.EntityId);
                 var result = await _merCalculation.CalculateMerForClaimAsync(merLines, context, cancellationToken);
                 skipReason = result.SkipReason;
                 if (skipReason == null)
@@ -195,10 +191,6 @@ public class ArValueCalculator
     /// <summary>Whether the claim was skipped for its date of service.</summary>
     public static bool IsInvalidDate(ArMerSkipLog skip) =>
         skip.Reason == string.Format(CultureInfo.InvariantCulture, InvalidDateReason, skip.DateOfService);
-
-    /// <summary>The payer or plan the claim is billed to: the Payer/Plan Name column, else the primary one.</summary>
-    private static string Responsible(string name, string primaryName) =>
-        string.IsNullOrWhiteSpace(name) ? primaryName : name;
 
     private static decimal Amount(string? text) => ArIntakeRowReader.Amount(text) ?? 0m;
 

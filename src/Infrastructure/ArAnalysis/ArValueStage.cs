@@ -8,8 +8,7 @@ namespace MeldaLix.Infrastructure.ArAnalysis;
 
 /// <summary>
 /// The pipeline's value stage: waits (saving the waiting status and returning false) until the
-/// session has a fee schedule application mode, and in CustomFs mode a custom fee schedule and, for
-/// the Medicare percentage strategy, the percentage. Then prices the claims, replaces the session's
+/// session has a fee schedule application mode and what that mode needs. Then prices the claims, replaces the session's
 /// earlier results with them, sets the value, underpayment and recovery steps done with their stage
 /// summaries and the session's totals, and completes the session. Diagnostics, when enabled, are
 /// written after the results.
@@ -70,17 +69,22 @@ public class ArValueStage
         return true;
     }
 
+    /// <summary>
+    /// What the stage waits for: the mode; in CustomFs mode, for in-network commercial claims, the
+    /// Medicare percentage under that strategy, else a custom fee schedule of expected amounts.
+    /// </summary>
     private async Task<ArValidationStepStatus?> WaitingForAsync(ARAnalysisSession session, CancellationToken cancellationToken)
     {
         if (session.FsApplicationMode == null)
             return ArValidationStepStatus.AwaitingFsModeSelection;
         if (session.FsApplicationMode != FeeScheduleApplicationMode.CustomFs)
             return null;
-        if (!await _context.ArSessionCustomFeeScheduleLines.AnyAsync(l => l.ArAnalysisSessionId == session.Id, cancellationToken))
-            return ArValidationStepStatus.AwaitingCustomFs;
-        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent && session.CommercialMedicareMultiplierPct == null)
-            return ArValidationStepStatus.AwaitingMedicarePercentage;
-        return null;
+        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent)
+            return session.CommercialMedicareMultiplierPct == null ? ArValidationStepStatus.AwaitingMedicarePercentage : null;
+        return await _context.ArSessionCustomFeeScheduleLines.AnyAsync(
+                l => l.ArAnalysisSessionId == session.Id && l.Scope == CustomFeeScheduleScope.Expected, cancellationToken)
+            ? null
+            : ArValidationStepStatus.AwaitingCustomFs;
     }
 
     private void AddSummary(ARAnalysisSession session, ArAnalysisPipelineStage stage, int analyzed, int flagged, int finalized, int processed) =>

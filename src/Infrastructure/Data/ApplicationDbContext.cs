@@ -94,6 +94,10 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.Entity<EntityFeeSchedule>().HasQueryFilter(f => TenantOrganizationId == null || f.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<EntityFeeScheduleCustomLine>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<RecoveryServiceFeeTier>().HasQueryFilter(t => TenantOrganizationId == null || t.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Payer>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<Plan>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<EntityPlanParticipation>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<FacilityPlanParticipation>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<OrganizationSetting>().HasQueryFilter(s => TenantOrganizationId == null || s.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<GeneralAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<MfaAuditLog>().HasQueryFilter(l => TenantOrganizationId == null || l.OrganizationId == TenantOrganizationId);

@@ -58,6 +58,133 @@ public class ArValueTests
         return created.GetProperty("sessionId").GetGuid();
     }
 
+    /// <summary>
+    /// An Insurance payer with a commercial plan, a PFS schedule of the state with the given fees,
+    /// and the rule that prices the state's commercial claims from it; the state keeps one test's
+    /// set-up apart from the others'. Returns the payer's and plan's names.
+    /// </summary>
+    private async Task<(string Payer, string Plan)> PricingAsync(string state, params (string Cpt, string? Modifier, decimal Fee)[] fees)
+    {
+        var organizationId = await PayerPlanTests.OrganizationIdAsync(_api);
+        var payer = $"Payer {state} {Guid.NewGuid():N}";
+        var payerId = await ReadAsync<Guid>("CreatePayerCommand", new { payerName = payer, aliases = "", entityType = "Insurance", insuranceSubCategory = "Commercial", organizationId });
+        await ReadAsync<Guid>("CreatePlanCommand", new
+        {
+            payerId, organizationId, planName = "Choice PPO", state, planCategory = "Commercial", planType = "PPO", planProduct = "Group",
+            planFunding = "SelfFunded", oonBenefits = true, planResponsibilityPct = 80m, status = "Active"
+        });
+        var scheduleId = await ReadAsync<Guid>("CreateFeeScheduleCommand", new
+        {
+            scheduleCode = $"PFS-{state}", category = "PFS", state, geoType = "State", billingType = "NonFacility",
+            years = new[] { 2025 }, quarters = Array.Empty<int>(), calculationModel = "Standard", multiplierPct = 1m, status = "Active"
+        });
+        foreach (var (cpt, modifier, fee) in fees)
+            await ReadAsync<Guid>("CreateFeeScheduleLineCommand", new { feeScheduleId = scheduleId, cptHcpcs = cpt, modifier, feeAmount = fee });
+        await ReadAsync<Guid>("CreateApplicabilityRuleCommand", new
+        {
+            sortOrder = 0, ruleSetName = "Value tests", displayName = $"Commercial {state}", responsiblePayerEntityType = "Insurance",
+            primaryPayerEntityType = "", responsiblePlanType = "Commercial", providerParticipation = "NotApplicable", payerCategory = "Insurance",
+            feeScheduleApplied = "PFS", merCalculationScope = "FullAllowedAmount", state
+        });
+        return (payer, "Choice PPO");
+    }
+
+    /// <summary>One intake line of a claim served on 01/10/2025 in the state.</summary>
+    private static Dictionary<string, object> Line(string claimId, string state, (string Payer, string Plan) pricing, string cpt,
+        decimal paid, decimal units = 1, string modifiers = "", decimal billed = 500m, decimal? adjustment = null)
+    {
+        var line = new Dictionary<string, object>
+        {
+            ["Client Claim ID"] = claimId, ["Client Entity Name"] = "Value Clinic", ["Rendering Provider Name"] = "Dr Value",
+            ["Date of Service"] = "01/10/2025", ["Primary Payer Name"] = pricing.Payer, ["Primary Plan Name"] = pricing.Plan,
+            ["State"] = state, ["Zip Code"] = "10001", ["POS"] = "11", ["CPT/HCPCS"] = cpt, ["Modifiers"] = modifiers, ["Units"] = units,
+            ["Billed Amount"] = billed, ["Insurance Payment"] = paid
+        };
+        if (adjustment != null)
+            line["Adjustment Amount"] = adjustment.Value;
+        return line;
+    }
+
+    private static JsonElement Claim(JsonElement claims, string id) =>
+        claims.EnumerateArray().Single(c => c.GetProperty("clientClaimId").GetString() == id);
+
+    private static JsonElement ClaimLine(JsonElement claim, string cpt) =>
+        claim.GetProperty("lineDetails").EnumerateArray().Single(l => l.GetProperty("cptHcpcs").GetString() == cpt);
+
+    private static decimal Amount(JsonElement element, string name) => element.GetProperty(name).GetDecimal();
+
+    [Fact]
+    public async Task Dry_run_prices_lines_from_the_schedule_with_units_modifiers_bundling_and_denials_and_saves_nothing()
+    {
+        const string state = "V1";
+        var pricing = await PricingAsync(state, ("99213", null, 100m), ("99214", null, 150m), ("11055", null, 200m), ("11056", null, 80m));
+        // 11056 beside 11055 is reduced to half, unless it carries modifier 59.
+        await ReadAsync<Guid>("CreateBundlingReductionRuleCommand", new
+        {
+            primaryCptCode = "11055", secondaryCptCode = "11056", reductionFactor = 0.5m, modifier59Override = true, ruleType = "Reduction"
+        });
+        var sessionId = await SessionAsync([
+            Line("A1", state, pricing, "99213", paid: 150m, units: 2),
+            Line("A2", state, pricing, "11055", paid: 100m),
+            Line("A2", state, pricing, "11056", paid: 0m, adjustment: 40m),
+            Line("A3", state, pricing, "11055", paid: 200m),
+            Line("A3", state, pricing, "11056", paid: 0m, modifiers: "59"),
+            Line("A4", state, pricing, "99214", paid: 10m, modifiers: "80"),
+            Line("A5", state, pricing, "99215", paid: 0m)
+        ]);
+
+        var dryRun = await ReadAsync<JsonElement>("DryRunArAnalysisQuery", new { sessionId });
+        var claims = dryRun.GetProperty("claims");
+
+        // 2 units x 100 = 200, less 150 paid.
+        var a1 = Claim(claims, "A1");
+        Assert.Equal(200m, Amount(a1, "claimMerFs"));
+        Assert.Equal(50m, Amount(a1, "claimUnderpayment"));
+        Assert.Equal("LOW", a1.GetProperty("priorityTier").GetString());
+        Assert.Equal("Commercial", a1.GetProperty("planCategory").GetString());
+        Assert.Equal("NonFacility", a1.GetProperty("serviceType").GetString());
+
+        // 200 + 80 x 0.5 = 240, less 100 paid; the unpaid adjusted line is denied, the claim mixed.
+        var a2 = Claim(claims, "A2");
+        Assert.Equal(40m, Amount(ClaimLine(a2, "11056"), "cptMerFs"));
+        Assert.Equal(40m, Amount(ClaimLine(a2, "11056"), "cptUnderpaymentFs"));
+        Assert.Equal("DeniedAdjustedOff", ClaimLine(a2, "11056").GetProperty("noPayDenialCategory").GetString());
+        Assert.Equal("Mixed", a2.GetProperty("noPayDenialCategory").GetString());
+        Assert.Equal(140m, Amount(a2, "claimUnderpayment"));
+        Assert.Equal("URGENT", a2.GetProperty("priorityTier").GetString());
+
+        // Modifier 59 keeps the full 80.
+        Assert.Equal(80m, Amount(ClaimLine(Claim(claims, "A3"), "11056"), "cptMerFs"));
+        // The assistant surgeon modifier leaves 16% of 150.
+        Assert.Equal(24m, Amount(Claim(claims, "A4"), "claimMerFs"));
+
+        // No fee for 99215: the claim is kept unpriced and named in the issues.
+        var a5 = Claim(claims, "A5");
+        Assert.False(a5.GetProperty("isMerApplicable").GetBoolean());
+        Assert.Equal(0m, Amount(a5, "claimUnderpayment"));
+        Assert.Contains(dryRun.GetProperty("issues").EnumerateArray(), i => i.GetProperty("clientClaimId").GetString() == "A5"
+            && i.GetProperty("message").GetString()!.Contains("99215"));
+        Assert.Equal(1, dryRun.GetProperty("skippedClaimCount").GetInt32());
+        Assert.Equal(50m + 140m + 80m + 14m, Amount(dryRun, "totalUnderpayment"));
+
+        Assert.Equal(0, await _api.WithDbAsync(db => db.ArAnalysisClaimDetails.CountAsync(d => d.ArAnalysisSessionId == sessionId)));
+        Assert.Equal(0, await _api.WithDbAsync(db => db.ArMerSkipLogs.CountAsync(d => d.ArAnalysisSessionId == sessionId)));
+    }
+
+    [Fact]
+    public async Task Priority_tiers_take_their_upper_bounds_and_low_takes_ten_thousand_and_up()
+    {
+        const string state = "V2";
+        var pricing = await PricingAsync(state, ("99213", null, 10000m));
+        decimal[] paid = [9900m, 9899.99m, 9750m, 9749.99m, 9000m, 8999.99m, 0m];
+        var sessionId = await SessionAsync(paid.Select((p, i) => Line($"T{i}", state, pricing, "99213", paid: p, billed: 10000m)));
+
+        var claims = (await ReadAsync<JsonElement>("DryRunArAnalysisQuery", new { sessionId })).GetProperty("claims");
+        // Underpayments 100, 100.01, 250, 250.01, 1000, 1000.01 and 10000.
+        Assert.Equal(["LOW", "URGENT", "URGENT", "HIGH", "HIGH", "MEDIUM", "LOW"],
+            paid.Select((_, i) => Claim(claims, $"T{i}").GetProperty("priorityTier").GetString()));
+    }
+
     [Fact]
     public async Task Recovery_estimate_charges_each_claim_the_fee_of_its_age_band()
     {

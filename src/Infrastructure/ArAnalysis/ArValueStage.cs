@@ -26,16 +26,13 @@ public class ArValueStage
         _diagnostics = diagnostics;
     }
 
-    /// <summary>Returns whether the stage ran to the end; false when it waits for the user.</summary>
-    public async Task<bool> RunAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
+    public async Task RunAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
     {
-        session.CurrentStage = nameof(ArAnalysisPipelineStage.ValueCalculation);
         var waitingFor = await WaitingForAsync(session, cancellationToken);
         if (waitingFor != null)
         {
             session.ValueCalculationStatus = waitingFor;
-            await _context.SaveChangesAsync(cancellationToken);
-            return false;
+            return;
         }
 
         _diagnostics.BeginSession(session.Id, session.OrganizationId);
@@ -50,7 +47,7 @@ public class ArValueStage
         var priced = claims.Where(c => c.IsMerApplicable).ToList();
         AddSummary(session, ArAnalysisPipelineStage.ValueCalculation, claims.Count, calculation.SkipLogs.Count, priced.Count, claims.Sum(c => c.ServiceLineCount));
         AddSummary(session, ArAnalysisPipelineStage.Underpayment, priced.Count, priced.Count(c => c.ClaimUnderpayment > 0m), priced.Count, priced.Count);
-        AddSummary(session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, calculation.ContingencyFeeSchedule.Count);
+        AddSummary(session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, priced.Count);
 
         session.TotalUnderpayment = calculation.TotalUnderpayment;
         session.UnderbilledClaimCount = calculation.UnderbilledClaimCount;
@@ -61,12 +58,9 @@ public class ArValueStage
         session.ValueCalculationStatus = calculation.SkipLogs.Count > 0 ? ArValidationStepStatus.CompletedWithErrors : ArValidationStepStatus.Completed;
         session.UnderpaymentStatus = ArValidationStepStatus.Completed;
         session.RecoveryCalculationStatus = ArValidationStepStatus.Completed;
-        session.SessionStatus = ArAnalysisSessionStatus.Completed;
-        session.CurrentStage = nameof(ArAnalysisSessionStatus.Completed);
         await _context.SaveChangesAsync(cancellationToken);
 
         await _diagnostics.FlushAsync(cancellationToken);
-        return true;
     }
 
     /// <summary>

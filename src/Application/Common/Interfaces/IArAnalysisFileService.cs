@@ -16,11 +16,11 @@ public interface IArAnalysisFileService
     /// The Get...FileAsync methods load session data by id, while the Generate... methods build a
     /// file from rows the caller already holds.
     /// </summary>
-    Task<ArAnalysisFileResponse> GetClaimIntegrityConflictsFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
-    Task<ArAnalysisFileResponse> GetPayerNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
-    Task<ArAnalysisFileResponse> GetPlanNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
-    Task<ArAnalysisFileResponse> GetProviderParticipationNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
-    Task<ArAnalysisFileResponse> GetFacilityParticipationNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetClaimIntegrityConflictsFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetPayerNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetPlanNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetProviderParticipationNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
+    Task<ArAnalysisFileResponse?> GetFacilityParticipationNotFoundFileAsync(Guid sessionId, CancellationToken cancellationToken = default);
     /// <summary>Generate Excel for concatenated data validation errors from session intake file.</summary>
     Task<ArAnalysisFileResponse> GetDataValidationErrorsFileAsync(Guid sessionId, IReadOnlyList<ArValidationError> errors, CancellationToken cancellationToken = default);
     /// <summary>Retrieve stored data validation errors file from session record (set during upload via storage).</summary>
@@ -76,23 +76,23 @@ public interface IArAnalysisFileService
     /// <summary>Parse Resolve Plan Not Found sheet: columns IntakePayerName, IntakePlanDescription, IntakePlanTypeCode, IntakePlanId. Returns (IntakePayerName, IntakePlanDescription, IntakePlanTypeCode, IntakePlanId). Deduplicates by payer+plan, returning most common IntakePlanId. Never throws.</summary>
     IReadOnlyList<(string IntakePayerName, string IntakePlanDescription, string IntakePlanTypeCode, string IntakePlanId)> ParsePlanNotFoundResolveRows(Stream fileStream);
 
-    /// <summary>Parse Resolve Rendering Provider Participation sheet: columns IntakePayerName (or IntakePayerId), IntakePlanName, IntakePlanId, IntakeClaimId. Returns (IntakePayerKey, IntakePlanName, IntakePlanId, IntakeClaimId). IntakePayerKey = IntakePayerId if present (non-empty), else IntakePayerName. Deduplicates by payer key + plan, returning most common IntakePlanId. Never throws.</summary>
-    IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakePlanId, string IntakeClaimId)> ParseRenderingProviderParticipationResolveRows(Stream fileStream);
+    /// <summary>Parse the filled Rendering Provider Participation file: one row per (provider, payer, plan) combination with the analyst's Participation Status (IN or OON; blank when not filled). Never throws.</summary>
+    IReadOnlyList<(string IntakeProviderKey, string IntakePayerKey, string IntakePlanName, string AnalystStatus)> ParseRenderingProviderParticipationResolveRows(Stream fileStream);
 
     /// <summary>Parse exclusion file for Rendering Provider Participation Not Found. Accepts either single-column list of Intake Claim ID or the downloadable format (Intake Claim ID, Intake Payer Name, Intake Plan Name, Intake Provider Name, ...). Returns distinct non-empty claim IDs. Never throws.</summary>
     IReadOnlyList<string> ParseRenderingProviderParticipationExclusions(Stream fileStream);
 
-    /// <summary>Parse Rendering Provider Participation Not Found file to collect all (Payer Name/ID, Plan Name/ID, Provider Name/ID) combinations. Returns (IntakePayerKey, IntakePlanName, IntakeProviderKey). Used when try count &gt;= 2 to add all combinations as skip rows for the next iteration. Never throws.</summary>
-    IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakeProviderKey)> ParseAllProviderParticipationCombos(Stream fileStream);
+    /// <summary>Parse Rendering Provider Participation Not Found file to collect all (Provider, Payer, Plan) combinations. Returns (IntakeProviderKey, IntakePayerKey, IntakePlanName). Used to mark all combinations out of network on skip. Never throws.</summary>
+    IReadOnlyList<(string IntakeProviderKey, string IntakePayerKey, string IntakePlanName)> ParseAllProviderParticipationCombos(Stream fileStream);
 
     /// <summary>Parse exclusion list Excel for Facility Participation Not Found: single column of Intake Claim ID or downloadable-format file (Intake Claim ID, Intake Payer Name, Intake Plan Name, Intake Provider Name, Intake Facility Name, etc.). Returns distinct claim IDs. Never throws.</summary>
     IReadOnlyList<string> ParseFacilityParticipationExclusions(Stream fileStream);
 
-    /// <summary>Parse Facility Participation Resolve sheet: IntakePayerName, IntakePayerId, IntakePlanName, IntakePlanId, IntakeClaimId. Returns (IntakePayerKey, IntakePlanName, IntakePlanId, IntakeClaimId). IntakePayerKey = IntakePayerId if present, else IntakePayerName. Deduplicates by payer key + plan, returning most common IntakePlanId. Never throws.</summary>
-    IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakePlanId, string IntakeClaimId)> ParseFacilityParticipationResolveRows(Stream fileStream);
+    /// <summary>Parse the filled Facility Participation file: one row per (facility, payer, plan) combination with the analyst's Participation Status (IN or OON; blank when not filled). Never throws.</summary>
+    IReadOnlyList<(string IntakeFacilityKey, string IntakePayerKey, string IntakePlanName, string AnalystStatus)> ParseFacilityParticipationResolveRows(Stream fileStream);
 
-    /// <summary>Parse Facility Participation Not Found file: all (Payer, Plan, Facility) combinations. Returns (IntakePayerKey, IntakePlanName, IntakeFacilityKey). IntakePayerKey = IntakePayerId if present, else IntakePayerName; IntakeFacilityKey = IntakeFacilityId if present, else IntakeFacilityName. Never throws.</summary>
-    IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakeFacilityKey)> ParseAllFacilityParticipationCombos(Stream fileStream);
+    /// <summary>Parse Facility Participation Not Found file: all (Facility, Payer, Plan) combinations. Returns (IntakeFacilityKey, IntakePayerKey, IntakePlanName). Never throws.</summary>
+    IReadOnlyList<(string IntakeFacilityKey, string IntakePayerKey, string IntakePlanName)> ParseAllFacilityParticipationCombos(Stream fileStream);
 
     /// <summary>Parse Claim Integrity Check file: return all Intake Claim IDs (non-empty, distinct) from the given column. Used when try &gt;= 2 to exclude all claims in the file. Never throws.</summary>
     IReadOnlyList<string> ParseAllClaimIdsFromExcel(Stream fileStream, string idColumnName);

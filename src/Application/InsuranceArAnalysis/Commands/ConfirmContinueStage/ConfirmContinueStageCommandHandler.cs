@@ -74,7 +74,7 @@ public class ConfirmContinueStageCommandHandler : IRequestHandler<ConfirmContinu
                 }
                 break;
 
-            case ArAnalysisPipelineStage.OcrCategorization:
+            case ArAnalysisPipelineStage.ClaimCategorization:
                 if (session.CategorizationStatus == ArValidationStepStatus.Warning)
                 {
                     session.CategorizationStatus = ArValidationStepStatus.Passed;
@@ -95,7 +95,7 @@ public class ConfirmContinueStageCommandHandler : IRequestHandler<ConfirmContinu
                 }
                 break;
 
-            case ArAnalysisPipelineStage.RecoveryCalculation:
+            case ArAnalysisPipelineStage.ContingencyRecovery:
                 if (session.RecoveryCalculationStatus == ArValidationStepStatus.Warning)
                 {
                     session.RecoveryCalculationStatus = ArValidationStepStatus.Passed;
@@ -134,7 +134,7 @@ public class ConfirmContinueStageCommandHandler : IRequestHandler<ConfirmContinu
         await _eventLogger.LogAsync(
             request.SessionId,
             ArSessionEventType.StageAcknowledged,
-            message: request.Stage.ToString(),
+            stage: request.Stage.ToString(),
             cancellationToken: cancellationToken);
 
         // Saved before the background run starts so the resumed pipeline reads the Passed status

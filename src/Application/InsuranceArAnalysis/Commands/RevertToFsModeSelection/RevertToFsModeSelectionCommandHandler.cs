@@ -54,7 +54,7 @@ public class RevertToFsModeSelectionCommandHandler : IRequestHandler<RevertToFsM
         session.ValueCalculationStatus = ArValidationStepStatus.AwaitingFsModeSelection;
 
         var metadata = JsonSerializer.Serialize(new { revertedToFsModeSelection = true });
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResume, metadata: metadata, ct: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, detailsJson: metadata, cancellationToken: cancellationToken);
 
         await _context.SaveChangesAsync(cancellationToken);
 

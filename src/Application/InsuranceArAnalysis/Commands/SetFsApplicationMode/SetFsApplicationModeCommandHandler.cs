@@ -48,7 +48,7 @@ public class SetFsApplicationModeCommandHandler : IRequestHandler<SetFsApplicati
             : null;
 
         var metadata = System.Text.Json.JsonSerializer.Serialize(new { mode = session.FsApplicationMode.ToString(), commercialInStrategy = session.CommercialInStrategy?.ToString() });
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResume, metadata: metadata, ct: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, detailsJson: metadata, cancellationToken: cancellationToken);
 
         // The choice is saved before the resume is queued, so the background run reads the new
         // mode.

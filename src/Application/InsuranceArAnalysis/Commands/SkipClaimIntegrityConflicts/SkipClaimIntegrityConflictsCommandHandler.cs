@@ -57,13 +57,13 @@ public class SkipClaimIntegrityConflictsCommandHandler : IRequestHandler<SkipCla
         MergeExcludedClaimIds(session, allIds);
         StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ClaimIntegrity);
 
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "ClaimIntegrity", ct: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "ClaimIntegrity", cancellationToken: cancellationToken);
 
         // The exclusions and the acknowledgment are saved before the status changes, so a failure
         // in the second save keeps them.
         await _context.SaveChangesAsync(cancellationToken);
 
-        session.SessionStatus = ArAnalysisSessionStatus.Running;
+        session.SessionStatus = ArAnalysisSessionStatus.Processing;
         session.CurrentStage = "Resuming";
         await _context.SaveChangesAsync(cancellationToken);
         // Continue processing from the next stage (InsFileSet) in the background so the client receives 200 immediately

@@ -61,17 +61,17 @@ public class SkipFacilityParticipationNotFoundCommandHandler : IRequestHandler<S
             map[comboKey] = "OON"; // in Edit Value Calculation we Add to these combos => they are OON. If they were INN they would not be in File 6 (No Facilities Participation Found)
         }
         session.FacilityParticipationStatusMapJson = JsonSerializer.Serialize(map);
-        StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.FacilityParticipation);
+        StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.FacilityParticipationValidation);
 
         // The event is logged before the first save; whether it shares that save depends on the
         // logger and cannot be assumed here.
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "FacilityParticipation", ct: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "FacilityParticipation", cancellationToken: cancellationToken);
 
         // The skip is saved on its own before the status changes, so a failure in the second save
         // still leaves the skip recorded.
         await _context.SaveChangesAsync(cancellationToken);
 
-        session.SessionStatus = ArAnalysisSessionStatus.Running;
+        session.SessionStatus = ArAnalysisSessionStatus.Processing;
         session.CurrentStage = "Resuming";
         await _context.SaveChangesAsync(cancellationToken);
         // Continue processing from the next stage (Payer/Plan) in the background so the client receives 200 immediately

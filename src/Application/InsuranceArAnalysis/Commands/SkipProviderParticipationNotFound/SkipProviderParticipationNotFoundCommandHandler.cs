@@ -68,7 +68,7 @@ public class SkipProviderParticipationNotFoundCommandHandler : IRequestHandler<S
         session.ProviderParticipationStatusMapJson = JsonSerializer.Serialize(map);
 
         // Mark Stage 4 as acknowledged.
-        StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ProviderValidation);
+        StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ProviderParticipationValidation);
         await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, "ProviderParticipation", cancellationToken: cancellationToken);
 
         // Acknowledgment and the status map are saved before the status flips to Processing, so a

@@ -42,12 +42,12 @@ public class SubmitArAnalysisInputsCommandHandler : IRequestHandler<SubmitArAnal
             return Result.Error("Session is not awaiting Commercial IN Medicare % multiplier.");
 
         session.CommercialMedicareMultiplierPct = request.CommercialMedicareMultiplierPct;
-        session.ValueCalculationStatus = ArValidationStepStatus.Pass;
+        session.ValueCalculationStatus = ArValidationStepStatus.Passed;
         session.SessionStatus = ArAnalysisSessionStatus.Processing;
         session.CurrentStage = "Resuming";
 
         var details = JsonSerializer.Serialize(new { multiplierPct = request.CommercialMedicareMultiplierPct });
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.InputsSubmitted, details: details, cancellationToken: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.InputsSubmitted, detailsJson: details, cancellationToken: cancellationToken);
 
         // Save before starting the background run. It receives only the session id, so the
         // multiplier and status must already be stored.

@@ -63,7 +63,7 @@ public class UploadClaimIntegrityConflictsFileCommandHandler
 
         session.ConflictFileStoragePath = uploadResult.Key;
 
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.FileUploaded, "ClaimIntegrity",
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.FileUpload, "ClaimIntegrity",
             request.FileName, uploadResult.Key, ArSessionFileKind.ClaimIntegrityConflicts, null, cancellationToken);
 
         // The first save commits the exclusions, file path and event; the status change is saved
@@ -73,7 +73,7 @@ public class UploadClaimIntegrityConflictsFileCommandHandler
 
         // The session is marked in progress and saved before the background resume starts, so the
         // resumer reads the updated status.
-        session.SessionStatus = ArAnalysisSessionStatus.InProgress;
+        session.SessionStatus = ArAnalysisSessionStatus.Processing;
         session.CurrentStage = "Resuming";
         await _context.SaveChangesAsync(cancellationToken);
 

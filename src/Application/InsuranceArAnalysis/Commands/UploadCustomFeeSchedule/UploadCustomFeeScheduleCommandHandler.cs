@@ -103,8 +103,8 @@ public class UploadCustomFeeScheduleCommandHandler
         await _eventLogger.LogAsync(
             request.SessionId,
             ArSessionEventType.CustomFeeScheduleUploaded,
-            eventDescription: request.FileName,
-            newValue: uploadResult.Key,
+            fileName: request.FileName,
+            fileStoragePath: uploadResult.Key,
             fileKind: ArSessionFileKind.CustomFeeSchedule,
             cancellationToken: cancellationToken);
 

@@ -74,7 +74,7 @@ public class UploadFacilityParticipationNotFoundFileCommandHandler
 
         session.FacilityParticipationNotFoundFileStoragePath = uploadResult.Key;
 
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.FileUploaded, "FacilityParticipation",
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.FileUpload, "FacilityParticipation",
             request.FileName, uploadResult.Key, ArSessionFileKind.FacilityParticipationNotFound, null, cancellationToken);
 
         // One save commits the merged exclusions, the new storage path and whatever the event

@@ -68,7 +68,7 @@ public class UploadPmSourceReportsCommandHandler : IRequestHandler<UploadPmSourc
         session.PmSourceFilesJson = JsonSerializer.Serialize(existing);
         // Status is set even when the Files list is empty, in which case the JSON is rewritten
         // unchanged.
-        session.SessionStatus = ArAnalysisSessionStatus.PmSourceReportsUploaded;
+        session.SessionStatus = ArAnalysisSessionStatus.PmUploaded;
 
         foreach (var entry in newEntries)
         {

@@ -94,8 +94,8 @@ public class UploadProviderParticipationNotFoundFileCommandHandler
 
         return Result.Success(new ProviderParticipationUploadPreviewDto(
             TotalCombos: totalCombos,
-            ResolvedInCount: inCount,
-            ResolvedOonCount: oonCount,
+            InNetworkCount: inCount,
+            OutOfNetworkCount: oonCount,
             UnfilledCount: unfilledCount));
     }
 }

@@ -42,7 +42,7 @@ namespace MeldaLix.Application.InsuranceArAnalysis.Queries.DownloadClaimIntegrit
 
             // A missing session still returns the file; SaveChangesAsync runs only when
             // Acknowledge returns true, avoiding a write on repeat downloads.
-            if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.Integrity))
+            if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ClaimIntegrity))
                 await _context.SaveChangesAsync(cancellationToken);
 
             return Result.Success(response);

@@ -50,7 +50,7 @@ namespace MeldaLix.Application.InsuranceArAnalysis.Queries.DownloadPayerNotFound
 
             // The session loaded above is tracked, so the stage change persists on save; the write
             // is skipped when Acknowledge reports nothing changed.
-            if (StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.Payer))
+            if (StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.PayerValidation))
                 await _context.SaveChangesAsync(cancellationToken);
 
             return Result.Success(response);

@@ -40,7 +40,7 @@ namespace MeldaLix.Application.InsuranceArAnalysis.Queries.DownloadPlanNotFoundF
 
             // Saves only when Acknowledge returns true; a missing session still returns the file
             // without acknowledging anything.
-            if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.Plan))
+            if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.PlanValidation))
                 await _context.SaveChangesAsync(cancellationToken);
 
             return Result.Success(response);

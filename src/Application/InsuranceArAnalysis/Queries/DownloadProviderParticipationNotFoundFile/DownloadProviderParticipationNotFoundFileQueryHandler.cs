@@ -44,7 +44,7 @@ public class DownloadProviderParticipationNotFoundFileQueryHandler
 
         // A missing session still returns the file; saving only when Acknowledge returns true
         // skips a write on repeat downloads.
-        if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.Stage4_ProviderParticipationNotFound))
+        if (session != null && StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ProviderParticipationValidation))
         {
             await _context.SaveChangesAsync(cancellationToken);
         }

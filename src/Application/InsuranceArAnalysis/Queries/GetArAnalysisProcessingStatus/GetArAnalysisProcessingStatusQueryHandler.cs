@@ -88,7 +88,7 @@ public class GetArAnalysisProcessingStatusQueryHandler : IRequestHandler<GetArAn
         ArValidationStepStatus claimIntegrityStatus;
         // The pending re-upload status is checked first so that it overrides both the conflict
         // count and acknowledgment.
-        if (session.SessionStatus == ArAnalysisSessionStatus.PendingSameClaimIntegrityFileUpload)
+        if (session.SessionStatus == ArAnalysisSessionStatus.ConflictResolution)
             claimIntegrityStatus = ArValidationStepStatus.CompletedWithErrors;
         else if (session.ConflictsDetectedCount == null)
             claimIntegrityStatus = ArValidationStepStatus.NotStarted;
@@ -167,8 +167,8 @@ public class GetArAnalysisProcessingStatusQueryHandler : IRequestHandler<GetArAn
             // otherwise an errored step is passed over like a completed one and the scan continues
             // to later steps.
             if (steps[i].Status == ArValidationStepStatus.CompletedWithErrors
-                && (session.SessionStatus == ArAnalysisSessionStatus.PendingSameClaimIntegrityFileUpload
-                    || session.SessionStatus == ArAnalysisSessionStatus.PendingEnrichmentFieldsUpload))
+                && (session.SessionStatus == ArAnalysisSessionStatus.ConflictResolution
+                    || session.SessionStatus == ArAnalysisSessionStatus.EnrichmentPending))
             {
                 currentIndex = i;
                 currentStepName = steps[i].Name;
@@ -275,19 +275,19 @@ public class GetArAnalysisProcessingStatusQueryHandler : IRequestHandler<GetArAn
     {
         return sessionStatus switch
         {
-            ArAnalysisSessionStatus.Pending => "Session created. Upload intake file to continue.",
+            ArAnalysisSessionStatus.Draft => "Session created. Upload intake file to continue.",
             ArAnalysisSessionStatus.IntakeUploaded => "Intake uploaded. Complete validation and upload PM reports, then start analysis.",
             ArAnalysisSessionStatus.ValidationInProgress => "Validating intake data.",
-            ArAnalysisSessionStatus.ValidationComplete => "Validation passed. Upload PM source reports, then start analysis.",
+            ArAnalysisSessionStatus.ValidationCompleted => "Validation passed. Upload PM source reports, then start analysis.",
             ArAnalysisSessionStatus.ValidationFailed => "Validation failed. Download DataValidationErrors.xlsx, correct, and re-upload intake.",
-            ArAnalysisSessionStatus.PmReportsUploaded => "PM reports uploaded. Start analysis when ready.",
-            ArAnalysisSessionStatus.Running => string.Equals(currentStage, "Resuming", StringComparison.OrdinalIgnoreCase)
+            ArAnalysisSessionStatus.PmUploaded => "PM reports uploaded. Start analysis when ready.",
+            ArAnalysisSessionStatus.Processing => string.Equals(currentStage, "Resuming", StringComparison.OrdinalIgnoreCase)
                 ? "Resuming analysis. Poll this endpoint for progress."
                 : pipelineHasRun
                     ? currentStepName != null ? $"Processing: {currentStepName}. Poll this endpoint for progress." : "Processing. Poll this endpoint for progress."
                     : "Analysis started. Pipeline (claim integrity, payer/plan validation, participation, categorization, MER, underpayment, contingency) is running. Poll this endpoint for progress.",
-            ArAnalysisSessionStatus.PendingSameClaimIntegrityFileUpload => "Pending your action: download ClaimIntegrityConflicts.xlsx, correct or exclude, then re-upload.",
-            ArAnalysisSessionStatus.PendingEnrichmentFieldsUpload => BuildEnrichmentPendingMessage(currentStage, hasExcludedClaims),
+            ArAnalysisSessionStatus.ConflictResolution => "Pending your action: download ClaimIntegrityConflicts.xlsx, correct or exclude, then re-upload.",
+            ArAnalysisSessionStatus.EnrichmentPending => BuildEnrichmentPendingMessage(currentStage, hasExcludedClaims),
             ArAnalysisSessionStatus.EnrichmentCompleted => "Enrichment completed. Pipeline continuing.",
             ArAnalysisSessionStatus.Completed => "AR Analysis completed. View the report.",
             ArAnalysisSessionStatus.Failed => "Analysis failed. Check session details.",

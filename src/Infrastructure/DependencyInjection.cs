@@ -49,6 +49,10 @@ public static class DependencyInjection
         services.AddScoped<IArIntakeValidationService, ArIntakeValidationService>();
         services.AddScoped<IArAnalysisFileService, ArAnalysisFileService>();
         services.AddScoped<IArSessionEventLogger, ArSessionEventLogger>();
+        services.AddScoped<IArAnalysisPipelineService, ArAnalysisPipelineService>();
+        services.AddScoped<IArAnalysisSessionOrganizationResolver, ArAnalysisSessionOrganizationResolver>();
+        services.AddSingleton<IArAnalysisPipelineResumer, ArAnalysisPipelineResumer>();
+        services.AddSingleton<IPipelineProgressNotifier, PipelineProgressNotifier>();
 
         return services;
     }

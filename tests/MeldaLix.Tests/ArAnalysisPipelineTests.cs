@@ -122,6 +122,15 @@ public class ArAnalysisPipelineTests
         return Convert.ToBase64String(content.ToArray());
     }
 
+    private Task<int> UpdateAsync(Guid sessionId, Action<ARAnalysisSession> change) => _api.WithDbAsync(async db =>
+    {
+        change(await db.ARAnalysisSessions.SingleAsync(s => s.Id == sessionId));
+        return await db.SaveChangesAsync();
+    });
+
+    private Task<T> ReadSessionAsync<T>(Guid sessionId, System.Linq.Expressions.Expression<Func<ARAnalysisSession, T>> value)
+        => _api.WithDbAsync(db => db.ARAnalysisSessions.Where(s => s.Id == sessionId).Select(value).SingleAsync());
+
     private Task<List<string>> ExcludedAsync(Guid sessionId)
         => _api.WithDbAsync(async db => JsonSerializer.Deserialize<List<string>>(
             (await db.ARAnalysisSessions.SingleAsync(s => s.Id == sessionId)).ExcludedClaimIdsJson ?? "[]")!);
@@ -237,13 +246,15 @@ public class ArAnalysisPipelineTests
         var (sessionId, organizationId) = await SessionAsync(Claim("R1", "Provider Stage Care", "Gold", "Dr Known"),
             Claim("R2", "Provider Stage Care", "Gold", "Dr Newcomer"), Claim("R3", "Provider Stage Care", "Gold", "Dr Stranger"));
         var (payerId, planId) = await PayerAsync(organizationId, "Provider Stage Care", "Gold", providerParticipation: true);
+        var providerId = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateEntityProviderCommand", new
+        {
+            entityIds = Array.Empty<Guid>(), providerName = "Dr Known", npi = "1999999999", credential = "MD", primarySpecialty = "FamilyPractice"
+        }));
         await _api.WithDbAsync(async db =>
         {
-            var provider = new EntityProvider { Id = Guid.NewGuid(), OrganizationId = organizationId, ProviderName = "Dr Known" };
-            db.EntityProviders.Add(provider);
             db.RenderingProviderPlanParticipations.Add(new RenderingProviderPlanParticipation
             {
-                Id = Guid.NewGuid(), EntityProviderId = provider.Id, PayerId = payerId, PlanId = planId,
+                Id = Guid.NewGuid(), EntityProviderId = providerId, PayerId = payerId, PlanId = planId,
                 ParticipationStatus = ParticipationStatus.InNetwork, EffectiveFrom = new DateTime(2024, 1, 1), IsActive = true
             });
             return await db.SaveChangesAsync();
@@ -271,7 +282,7 @@ public class ArAnalysisPipelineTests
         var done = await WaitForAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Provider Participation Validation"));
         Assert.Empty(await ExcludedAsync(sessionId));
-        var map = await _api.WithDbAsync(db => db.ARAnalysisSessions.Where(s => s.Id == sessionId).Select(s => s.ProviderParticipationStatusMapJson).SingleAsync());
+        var map = await ReadSessionAsync(sessionId, s => s.ProviderParticipationStatusMapJson);
         Assert.Equal(new Dictionary<string, string> { ["dr newcomer|provider stage care|gold"] = "IN", ["dr stranger|provider stage care|gold"] = "OON" },
             JsonSerializer.Deserialize<Dictionary<string, string>>(map!));
     }
@@ -282,11 +293,14 @@ public class ArAnalysisPipelineTests
         var (sessionId, organizationId) = await SessionAsync(Claim("F1", "Facility Stage Plans", "Gold", location: "Northside Surgery Center"),
             Claim("F2", "Facility Stage Plans", "Gold", location: "Office"));
         await PayerAsync(organizationId, "Facility Stage Plans", "Gold");
-        await _api.WithDbAsync(async db =>
+        var entityId = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateEntityCommand", new
         {
-            db.Facilities.Add(new Facility { Id = Guid.NewGuid(), OrganizationId = organizationId, Name = "Northside Surgery Center" });
-            return await db.SaveChangesAsync();
-        });
+            legalName = "Northside Group", groupNpi = "1234567890", taxId = "12-3456789", type = "Hospital", specialties = Array.Empty<string>(), organizationId
+        }));
+        Assert.True((await _api.PostAsync("CreateFacilityCommand", new
+        {
+            organizationId, name = "Northside Surgery Center", facilityType = "ASC", addressLine1 = "1 Main St", zipCode = "78701", entityId
+        })).IsSuccessStatusCode);
 
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
         await WaitForAsync(sessionId, "EnrichmentPending", "Facility Participation Validation");
@@ -303,7 +317,7 @@ public class ArAnalysisPipelineTests
         Assert.True((await _api.PostAsync("SkipFacilityParticipationNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
         var done = await WaitForAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Facility Participation Validation"));
-        var map = await _api.WithDbAsync(db => db.ARAnalysisSessions.Where(s => s.Id == sessionId).Select(s => s.FacilityParticipationStatusMapJson).SingleAsync());
+        var map = await ReadSessionAsync(sessionId, s => s.FacilityParticipationStatusMapJson);
         Assert.Equal("OON", JsonSerializer.Deserialize<Dictionary<string, string>>(map!)!["northside surgery center|facility stage plans|gold"]);
     }
 
@@ -311,17 +325,11 @@ public class ArAnalysisPipelineTests
     public async Task Start_needs_a_validated_intake_and_a_run_that_cannot_read_it_marks_the_session_failed()
     {
         var (sessionId, _) = await SessionAsync(Claim("X1", "Failing Mutual", "Gold"));
-        Task<int> SetAsync(Action<ARAnalysisSession> change) => _api.WithDbAsync(async db =>
-        {
-            change(await db.ARAnalysisSessions.SingleAsync(s => s.Id == sessionId));
-            return await db.SaveChangesAsync();
-        });
-
-        await SetAsync(s => s.SessionStatus = ArAnalysisSessionStatus.ValidationFailed);
+        await UpdateAsync(sessionId, s => s.SessionStatus = ArAnalysisSessionStatus.ValidationFailed);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("StartArAnalysisCommand", new { sessionId = Guid.NewGuid() })).StatusCode);
 
-        await SetAsync(s =>
+        await UpdateAsync(sessionId, s =>
         {
             s.SessionStatus = ArAnalysisSessionStatus.ValidationCompleted;
             s.IntakeFileStoragePath = "ARAnalysis/missing.xlsx";
@@ -333,5 +341,45 @@ public class ArAnalysisPipelineTests
         var failure = log.GetProperty("events").EnumerateArray().Last();
         Assert.Equal(("PipelineFailed", "Intake"), (failure.GetProperty("eventType").GetString(), failure.GetProperty("stage").GetString()));
         Assert.Contains("could not be opened", failure.GetProperty("detailsJson").GetString());
+    }
+
+    [Fact]
+    public async Task Value_stage_choices_are_stored_and_resume_the_run_only_while_it_waits_for_them()
+    {
+        var (sessionId, organizationId) = await SessionAsync(Claim("V1", "Value Stage Mutual", "Gold"));
+        await PayerAsync(organizationId, "Value Stage Mutual", "Gold");
+        await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
+        await WaitForAsync(sessionId, "Completed");
+
+        // As the value stage leaves a session waiting for a custom fee schedule: a mode is stored without a
+        // run, and the back button returns to the mode choice, whose answer resumes the run.
+        await UpdateAsync(sessionId, s => (s.SessionStatus, s.ValueCalculationStatus) = (ArAnalysisSessionStatus.EnrichmentPending, ArValidationStepStatus.AwaitingCustomFs));
+        Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "EntityFs", commercialInStrategy = "CustomFeeSchedule" })).IsSuccessStatusCode);
+        Assert.Null(await ReadSessionAsync(sessionId, s => s.CommercialInStrategy));
+        Assert.Equal("Completed", await ReadSessionAsync(sessionId, s => s.CurrentStage));
+        Assert.True((await _api.PostAsync("RevertToFsModeSelectionCommand", new { sessionId })).IsSuccessStatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await _api.PostAsync("RevertToFsModeSelectionCommand", new { sessionId })).StatusCode);
+
+        Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "CustomFs", commercialInStrategy = "CustomFeeSchedule" })).IsSuccessStatusCode);
+        await WaitForAsync(sessionId, "EnrichmentPending", "Value Calculation");
+        Assert.Equal(FeeScheduleApplicationMode.CustomFs, await ReadSessionAsync(sessionId, s => s.FsApplicationMode));
+        Assert.Equal(CommercialInStrategy.CustomFeeSchedule, await ReadSessionAsync(sessionId, s => s.CommercialInStrategy));
+
+        using var fees = new XLWorkbook();
+        fees.AddWorksheet("Fees").Cell(1, 1).InsertData(new[] { new object[] { "CPT", "Modifier", "Relative Value", "Fee" }, ["99213", "", "", 95.5], ["99214", "25", 1.5, 140] });
+        using var content = new MemoryStream();
+        fees.SaveAs(content);
+        var uploaded = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("UploadCustomFeeScheduleCommand",
+            new { sessionId, fileStream = Convert.ToBase64String(content.ToArray()), fileName = "session-fees.xlsx", scope = "Billable" }));
+        Assert.Equal((2, "Billable"), (uploaded.GetProperty("lineCount").GetInt32(), uploaded.GetProperty("scope").GetString()));
+        Assert.Equal("session-fees.xlsx", await ReadSessionAsync(sessionId, s => s.CustomFeeScheduleName));
+
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).StatusCode);
+        await UpdateAsync(sessionId, s => s.ValueCalculationStatus = ArValidationStepStatus.AwaitingInput);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 0 })).StatusCode);
+        Assert.True((await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).IsSuccessStatusCode);
+        var done = await WaitForAsync(sessionId, "Completed");
+        Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Value Calculation"));
+        Assert.Equal(120m, await ReadSessionAsync(sessionId, s => s.CommercialMedicareMultiplierPct));
     }
 }

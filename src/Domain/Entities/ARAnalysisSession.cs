@@ -61,6 +61,8 @@ public class ARAnalysisSession : BaseAuditableEntity
     public string? ContingencyFeeScheduleJson { get; set; }
     public string? EstimationContingencyFeesJson { get; set; }
 
+    public FeeScheduleApplicationMode? FsApplicationMode { get; set; }
+    public CommercialInStrategy? CommercialInStrategy { get; set; }
     public decimal? CommercialMedicareMultiplierPct { get; set; }
     public decimal? TotalUnderpayment { get; set; }
     public int? UnderbilledClaimCount { get; set; }

@@ -65,6 +65,10 @@ public static class DependencyInjection
         services.AddScoped<ArValueCalculator>();
         services.AddScoped<ArValueStage>();
         services.AddScoped<IArDryRunService, ArDryRunService>();
+        services.AddScoped<IArAnalysisPipelineService, ArAnalysisPipelineService>();
+        services.AddScoped<IArAnalysisSessionOrganizationResolver, ArAnalysisSessionOrganizationResolver>();
+        services.AddSingleton<IArAnalysisPipelineResumer, ArAnalysisPipelineResumer>();
+        services.AddSingleton<IPipelineProgressNotifier, PipelineProgressNotifier>();
 
         return services;
     }

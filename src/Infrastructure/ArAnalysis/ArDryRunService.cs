@@ -42,7 +42,7 @@ public class ArDryRunService : IArDryRunService
 
         IReadOnlyList<MeldaLix.Application.Common.Models.ArIntakeRowDto> rows;
         await using (intake.Content)
-            rows = ArIntakeRowReader.Read(intake.Content);
+            rows = ArIntakeReader.Read(intake.Content);
         var excluded = ExcludedClaimIds(session.ExcludedClaimIdsJson);
         rows = rows.Where(r => !excluded.Contains(r.ClientClaimId.Trim())).ToList();
 

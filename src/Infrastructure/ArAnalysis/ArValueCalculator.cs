@@ -64,8 +64,8 @@ public class ArValueCalculator
             var hasDate = DateTime.TryParseExact(first.DateOfService.Trim(), DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var serviceDate);
             var category = await _categorizer.CategorizeAsync(session, first, hasDate ? serviceDate : null, cancellationToken);
             var noPay = _noPayDenial.ComputeForClaim(lines.Select(r => new ArCptLineNoPayDenialInput(
-                r.CptHcpcs, Amount(r.InsurancePayment), ArIntakeRowReader.Amount(r.AdjustmentAmount), ArIntakeRowReader.Amount(r.InsuranceWriteOff),
-                ArIntakeRowReader.Amount(r.InsuranceBalanceAmount), ArIntakeRowReader.Amount(r.PatientResponsibility))).ToList());
+                r.CptHcpcs, AmountOrZero(r.InsurancePayment), Amount(r.AdjustmentAmount), Amount(r.InsuranceWriteOff),
+                Amount(r.InsuranceBalanceAmount), Amount(r.PatientResponsibility))).ToList());
 
             var detail = new ArAnalysisClaimDetail
             {
@@ -79,8 +79,8 @@ public class ArValueCalculator
                 PlanName = first.PrimaryPlanName,
                 RenderingProviderName = first.RenderingProviderName,
                 ServiceLineCount = lines.Count,
-                TotalBilledAmount = lines.Sum(r => Amount(r.BilledAmount)),
-                TotalInsurancePayment = lines.Sum(r => Amount(r.InsurancePayment)),
+                TotalBilledAmount = lines.Sum(r => AmountOrZero(r.BilledAmount)),
+                TotalInsurancePayment = lines.Sum(r => AmountOrZero(r.InsurancePayment)),
                 TotalAllowedAmount = Total(lines, r => r.AllowedAmount),
                 TotalAdjustmentAmount = Total(lines, r => r.AdjustmentAmount),
                 TotalInsuranceWriteOff = Total(lines, r => r.InsuranceWriteOff),
@@ -97,11 +97,11 @@ public class ArValueCalculator
                     CptHcpcs = r.CptHcpcs.Trim(),
                     Modifiers = r.Modifiers,
                     Units = Units(r.Units),
-                    BilledAmount = Amount(r.BilledAmount),
-                    PaidAmount = Amount(r.InsurancePayment),
-                    AllowedAmount = ArIntakeRowReader.Amount(r.AllowedAmount),
-                    PatientResponsibility = ArIntakeRowReader.Amount(r.PatientResponsibility),
-                    AdjustmentAmount = ArIntakeRowReader.Amount(r.AdjustmentAmount),
+                    BilledAmount = AmountOrZero(r.BilledAmount),
+                    PaidAmount = AmountOrZero(r.InsurancePayment),
+                    AllowedAmount = Amount(r.AllowedAmount),
+                    PatientResponsibility = Amount(r.PatientResponsibility),
+                    AdjustmentAmount = Amount(r.AdjustmentAmount),
                     NoPayDenialCategory = noPay.LineCategories[i]
                 }).ToList()
             };
@@ -192,14 +192,20 @@ public class ArValueCalculator
     public static bool IsInvalidDate(ArMerSkipLog skip) =>
         skip.Reason == string.Format(CultureInfo.InvariantCulture, InvalidDateReason, skip.DateOfService);
 
-    private static decimal Amount(string? text) => ArIntakeRowReader.Amount(text) ?? 0m;
+    /// <summary>An intake amount or number: currency signs and thousands separators allowed; null when empty or unreadable.</summary>
+    public static decimal? Amount(string? text) =>
+        decimal.TryParse(text?.Replace("$", string.Empty).Trim(), NumberStyles.Currency, CultureInfo.InvariantCulture, out var value)
+            ? value
+            : null;
+
+    private static decimal AmountOrZero(string? text) => Amount(text) ?? 0m;
 
     /// <summary>A line with no units counts as one unit, as fee lookups take it.</summary>
-    private static decimal Units(string? text) => ArIntakeRowReader.Amount(text) ?? 1m;
+    private static decimal Units(string? text) => Amount(text) ?? 1m;
 
     private static decimal? Total(IReadOnlyList<ArIntakeRowDto> lines, Func<ArIntakeRowDto, string?> amount)
     {
-        var amounts = lines.Select(r => ArIntakeRowReader.Amount(amount(r))).Where(a => a != null).ToList();
+        var amounts = lines.Select(r => Amount(amount(r))).Where(a => a != null).ToList();
         return amounts.Count == 0 ? null : amounts.Sum();
     }
 }

@@ -103,8 +103,8 @@ public class UploadCustomFeeScheduleCommandHandler
         await _eventLogger.LogAsync(
             request.SessionId,
             ArSessionEventType.CustomFeeScheduleUploaded,
-            eventDescription: request.FileName,
-            newValue: uploadResult.Key,
+            fileName: request.FileName,
+            fileStoragePath: uploadResult.Key,
             fileKind: ArSessionFileKind.CustomFeeSchedule,
             cancellationToken: cancellationToken);
 
@@ -116,8 +116,8 @@ public class UploadCustomFeeScheduleCommandHandler
             "AR session {SessionId}: stored {Count} custom-FS lines (scope {Scope}); archived as {Key}",
             request.SessionId, parsed.Lines.Count, request.Scope, uploadResult.Key);
 
-        // If value calculation was waiting for approval, resume the pipeline now.
-        if (session.ValueCalculationStatus == ArValidationStepStatus.WaitingForApproval)
+        // If value calculation was waiting for the custom fee schedule, resume the pipeline now.
+        if (session.ValueCalculationStatus == ArValidationStepStatus.AwaitingCustomFs)
             _pipelineResumer.RunInBackground(request.SessionId);
 
         return Result.Success(new UploadCustomFeeScheduleResult(parsed.Lines.Count, request.Scope.ToString()));

@@ -2,6 +2,8 @@ using System.Text.Json;
 using ClosedXML.Excel;
 using MeldaLix.Domain.Entities;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace MeldaLix.Tests;
 
@@ -61,14 +63,14 @@ public class ArValueTests
     /// <summary>
     /// An Insurance payer with a commercial plan, a PFS schedule of the state with the given fees,
     /// and the rule that prices the state's commercial claims from it; the state keeps one test's
-    /// set-up apart from the others'. Returns the payer's and plan's names.
+    /// set-up apart from the others'.
     /// </summary>
-    private async Task<(string Payer, string Plan)> PricingAsync(string state, params (string Cpt, string? Modifier, decimal Fee)[] fees)
+    private async Task<Pricing> PricingAsync(string state, params (string Cpt, string? Modifier, decimal Fee)[] fees)
     {
         var organizationId = await PayerPlanTests.OrganizationIdAsync(_api);
         var payer = $"Payer {state} {Guid.NewGuid():N}";
         var payerId = await ReadAsync<Guid>("CreatePayerCommand", new { payerName = payer, aliases = "", entityType = "Insurance", insuranceSubCategory = "Commercial", organizationId });
-        await ReadAsync<Guid>("CreatePlanCommand", new
+        var planId = await ReadAsync<Guid>("CreatePlanCommand", new
         {
             payerId, organizationId, planName = "Choice PPO", state, planCategory = "Commercial", planType = "PPO", planProduct = "Group",
             planFunding = "SelfFunded", oonBenefits = true, planResponsibilityPct = 80m, status = "Active"
@@ -86,24 +88,62 @@ public class ArValueTests
             primaryPayerEntityType = "", responsiblePlanType = "Commercial", providerParticipation = "NotApplicable", payerCategory = "Insurance",
             feeScheduleApplied = "PFS", merCalculationScope = "FullAllowedAmount", state
         });
-        return (payer, "Choice PPO");
+        return new Pricing(payer, "Choice PPO", payerId, planId);
+    }
+
+    private record Pricing(string Payer, string Plan, Guid PayerId, Guid PlanId);
+
+    /// <summary>A rendering provider of the given participation in the pricing's plan.</summary>
+    private async Task ParticipationAsync(Pricing pricing, string provider, string npi, string participation)
+    {
+        var providerId = await ReadAsync<Guid>("CreateEntityProviderCommand", new
+        {
+            entityIds = Array.Empty<Guid>(), providerName = provider, npi, ssn = "", credential = "MD", primarySpecialty = "FamilyPractice"
+        });
+        await ReadAsync<Guid>("CreateRenderingProviderPlanParticipationCommand", new
+        {
+            entityProviderId = providerId, payerId = pricing.PayerId, planId = pricing.PlanId, participationStatus = participation, source = "Credentialing"
+        });
     }
 
     /// <summary>One intake line of a claim served on 01/10/2025 in the state.</summary>
-    private static Dictionary<string, object> Line(string claimId, string state, (string Payer, string Plan) pricing, string cpt,
-        decimal paid, decimal units = 1, string modifiers = "", decimal billed = 500m, decimal? adjustment = null)
+    private static Dictionary<string, object> Line(string claimId, string state, Pricing pricing, string cpt,
+        decimal paid, decimal units = 1, string modifiers = "", decimal billed = 500m, decimal? adjustment = null,
+        decimal? patientResponsibility = null, string provider = "Dr Value")
     {
         var line = new Dictionary<string, object>
         {
-            ["Client Claim ID"] = claimId, ["Client Entity Name"] = "Value Clinic", ["Rendering Provider Name"] = "Dr Value",
+            ["Client Claim ID"] = claimId, ["Client Entity Name"] = "Value Clinic", ["Rendering Provider Name"] = provider,
             ["Date of Service"] = "01/10/2025", ["Primary Payer Name"] = pricing.Payer, ["Primary Plan Name"] = pricing.Plan,
             ["State"] = state, ["Zip Code"] = "10001", ["POS"] = "11", ["CPT/HCPCS"] = cpt, ["Modifiers"] = modifiers, ["Units"] = units,
             ["Billed Amount"] = billed, ["Insurance Payment"] = paid
         };
         if (adjustment != null)
             line["Adjustment Amount"] = adjustment.Value;
+        if (patientResponsibility != null)
+            line["Patient Responsibility"] = patientResponsibility.Value;
         return line;
     }
+
+    private async Task<JsonElement> StatusAsync(Guid sessionId) =>
+        await ReadAsync<JsonElement>("GetArAnalysisProcessingStatusQuery", new { sessionId });
+
+    /// <summary>Polls the processing status until the session reaches the status, or fails.</summary>
+    private async Task<JsonElement> WaitForAsync(Guid sessionId, string sessionStatus)
+    {
+        for (var i = 0; i < 150; i++)
+        {
+            var status = await StatusAsync(sessionId);
+            Assert.NotEqual("Failed", status.GetProperty("sessionStatus").GetString());
+            if (status.GetProperty("sessionStatus").GetString() == sessionStatus)
+                return status;
+            await Task.Delay(100);
+        }
+        throw new TimeoutException($"Session {sessionId} did not reach {sessionStatus}: {await StatusAsync(sessionId)}");
+    }
+
+    private static string Step(JsonElement status, string name) =>
+        status.GetProperty("steps").EnumerateArray().Single(s => s.GetProperty("name").GetString() == name).GetProperty("status").GetString()!;
 
     private static JsonElement Claim(JsonElement claims, string id) =>
         claims.EnumerateArray().Single(c => c.GetProperty("clientClaimId").GetString() == id);
@@ -183,6 +223,92 @@ public class ArValueTests
         // Underpayments 100, 100.01, 250, 250.01, 1000, 1000.01 and 10000.
         Assert.Equal(["LOW", "URGENT", "URGENT", "HIGH", "HIGH", "MEDIUM", "LOW"],
             paid.Select((_, i) => Claim(claims, $"T{i}").GetProperty("priorityTier").GetString()));
+    }
+
+    [Fact]
+    public async Task Run_stores_claim_details_skip_logs_and_diagnostics_and_the_dry_run_gives_the_same_figures()
+    {
+        const string state = "V3";
+        var pricing = await PricingAsync(state, ("99213", null, 100m), ("99214", null, 150m));
+        await ParticipationAsync(pricing, "Dr Value", "1888888883", "InNetwork");
+        var sessionId = await SessionAsync([
+            Line("R1", state, pricing, "99213", paid: 60m),
+            Line("R2", state, pricing, "99214", paid: 0m, patientResponsibility: 20m),
+            Line("R3", state, pricing, "99999", paid: 0m)
+        ]);
+        Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "EntityFs" })).IsSuccessStatusCode);
+
+        var configuration = _api.Services.GetRequiredService<IConfiguration>();
+        configuration["ArDiagnostics:Enabled"] = "true";
+        JsonElement status;
+        try
+        {
+            Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
+            status = await WaitForAsync(sessionId, "Completed");
+        }
+        finally
+        {
+            configuration["ArDiagnostics:Enabled"] = "false";
+        }
+        Assert.Equal("CompletedWithErrors", Step(status, "Value Calculation"));
+        Assert.Equal("Completed", Step(status, "Underpayment"));
+
+        var details = await ReadAsync<JsonElement>("GetArAnalysisClaimDetailsQuery", new { sessionId });
+        Assert.Equal(3, details.GetProperty("totalCount").GetInt32());
+        var claims = details.GetProperty("items");
+        // 100 less 60 paid; the line denied to the patient is owed its whole 150.
+        Assert.Equal((100m, 40m), (Amount(Claim(claims, "R1"), "claimMerFs"), Amount(Claim(claims, "R1"), "claimUnderpayment")));
+        var r2 = ClaimLine(Claim(claims, "R2"), "99214");
+        Assert.Equal((150m, 150m, "DeniedPR"), (Amount(r2, "cptMerFs"), Amount(r2, "cptUnderpaymentFs"), r2.GetProperty("noPayDenialCategory").GetString()));
+        Assert.Equal("URGENT", Claim(claims, "R2").GetProperty("priorityTier").GetString());
+        Assert.False(Claim(claims, "R3").GetProperty("isMerApplicable").GetBoolean());
+        var skip = await _api.WithDbAsync(db => db.ArMerSkipLogs.SingleAsync(l => l.ArAnalysisSessionId == sessionId));
+        Assert.Equal("R3", skip.ClientClaimId);
+        Assert.Contains("99999", skip.Reason);
+
+        var diagnostics = await ReadAsync<JsonElement>("GetArAnalysisDiagnosticsQuery", new { sessionId });
+        Assert.Equal(190m, Amount(diagnostics, "totalUnderpayment"));
+        Assert.Equal(3, diagnostics.GetProperty("claims").GetArrayLength());
+        Assert.Contains(diagnostics.GetProperty("entries").EnumerateArray(), e => e.GetProperty("clientClaimId").GetString() == "R1"
+            && e.GetProperty("step").GetString() == "Fee" && Amount(e, "amount") == 100m);
+        Assert.Contains(diagnostics.GetProperty("entries").EnumerateArray(), e => e.GetProperty("step").GetString() == "Skip");
+
+        var dryRun = await ReadAsync<JsonElement>("DryRunArAnalysisQuery", new { sessionId });
+        foreach (var id in new[] { "R1", "R2", "R3" })
+        {
+            Assert.Equal(Amount(Claim(claims, id), "claimMerFs"), Amount(Claim(dryRun.GetProperty("claims"), id), "claimMerFs"));
+            Assert.Equal(Amount(Claim(claims, id), "claimUnderpayment"), Amount(Claim(dryRun.GetProperty("claims"), id), "claimUnderpayment"));
+        }
+        Assert.Equal(190m, Amount(dryRun, "totalUnderpayment"));
+    }
+
+    [Fact]
+    public async Task Commercial_claims_in_network_wait_for_and_take_the_medicare_percentage_and_out_of_network_the_plans_share()
+    {
+        const string state = "V4";
+        var pricing = await PricingAsync(state, ("99213", null, 100m));
+        await ParticipationAsync(pricing, "Dr In", "1888888881", "InNetwork");
+        await ParticipationAsync(pricing, "Dr Out", "1888888882", "OutOfNetwork");
+        var sessionId = await SessionAsync([
+            Line("N1", state, pricing, "99213", paid: 100m, provider: "Dr In"),
+            Line("O1", state, pricing, "99213", paid: 50m, provider: "Dr Out")
+        ]);
+        Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "CustomFs", commercialInStrategy = "MedicarePercent" })).IsSuccessStatusCode);
+        Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
+        Assert.Equal("AwaitingMedicarePercentage", Step(await WaitForAsync(sessionId, "EnrichmentPending"), "Value Calculation"));
+
+        Assert.True((await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 150m })).IsSuccessStatusCode);
+        await WaitForAsync(sessionId, "Completed");
+        var claims = (await ReadAsync<JsonElement>("GetArAnalysisClaimDetailsQuery", new { sessionId })).GetProperty("items");
+
+        // In network: 150% of 100, less 100 paid.
+        var inNetwork = Claim(claims, "N1");
+        Assert.Equal(("InNetwork", 150m, 50m), (inNetwork.GetProperty("commercialSubCategory").GetString(), Amount(inNetwork, "claimMerFs"), Amount(inNetwork, "claimUnderpayment")));
+        // Out of network: the plan's 80% of 100, less 50 paid.
+        var outOfNetwork = Claim(claims, "O1");
+        Assert.Equal(("OutOfNetwork", 100m, 80m, 30m), (outOfNetwork.GetProperty("commercialSubCategory").GetString(),
+            Amount(outOfNetwork, "claimMerFs"), Amount(outOfNetwork, "claimMerOonAdjusted"), Amount(outOfNetwork, "claimUnderpayment")));
+        Assert.Equal(30m, Amount(ClaimLine(outOfNetwork, "99213"), "cptUnderpaymentOon"));
     }
 
     [Fact]

@@ -250,6 +250,7 @@ public class ArValueTests
         {
             configuration["ArDiagnostics:Enabled"] = "false";
         }
+        Assert.Equal("Completed", Step(status, "Claim Categorization"));
         Assert.Equal("CompletedWithErrors", Step(status, "Value Calculation"));
         Assert.Equal("Completed", Step(status, "Underpayment"));
 

@@ -45,6 +45,8 @@ public class ArValueStage
 
         var claims = calculation.Claims;
         var priced = claims.Where(c => c.IsMerApplicable).ToList();
+        var uncategorized = claims.Count(c => c.PlanCategory.Length == 0);
+        AddSummary(session, ArAnalysisPipelineStage.ClaimCategorization, claims.Count, uncategorized, claims.Count - uncategorized, claims.Count);
         AddSummary(session, ArAnalysisPipelineStage.ValueCalculation, claims.Count, calculation.SkipLogs.Count, priced.Count, claims.Sum(c => c.ServiceLineCount));
         AddSummary(session, ArAnalysisPipelineStage.Underpayment, priced.Count, priced.Count(c => c.ClaimUnderpayment > 0m), priced.Count, priced.Count);
         AddSummary(session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, priced.Count);
@@ -55,6 +57,7 @@ public class ArValueStage
         session.UnderpaymentByPriorityJson = ArValueCalculation.Json(calculation.UnderpaymentByPriority);
         session.ContingencyFeeScheduleJson = ArValueCalculation.Json(calculation.ContingencyFeeSchedule);
         session.ClaimCategoryBreakdownJson = ArValueCalculation.Json(calculation.ClaimCategoryBreakdown);
+        session.CategorizationStatus = ArValidationStepStatus.Completed;
         session.ValueCalculationStatus = calculation.SkipLogs.Count > 0 ? ArValidationStepStatus.CompletedWithErrors : ArValidationStepStatus.Completed;
         session.UnderpaymentStatus = ArValidationStepStatus.Completed;
         session.RecoveryCalculationStatus = ArValidationStepStatus.Completed;

@@ -65,7 +65,7 @@ public class ArValueTests
     /// and the rule that prices the state's commercial claims from it; the state keeps one test's
     /// set-up apart from the others'.
     /// </summary>
-    private async Task<Pricing> PricingAsync(string state, params (string Cpt, string? Modifier, decimal Fee)[] fees)
+    private async Task<Pricing> PricingAsync(string state, params (string Cpt, decimal Fee)[] fees)
     {
         var organizationId = await PayerPlanTests.OrganizationIdAsync(_api);
         var payer = $"Payer {state} {Guid.NewGuid():N}";
@@ -80,8 +80,8 @@ public class ArValueTests
             scheduleCode = $"PFS-{state}", category = "PFS", state, geoType = "State", billingType = "NonFacility",
             years = new[] { 2025 }, quarters = Array.Empty<int>(), calculationModel = "Standard", multiplierPct = 1m, status = "Active"
         });
-        foreach (var (cpt, modifier, fee) in fees)
-            await ReadAsync<Guid>("CreateFeeScheduleLineCommand", new { feeScheduleId = scheduleId, cptHcpcs = cpt, modifier, feeAmount = fee });
+        foreach (var (cpt, fee) in fees)
+            await ReadAsync<Guid>("CreateFeeScheduleLineCommand", new { feeScheduleId = scheduleId, cptHcpcs = cpt, feeAmount = fee });
         await ReadAsync<Guid>("CreateApplicabilityRuleCommand", new
         {
             sortOrder = 0, ruleSetName = "Value tests", displayName = $"Commercial {state}", responsiblePayerEntityType = "Insurance",
@@ -157,7 +157,7 @@ public class ArValueTests
     public async Task Dry_run_prices_lines_from_the_schedule_with_units_modifiers_bundling_and_denials_and_saves_nothing()
     {
         const string state = "V1";
-        var pricing = await PricingAsync(state, ("99213", null, 100m), ("99214", null, 150m), ("11055", null, 200m), ("11056", null, 80m));
+        var pricing = await PricingAsync(state, ("99213", 100m), ("99214", 150m), ("11055", 200m), ("11056", 80m));
         // 11056 beside 11055 is reduced to half, unless it carries modifier 59.
         await ReadAsync<Guid>("CreateBundlingReductionRuleCommand", new
         {
@@ -215,7 +215,7 @@ public class ArValueTests
     public async Task Priority_tiers_take_their_upper_bounds_and_low_takes_ten_thousand_and_up()
     {
         const string state = "V2";
-        var pricing = await PricingAsync(state, ("99213", null, 10000m));
+        var pricing = await PricingAsync(state, ("99213", 10000m));
         decimal[] paid = [9900m, 9899.99m, 9750m, 9749.99m, 9000m, 8999.99m, 0m];
         var sessionId = await SessionAsync(paid.Select((p, i) => Line($"T{i}", state, pricing, "99213", paid: p, billed: 10000m)));
 
@@ -229,7 +229,7 @@ public class ArValueTests
     public async Task Run_stores_claim_details_skip_logs_and_diagnostics_and_the_dry_run_gives_the_same_figures()
     {
         const string state = "V3";
-        var pricing = await PricingAsync(state, ("99213", null, 100m), ("99214", null, 150m));
+        var pricing = await PricingAsync(state, ("99213", 100m), ("99214", 150m));
         await ParticipationAsync(pricing, "Dr Value", "1888888883", "InNetwork");
         var sessionId = await SessionAsync([
             Line("R1", state, pricing, "99213", paid: 60m),
@@ -287,7 +287,7 @@ public class ArValueTests
     public async Task Commercial_claims_in_network_wait_for_and_take_the_medicare_percentage_and_out_of_network_the_plans_share()
     {
         const string state = "V4";
-        var pricing = await PricingAsync(state, ("99213", null, 100m));
+        var pricing = await PricingAsync(state, ("99213", 100m));
         await ParticipationAsync(pricing, "Dr In", "1888888881", "InNetwork");
         await ParticipationAsync(pricing, "Dr Out", "1888888882", "OutOfNetwork");
         var sessionId = await SessionAsync([

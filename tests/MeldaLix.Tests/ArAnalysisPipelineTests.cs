@@ -60,6 +60,8 @@ public class ArAnalysisPipelineTests
             intakeFileName = "intake.xlsx"
         }));
         var sessionId = created.GetProperty("sessionId").GetGuid();
+        // The fee schedule mode is chosen up front, so the value stage does not stop to ask for it.
+        Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "EntityFs" })).IsSuccessStatusCode);
         var organizationId = await _api.WithDbAsync(db => db.ARAnalysisSessions.Where(s => s.Id == sessionId).Select(s => s.OrganizationId).SingleAsync());
         return (sessionId, organizationId);
     }
@@ -370,16 +372,18 @@ public class ArAnalysisPipelineTests
         using var content = new MemoryStream();
         fees.SaveAs(content);
         var uploaded = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("UploadCustomFeeScheduleCommand",
-            new { sessionId, fileStream = Convert.ToBase64String(content.ToArray()), fileName = "session-fees.xlsx", scope = "Billable" }));
-        Assert.Equal((2, "Billable"), (uploaded.GetProperty("lineCount").GetInt32(), uploaded.GetProperty("scope").GetString()));
+            new { sessionId, fileStream = Convert.ToBase64String(content.ToArray()), fileName = "session-fees.xlsx", scope = "Expected" }));
+        Assert.Equal((2, "Expected"), (uploaded.GetProperty("lineCount").GetInt32(), uploaded.GetProperty("scope").GetString()));
         Assert.Equal("session-fees.xlsx", await ReadSessionAsync(sessionId, s => s.CustomFeeScheduleName));
+        // The schedule the value stage waited for lets the run finish.
+        await WaitForAsync(sessionId, "Completed");
 
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).StatusCode);
-        await UpdateAsync(sessionId, s => s.ValueCalculationStatus = ArValidationStepStatus.AwaitingInput);
+        await UpdateAsync(sessionId, s => s.ValueCalculationStatus = ArValidationStepStatus.AwaitingMedicarePercentage);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 0 })).StatusCode);
         Assert.True((await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).IsSuccessStatusCode);
         var done = await WaitForAsync(sessionId, "Completed");
-        Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Value Calculation"));
+        Assert.Equal(ArValidationStepStatus.Completed, Step(done, "Value Calculation"));
         Assert.Equal(120m, await ReadSessionAsync(sessionId, s => s.CommercialMedicareMultiplierPct));
     }
 }

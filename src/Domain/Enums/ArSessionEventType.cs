@@ -16,5 +16,6 @@ public enum ArSessionEventType
     InputsSubmitted = 8,
     PmFileStored = 9,
     RenderingProvPartNotFoundFileUploaded = 10,
-    CustomFeeScheduleUploaded = 11
+    CustomFeeScheduleUploaded = 11,
+    RecoveryServiceEstimated = 12
 }

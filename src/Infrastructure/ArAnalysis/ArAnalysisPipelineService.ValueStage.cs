@@ -1,14 +1,16 @@
 using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Entities;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace MeldaLix.Infrastructure.ArAnalysis;
 
 public partial class ArAnalysisPipelineService
 {
     /// <summary>
-    /// Stand-in: the value stage's calculation (fee schedules, MER, underpayment and the rest) is
-    /// issue 11's, which replaces this file.
+    /// The value stage on the claims left after the validation stages: expected reimbursement,
+    /// underpayment, priority and contingency fee per claim, or the wait for a fee schedule choice
+    /// (see <see cref="ArValueStage"/>).
     /// </summary>
     private Task RunValueStageAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
-        => Task.CompletedTask;
+        => _serviceProvider.GetRequiredService<ArValueStage>().RunAsync(session, rows, cancellationToken);
 }

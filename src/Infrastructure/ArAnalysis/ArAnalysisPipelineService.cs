@@ -47,6 +47,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
     private readonly IArSessionEventLogger _eventLogger;
     private readonly IPipelineProgressNotifier _notifier;
     private readonly ILogger<ArAnalysisPipelineService> _logger;
+    private readonly IServiceProvider _serviceProvider;
 
     public ArAnalysisPipelineService(
         IApplicationDbContext context,
@@ -54,7 +55,8 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
         IArAnalysisFileService fileService,
         IArSessionEventLogger eventLogger,
         IPipelineProgressNotifier notifier,
-        ILogger<ArAnalysisPipelineService> logger)
+        ILogger<ArAnalysisPipelineService> logger,
+        IServiceProvider serviceProvider)
     {
         _context = context;
         _fileStorage = fileStorage;
@@ -62,6 +64,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
         _eventLogger = eventLogger;
         _notifier = notifier;
         _logger = logger;
+        _serviceProvider = serviceProvider;
     }
 
     public async Task<ArPipelineResult> RunAsync(Guid sessionId, CancellationToken cancellationToken = default)

@@ -3,7 +3,9 @@ using MeldaLix.Domain.Enums;
 namespace MeldaLix.Application.Common.Interfaces;
 
 /// <summary>
-/// Shared per-claim context that every line is calculated against.
+/// Shared per-claim context that every line is calculated against. EntityId is the billing entity
+/// whose own fee schedule prices an in-network commercial claim when the session uses entity fee
+/// schedules.
 /// </summary>
 public record ArMerClaimContext(
     string PlanCategory,
@@ -18,4 +20,5 @@ public record ArMerClaimContext(
     bool IsCommercialIn = false,
     Guid? SessionId = null,
     string? PayerEntityTypeOverride = null,
-    string? ClientClaimId = null);
+    string? ClientClaimId = null,
+    Guid? EntityId = null);

@@ -36,9 +36,9 @@ public class SubmitArAnalysisInputsCommandHandler : IRequestHandler<SubmitArAnal
             .FirstOrDefaultAsync(s => s.Id == request.SessionId, cancellationToken);
         if (session == null) return Result.NotFound();
 
-        // Accepted only while awaiting input. A repeat submission after the status becomes Pass is
-        // rejected.
-        if (session.ValueCalculationStatus != ArValidationStepStatus.AwaitingInput)
+        // Accepted only while the value stage waits for the percentage. A repeat submission after the
+        // status becomes Passed is rejected.
+        if (session.ValueCalculationStatus != ArValidationStepStatus.AwaitingMedicarePercentage)
             return Result.Error("Session is not awaiting Commercial IN Medicare % multiplier.");
 
         session.CommercialMedicareMultiplierPct = request.CommercialMedicareMultiplierPct;

@@ -1,0 +1,6 @@
+namespace MeldaLix.Application.Common.Models;
+
+public record RecoveryProjectionSummaryDto(
+    decimal MaxRecoveryAmount,
+    decimal AdjustedRecoveryAmount,
+    decimal CollectionRatioPct);

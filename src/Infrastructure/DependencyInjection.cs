@@ -35,6 +35,7 @@ public static class DependencyInjection
         services.AddSingleton<IPasswordHasher, PasswordHasher>();
         services.AddSingleton<IJwtTokenService, JwtTokenService>();
         services.AddScoped<IAuthenticationService, AuthenticationService>();
+        services.AddScoped<IAuthenticatorService, AuthenticatorService>();
         services.AddScoped<IIdentityService, IdentityService>();
         services.AddScoped<ICurrentUserContextService, CurrentUserContextService>();
         services.AddScoped<ICurrentOrganizationIdProvider, CurrentOrganizationIdProvider>();

@@ -31,6 +31,7 @@ app.UseAuthentication();
 app.UseAuthorization();
 
 app.MapAuthEndpoint();
+app.MapAuthenticatorEndpoint();
 app.MapRequestEndpoint();
 
 app.Run();

@@ -1,9 +1,8 @@
 using System.Net;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using MeldaLix.Domain.Entities;
-using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
+using OtpNet;
 
 namespace MeldaLix.Tests;
 
@@ -106,16 +105,20 @@ public class AuthTests
     }
 
     [Fact]
-    public async Task Mfa_by_mailed_code_is_enrolled_asked_at_sign_in_and_passed_once_by_a_reset_passkey()
+    public async Task Mfa_by_mailed_code_is_enrolled_and_asked_again_after_24_hours_or_at_every_sign_in_as_the_organization_says()
     {
         const string email = "mfa@example.com";
-        var userId = await _api.CreateUserAsync(email, "secret1", "User");
+        var organizationId = Guid.NewGuid();
+        var userId = await _api.CreateUserAsync(email, "secret1", "User", u => u.OrganizationId = organizationId);
 
         Assert.Equal(HttpStatusCode.OK, (await _api.PostAuthAsync("EnrollMfaViaEmail", new { userId })).StatusCode);
         var enrolCode = Code(_api.ReadMail(email, "Your sign-in code"));
         Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAuthAsync("VerifyMfa", new { userId, code = "bad" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await _api.PostAuthAsync("VerifyMfa", new { userId, code = enrolCode })).StatusCode);
+        Assert.False((await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }))).GetProperty("requiresMfa").GetBoolean());
 
+        await _api.WithDbAsync(db => db.Users.Where(u => u.Id == userId)
+            .ExecuteUpdateAsync(s => s.SetProperty(u => u.LastMfaVerifiedAt, DateTime.UtcNow.AddHours(-25))));
         var challenge = await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }));
         Assert.True(challenge.GetProperty("requiresMfa").GetBoolean());
         Assert.Equal(JsonValueKind.Null, challenge.GetProperty("accessToken").ValueKind);
@@ -124,17 +127,61 @@ public class AuthTests
         var client = _api.ClientWithToken(signedIn.GetProperty("accessToken").GetString()!);
         Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("GetIcdCodesQuery", new { }, client)).StatusCode);
 
-        await _api.WithDbAsync(async db =>
-        {
-            db.Tokens.Add(new Token { Id = Guid.NewGuid(), UserId = userId, Type = TokenType.MfaResetPasskey, Value = "PASS-KEY-1", ExpiresAt = DateTime.UtcNow.AddDays(1) });
-            return await db.SaveChangesAsync();
-        });
-        Assert.Equal(HttpStatusCode.OK, (await _api.PostAuthAsync("VerifyMfaResetPasskey", new { userId, passkey = "PASS-KEY-1" })).StatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAuthAsync("VerifyMfaResetPasskey", new { userId, passkey = "PASS-KEY-1" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("UpdateSecuritySettingsCommand",
+            new { organizationId, mfaRequiredForAllUsers = false, mfaFrequency = "EveryLogin", inactivityTimeoutMinutes = 30, dailySessionResetEnabled = false })).StatusCode);
+        Assert.True((await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }))).GetProperty("requiresMfa").GetBoolean());
+    }
 
-        var plain = await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }));
-        Assert.False(plain.GetProperty("requiresMfa").GetBoolean());
-        var actions = await _api.WithDbAsync(db => db.MfaAuditLogs.Where(l => l.TargetUserId == userId).OrderBy(l => l.PerformedAt).Select(l => l.Action).ToListAsync());
-        Assert.Equal(new[] { "EmailMfaEnrolled", "ResetPasskeyUsed" }, actions);
+    [Fact]
+    public async Task An_admin_turns_mfa_on_and_generates_a_reset_passkey_that_signs_the_user_in_once()
+    {
+        const string email = "passkey@example.com";
+        var userId = await _api.CreateUserAsync(email, "secret1", "User");
+        var admin = await UserTests.AdminAsync(_api);
+
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("authenticator/SetAdminMfaEnforcement", new { userId, enabled = true, reason = "Policy" })).StatusCode);
+        Assert.True((await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }))).GetProperty("requiresMfa").GetBoolean());
+
+        var passkey = (await TokensAsync(await _api.PostAsync("authenticator/GenerateResetPasskey", new { userId, reason = "Lost phone" }))).GetProperty("passkey").GetString();
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAuthAsync("VerifyMfaResetPasskey", new { userId, passkey })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAuthAsync("VerifyMfaResetPasskey", new { userId, passkey })).StatusCode);
+
+        var log = (await TokensAsync(await _api.PostAsync("authenticator/GetMfaAuditLogs", new { userId }))).EnumerateArray().ToList();
+        Assert.Equal(new[] { "ResetPasskeyUsed", "ResetPasskeyGenerated", "AdminMfaEnabled" }, log.Select(l => l.GetProperty("action").GetString()));
+        Assert.Equal(admin.Id, log[1].GetProperty("performedByUserId").GetGuid());
+        Assert.Equal("Lost phone", log[1].GetProperty("reason").GetString());
+    }
+
+    [Fact]
+    public async Task An_authenticator_app_is_added_with_its_code_and_its_codes_then_pass_mfa()
+    {
+        const string email = "app@example.com";
+        var userId = await _api.CreateUserAsync(email, "secret1", "User");
+        var client = await _api.SignInAsync(email, "secret1");
+
+        var key = await TokensAsync(await _api.PostAsync("authenticator/GetAuthenticatorKey", new { userId }, client));
+        Assert.StartsWith("otpauth://totp/", key.GetProperty("authenticatorUri").GetString());
+        var app = new Totp(Base32Encoding.ToBytes(key.GetProperty("sharedKey").GetString()));
+        Assert.Equal(HttpStatusCode.BadRequest, (await _api.PostAsync("authenticator/AddAuthenticator", new { userId, code = "bad" }, client)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("authenticator/AddAuthenticator", new { userId, code = app.ComputeTotp(DateTime.UtcNow) }, client)).StatusCode);
+
+        Assert.True((await TokensAsync(await _api.PostAuthAsync("Authenticate", new { email, password = "secret1" }))).GetProperty("requiresMfa").GetBoolean());
+        var signedIn = await TokensAsync(await _api.PostAuthAsync("VerifyMfa", new { userId, code = app.ComputeTotp(DateTime.UtcNow) }));
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("GetIcdCodesQuery", new { }, _api.ClientWithToken(signedIn.GetProperty("accessToken").GetString()!))).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_session_begun_on_an_earlier_day_ends_when_the_organization_resets_sessions_daily()
+    {
+        var organizationId = Guid.NewGuid();
+        var userId = await _api.CreateUserAsync("daily@example.com", "secret1", "User", u => u.OrganizationId = organizationId);
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("UpdateSecuritySettingsCommand",
+            new { organizationId, mfaRequiredForAllUsers = false, mfaFrequency = "OnceEvery24Hours", inactivityTimeoutMinutes = 30, dailySessionResetEnabled = true })).StatusCode);
+        var client = await _api.SignInAsync("daily@example.com", "secret1");
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("GetIcdCodesQuery", new { }, client)).StatusCode);
+
+        await _api.WithDbAsync(db => db.UserSessions.Where(s => s.UserId == userId)
+            .ExecuteUpdateAsync(s => s.SetProperty(x => x.StartedAt, DateTime.UtcNow.Date.AddMinutes(-1))));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("GetIcdCodesQuery", new { }, client)).StatusCode);
     }
 }

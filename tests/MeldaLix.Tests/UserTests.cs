@@ -151,6 +151,9 @@ public class UserTests
     [Fact]
     public async Task Users_and_organizations_of_another_organization_are_hidden()
     {
+        var admin = await AdminAsync(_api);
+        await _api.CreateUserAsync("org-admin@example.com", "secret1", "Admin", u => u.OrganizationId = admin.OrganizationId);
+        var client = await _api.SignInAsync("org-admin@example.com", "secret1");
         var otherOrganization = await _api.WithDbAsync(async db =>
         {
             var organization = new Organization { Id = Guid.NewGuid(), Name = "Other practice", IsActive = true };
@@ -160,15 +163,46 @@ public class UserTests
         });
         var stranger = await _api.CreateUserAsync("stranger@example.com", "secret1", "User", u => u.OrganizationId = otherOrganization);
 
-        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetUserDetailQuery", new { id = stranger })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("UpdateUserCommand", new { id = stranger, userName = "X", email = "stranger@example.com", status = "Active" })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("DeleteUserCommand", new { id = stranger })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetCurrentOrganizationQuery", new { userId = stranger })).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("CreateUserCommand", new { userName = "A", email = "into-other@example.com", organizationId = otherOrganization })).StatusCode);
-        var users = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetUsersQuery", new { organizationId = otherOrganization }));
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetUserDetailQuery", new { id = stranger }, client)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("UpdateUserCommand", new { id = stranger, userName = "X", email = "stranger@example.com", status = "Active" }, client)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("DeleteUserCommand", new { id = stranger }, client)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetCurrentOrganizationQuery", new { userId = stranger }, client)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("CreateUserCommand", new { userName = "A", email = "into-other@example.com", organizationId = otherOrganization }, client)).StatusCode);
+        var users = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetUsersQuery", new { organizationId = otherOrganization }, client));
         Assert.Equal(0, users.GetProperty("totalCount").GetInt32());
-        var organizations = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetOrganizationsQuery", new { pageSize = 100 }));
+        var organizations = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetOrganizationsQuery", new { pageSize = 100 }, client));
         Assert.DoesNotContain(organizations.GetProperty("items").EnumerateArray(), o => o.GetProperty("id").GetGuid() == otherOrganization);
+    }
+
+    [Fact]
+    public async Task The_SuperAdmin_creates_an_organization_and_a_user_in_it_and_lists_every_organization()
+    {
+        var admin = await AdminAsync(_api);
+        var created = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateOrganizationCommand", new { name = "Second practice" }));
+        var userId = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateUserCommand",
+            new { userName = "Second", email = "second@example.com", password = "secret1", status = "Active", organizationId = created }));
+
+        var detail = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetUserDetailQuery", new { id = userId }));
+        Assert.Equal(created, detail.GetProperty("organizationId").GetGuid());
+        var organizations = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetOrganizationsQuery", new { pageSize = 100 }));
+        var ids = organizations.GetProperty("items").EnumerateArray().Select(o => o.GetProperty("id").GetGuid()).ToList();
+        Assert.Contains(created, ids);
+        Assert.Contains(admin.OrganizationId!.Value, ids);
+    }
+
+    [Fact]
+    public async Task A_caller_without_an_organization_sees_no_organizations_rows_but_their_own_user()
+    {
+        var (client, organizationId) = await EntityTests.OrganizationUserAsync(_api);
+        await EntityTests.CreateEntityAsync(_api, client, organizationId, "Not for strangers");
+        var userId = await _api.CreateUserAsync("no-org@example.com", "secret1", "User");
+        var loner = await _api.SignInAsync("no-org@example.com", "secret1");
+
+        var entities = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetEntitiesQuery", new { }, loner));
+        Assert.Equal(0, entities.GetProperty("totalCount").GetInt32());
+        var organizations = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetOrganizationsQuery", new { }, loner));
+        Assert.Empty(organizations.GetProperty("items").EnumerateArray());
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("GetUserDetailQuery", new { id = userId }, loner)).StatusCode);
     }
 
     [Fact]

@@ -7,5 +7,6 @@ public enum TokenType
     PasswordReset = 3,
     MfaCode = 4,
     MfaEnrollment = 5,
-    MfaResetPasskey = 6
+    MfaResetPasskey = 6,
+    AuthenticatorSetup = 7
 }

@@ -19,8 +19,16 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         _tenantContext = tenantContext;
     }
 
-    /// <summary>The organization the tenant filters keep to; null when no tenant is set or the filter is bypassed.</summary>
-    private Guid? TenantOrganizationId => _tenantContext.BypassTenantFilter ? null : _tenantContext.CurrentOrganizationId;
+    /// <summary>
+    /// The organization the tenant filters keep to; null when the filter is bypassed or there is
+    /// neither a tenant nor a caller (the start, background runs). A signed-in caller without an
+    /// organization gets Guid.Empty, which no organization's rows carry.
+    /// </summary>
+    private Guid? TenantOrganizationId => _tenantContext.BypassTenantFilter
+        ? null
+        : _tenantContext.CurrentOrganizationId ?? (CallerId == null ? null : Guid.Empty);
+
+    private Guid? CallerId => Guid.TryParse(_user.Id, out var id) ? id : null;
 
     public DbSet<User> Users => Set<User>();
     public DbSet<UserInvite> UserInvites => Set<UserInvite>();
@@ -80,10 +88,11 @@ public class ApplicationDbContext : DbContext, IApplicationDbContext
         modelBuilder.HasPostgresExtension("citext");
         modelBuilder.ApplyConfigurationsFromAssembly(typeof(ApplicationDbContext).Assembly);
 
-        // Tenant filters: a signed-in user sees their own organization, its users and its roles
-        // besides the shared ones; queries that must reach further call IgnoreQueryFilters().
+        // Tenant filters: a signed-in user sees their own organization, its users (and always
+        // themselves) and its roles besides the shared ones; queries that must reach further call
+        // IgnoreQueryFilters().
         modelBuilder.Entity<Organization>().HasQueryFilter(o => TenantOrganizationId == null || o.Id == TenantOrganizationId);
-        modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId);
+        modelBuilder.Entity<User>().HasQueryFilter(u => TenantOrganizationId == null || u.OrganizationId == TenantOrganizationId || u.Id == CallerId);
         modelBuilder.Entity<Role>().HasQueryFilter(r => TenantOrganizationId == null || r.OrganizationId == null || r.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<Entity>().HasQueryFilter(e => TenantOrganizationId == null || e.OrganizationId == TenantOrganizationId);
         modelBuilder.Entity<EntityProvider>().HasQueryFilter(p => TenantOrganizationId == null || p.OrganizationId == TenantOrganizationId);

@@ -29,6 +29,7 @@ public class AuthenticationService : IAuthenticationService
     private static readonly TimeSpan PasswordResetLifetime = TimeSpan.FromHours(1);
     private static readonly TimeSpan MfaCodeLifetime = TimeSpan.FromMinutes(10);
     private const int MinimumPasswordLength = 6;
+    private const string MfaOnceEvery24Hours = "OnceEvery24Hours";
 
     private readonly IApplicationDbContext _context;
     private readonly IJwtTokenService _jwtTokenService;
@@ -83,8 +84,9 @@ public class AuthenticationService : IAuthenticationService
         if (user.Status != UserStatus.Active)
             return Result<TokenResponse>.Unauthorized(user.Status == UserStatus.Pending ? "Account is not verified." : "Account is inactive.");
 
-        // MFA enabled by the user or required by the organization: the tokens wait for the code.
-        if (user.IsTwoFactorEnabled || user.IsAdmin2FaConfigured)
+        // MFA enabled by the user or required by the organization: the tokens wait for the code,
+        // unless the organization's MFA frequency lets a recent one serve.
+        if ((user.IsTwoFactorEnabled || user.IsAdmin2FaConfigured) && !await RecentMfaServesAsync(user, cancellationToken))
         {
             await SendMfaCodeAsync(user, TokenType.MfaCode, cancellationToken);
             return Result.Success(new TokenResponse(null, null, null, RequiresMfa: true, UserId: user.Id));
@@ -107,12 +109,14 @@ public class AuthenticationService : IAuthenticationService
             && t.Value == code
             && t.UsedAt == null
             && t.ExpiresAt > now, cancellationToken);
-        if (token == null)
+        // Besides the e-mailed code, the current code of the user's authenticator app serves.
+        if (token == null && !(user.AuthenticatorKey != null && AuthenticatorService.IsValidCode(user.AuthenticatorKey, code, now)))
             return Result<TokenResponse>.Unauthorized("Invalid or expired code.");
 
-        token.UsedAt = now;
+        if (token != null)
+            token.UsedAt = now;
         user.LastMfaVerifiedAt = now;
-        if (token.Type == TokenType.MfaEnrollment && !user.IsTwoFactorEnabled)
+        if (token?.Type == TokenType.MfaEnrollment && !user.IsTwoFactorEnabled)
         {
             user.IsTwoFactorEnabled = true;
             user.MfaEnrolledAt = now;
@@ -317,6 +321,22 @@ public class AuthenticationService : IAuthenticationService
             .FirstOrDefaultAsync(u => u.Id == userId && u.Status == UserStatus.Active, cancellationToken);
     }
 
+    /// <summary>
+    /// With the organization's MFA frequency "OnceEvery24Hours" (also the default without settings),
+    /// MFA passed within the last 24 hours serves; any other frequency asks at every sign-in.
+    /// </summary>
+    private async Task<bool> RecentMfaServesAsync(User user, CancellationToken cancellationToken)
+    {
+        if (user.LastMfaVerifiedAt == null || Now - user.LastMfaVerifiedAt.Value > TimeSpan.FromHours(24))
+            return false;
+
+        var frequency = await _context.OrganizationSettings
+            .Where(s => s.OrganizationId == user.OrganizationId)
+            .Select(s => s.MfaFrequency)
+            .FirstOrDefaultAsync(cancellationToken);
+        return (frequency ?? MfaOnceEvery24Hours) == MfaOnceEvery24Hours;
+    }
+
     private async Task<Token?> FindValidTokenAsync(TokenType type, string? value, CancellationToken cancellationToken)
     {
         var now = Now;
@@ -406,14 +426,6 @@ public class AuthenticationService : IAuthenticationService
 
     private void AddMfaAudit(User user, string action, DateTime now)
     {
-        _context.MfaAuditLogs.Add(new MfaAuditLog
-        {
-            Id = Guid.NewGuid(),
-            OrganizationId = user.OrganizationId,
-            Action = action,
-            PerformedByUserId = user.Id,
-            TargetUserId = user.Id,
-            PerformedAt = now
-        });
+        AuthenticatorService.AddMfaAudit(_context, user, action, user.Id, null, now);
     }
 }

@@ -5,7 +5,8 @@ namespace MeldaLix.Infrastructure.Identity;
 
 /// <summary>
 /// A session lasts while the user has an open UserSession (from sign-in until logout) and has made
-/// a call within the timeout; an inactive session is ended.
+/// a call within the timeout; an inactive session is ended, and so is one begun on an earlier (UTC)
+/// day when the organization's daily session reset is on.
 /// </summary>
 public class UserLastAccessService : IUserLastAccessService
 {
@@ -31,7 +32,8 @@ public class UserLastAccessService : IUserLastAccessService
             return InactivityCheckResult.Expired;
 
         var now = _timeProvider.GetUtcNow().UtcDateTime;
-        if (user.LastAccessAt.HasValue && now - user.LastAccessAt.Value > TimeSpan.FromMinutes(timeoutMinutes))
+        var idle = user.LastAccessAt.HasValue && now - user.LastAccessAt.Value > TimeSpan.FromMinutes(timeoutMinutes);
+        if (idle || (openSessions.All(s => s.StartedAt < now.Date) && await DailySessionResetAsync(user.OrganizationId, cancellationToken)))
         {
             foreach (var session in openSessions)
                 session.EndedAt = now;
@@ -42,5 +44,10 @@ public class UserLastAccessService : IUserLastAccessService
         user.LastAccessAt = now;
         await _context.SaveChangesAsync(cancellationToken);
         return InactivityCheckResult.Allowed;
+    }
+
+    private Task<bool> DailySessionResetAsync(Guid? organizationId, CancellationToken cancellationToken)
+    {
+        return _context.OrganizationSettings.AnyAsync(s => s.OrganizationId == organizationId && s.DailySessionResetEnabled, cancellationToken);
     }
 }

@@ -68,7 +68,7 @@ public static class AuthEndpoint
     /// <summary>
     /// Reads the body as T and runs the validators of T on it (Auth/Validators).
     /// </summary>
-    private static async Task<T> ReadAsync<T>(HttpRequest httpRequest, IServiceProvider services, CancellationToken ct)
+    internal static async Task<T> ReadAsync<T>(HttpRequest httpRequest, IServiceProvider services, CancellationToken ct)
     {
         using var reader = new StreamReader(httpRequest.Body);
         var body = await reader.ReadToEndAsync(ct);

@@ -1,4 +1,5 @@
 using MeldaLix.Application.Common.Interfaces;
+using MeldaLix.Domain.Constants;
 using MeldaLix.Infrastructure.Identity;
 
 namespace MeldaLix.Web.Services;
@@ -12,6 +13,7 @@ public class TenantContext : ITenantContext
     private readonly IHttpContextAccessor _httpContextAccessor;
     private Guid? _organizationId;
     private bool _organizationIdSet;
+    private bool? _bypassTenantFilter;
 
     public TenantContext(IHttpContextAccessor httpContextAccessor)
     {
@@ -34,5 +36,10 @@ public class TenantContext : ITenantContext
         }
     }
 
-    public bool BypassTenantFilter { get; set; }
+    /// <summary>A SuperAdmin caller reaches every organization, unless set otherwise for this request.</summary>
+    public bool BypassTenantFilter
+    {
+        get => _bypassTenantFilter ?? _httpContextAccessor.HttpContext?.User.IsInRole(Roles.SuperAdmin) == true;
+        set => _bypassTenantFilter = value;
+    }
 }

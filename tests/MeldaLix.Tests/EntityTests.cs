@@ -157,6 +157,23 @@ public class EntityTests
     }
 
     [Fact]
+    public async Task Provider_update_saves_the_new_credential()
+    {
+        var (client, _) = await OrganizationUserAsync(_api);
+        var id = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateEntityProviderCommand", new
+        {
+            entityIds = Array.Empty<Guid>(), providerName = "Maria Chen", npi = "1888888888", credential = "MD", primarySpecialty = "FamilyPractice"
+        }, client));
+
+        Assert.Equal(HttpStatusCode.OK, await StatusAsync(client, "UpdateEntityProviderCommand", new
+        {
+            id, entityIds = Array.Empty<Guid>(), providerName = "Maria Chen", npi = "1888888888", credential = "NP", isActive = true
+        }));
+        Assert.Equal("NP", (await ReadAsync(client, "GetEntityProviderDetailQuery", new { id })).GetProperty("credential").GetString());
+        Assert.Equal(["Maria Chen"], Names(await ReadAsync(client, "GetEntityProvidersQuery", new { filterProviderType = "NP" }), "providerName"));
+    }
+
+    [Fact]
     public async Task Provider_rules_npi_specialty_and_other_organizations()
     {
         var (client, organizationId) = await OrganizationUserAsync(_api);

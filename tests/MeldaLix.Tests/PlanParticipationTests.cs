@@ -155,4 +155,34 @@ public class PlanParticipationTests
         Assert.Equal(HttpStatusCode.Conflict, kept.StatusCode);
         Assert.Contains("still referenced by related records", await kept.Content.ReadAsStringAsync());
     }
+
+    [Fact]
+    public async Task Payer_turned_employer_keeps_its_entity_and_facility_participations_without_a_plan()
+    {
+        var s = await SetUpAsync();
+        var second = await PayerPlanTests.CreatePlanAsync(_api, s.PayerId, "Another plan");
+        foreach (var kind in new[] { "Entity", "Facility", "GroupProvider", "RenderingProvider" })
+        {
+            var body = Participation(s, kind, null, null);
+            body["planId"] = kind == "Facility" ? second : s.PlanId;
+            await ApiFactory.ReadAsync<Guid>(await PostAsync(kind, "Create", body));
+        }
+
+        var update = await _api.PostAsync("UpdatePayerCommand", new
+        {
+            id = s.PayerId, payerName = $"Employer {Guid.NewGuid():N}", entityType = "Employer", status = "Active", organizationId = s.OrganizationId
+        });
+        Assert.Equal(HttpStatusCode.OK, update.StatusCode);
+        var payer = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetPayerDetailQuery", new { id = s.PayerId }));
+        Assert.Equal("Employer", payer.GetProperty("entityType").GetString());
+        Assert.Equal(0, payer.GetProperty("linkedPlans").GetArrayLength());
+        foreach (var kind in new[] { "Entity", "Facility" })
+        {
+            var (key, owner) = s.Owner(kind);
+            var row = (await ApiFactory.ReadAsync<JsonElement>(await PostAsync(kind, "Get", new Dictionary<string, object?> { [key] = owner })))
+                .GetProperty("items").EnumerateArray().Single();
+            Assert.Equal(s.PayerId, row.GetProperty("payerId").GetGuid());
+            Assert.Equal(JsonValueKind.Null, row.GetProperty("planId").ValueKind);
+        }
+    }
 }

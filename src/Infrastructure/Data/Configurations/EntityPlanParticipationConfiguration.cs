@@ -13,5 +13,10 @@ public class EntityPlanParticipationConfiguration : IEntityTypeConfiguration<Ent
             .WithMany()
             .HasForeignKey(p => p.PayerId)
             .OnDelete(DeleteBehavior.Restrict);
+        // The participation stays with the payer and loses only its plan when the plan is deleted.
+        builder.HasOne(p => p.Plan)
+            .WithMany()
+            .HasForeignKey(p => p.PlanId)
+            .OnDelete(DeleteBehavior.SetNull);
     }
 }

@@ -62,6 +62,7 @@ public class UpdateEntityProviderCommandHandler : IRequestHandler<UpdateEntityPr
         provider.SetNpi(npi);
         provider.SetSsn(request.Ssn);
         provider.SetStatus(request.IsActive);
+        provider.Credential = request.Credential;
         provider.Update(request.ProviderName, providerType, effectiveSpecialty);
 
         // Links are staged before the single save so that the provider fields and the links are

@@ -3,8 +3,8 @@ using Ardalis.Result;
 namespace MeldaLix.Application.InsuranceArAnalysis.Commands.EstimateRecoveryServiceValue;
 
 /// <summary>
-/// Estimates the recovery service value of a session; Tiers, when given, replace the
-/// organization's recovery service fee tiers.
+/// Estimates the recovery service value of a session; Tiers, when given, are used for this estimate
+/// instead of the organization's recovery service fee tiers, which stay as they are.
 /// </summary>
 public record EstimateRecoveryServiceValueCommand(Guid SessionId, IReadOnlyList<RecoveryFeeTierInput>? Tiers = null)
     : IRequest<Result<RecoveryServiceEstimationResult>>;

@@ -137,6 +137,15 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
             .First();
     }
 
+    /// <summary>The ids of six pages of five rows of a list, read one page after another as a grid does.</summary>
+    public async Task<List<Guid>> PageIdsAsync(string name, Func<int, object> page, HttpClient? client = null)
+    {
+        var ids = new List<Guid>();
+        for (var number = 1; number <= 6; number++)
+            ids.AddRange((await ReadAsync<JsonElement>(await PostAsync(name, page(number), client))).GetProperty("items").EnumerateArray().Select(i => i.GetProperty("id").GetGuid()));
+        return ids;
+    }
+
     public static async Task<T> ReadAsync<T>(HttpResponseMessage response)
     {
         var text = await response.Content.ReadAsStringAsync();

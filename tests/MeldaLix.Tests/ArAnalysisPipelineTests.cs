@@ -203,6 +203,9 @@ public class ArAnalysisPipelineTests
 
         Assert.True((await _api.PostAsync("SkipPayerNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
         var done = await WaitForAsync(sessionId, "Completed");
+        var log = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }));
+        Assert.Contains(log.GetProperty("events").EnumerateArray(),
+            e => (e.GetProperty("eventType").GetString(), e.GetProperty("stage").GetString()) == ("Skip", "PayerValidation"));
         Assert.Equal(["P2", "P3", "P4"], (await ExcludedAsync(sessionId)).Order());
         foreach (var step in new[] { "Validation results", "PM Source Reports", "Claim matching", "Claim integrity (conflicts)" })
             Assert.Equal(ArValidationStepStatus.Completed, Step(done, step));

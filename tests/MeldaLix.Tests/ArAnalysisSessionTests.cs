@@ -148,6 +148,14 @@ public class ArAnalysisSessionTests
         Assert.StartsWith("AR Analysis - Lister Practice - ", items[0].GetProperty("sessionName").GetString());
         Assert.Equal("admin@meldalix.local", items[0].GetProperty("uploadedBy").GetString());
 
+        // A day sent with the caller's offset is that day where the caller is: the upload's day as seen far east or west of UTC.
+        var uploaded = items[0].GetProperty("uploadedAt").GetDateTimeOffset();
+        var offset = TimeSpan.FromHours(uploaded.UtcDateTime.Hour >= 10 ? 14 : -12);
+        var day = new DateTimeOffset(uploaded.ToOffset(offset).Date, offset);
+        var onDay = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetArAnalysisSessionsQuery",
+            new { search = "Lister", filterProcessedFrom = day, filterProcessedTo = day }));
+        Assert.Equal(2, onDay.GetProperty("totalCount").GetInt32());
+
         var failed = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetArAnalysisSessionsQuery", new { status = "ValidationFailed", search = "Lister" }));
         Assert.Equal("Lister Practice Two", Assert.Single(failed.GetProperty("items").EnumerateArray()).GetProperty("practiceName").GetString());
 

@@ -19,7 +19,7 @@ public class BillingRuleTests
     private async Task<HttpStatusCode> StatusAsync(string name, object body) =>
         (await _api.PostAsync(name, body)).StatusCode;
 
-    private static object Applicability(object? id = null, string responsible = "Insurance", string primary = "",
+    private static object Applicability(object? id = null, string responsible = "Insurance", string? primary = "",
         string? responsiblePlanType = "Medicare", string? primaryPlanType = null, decimal? multiplierPct = null,
         string displayName = "Medicare out of network", string? state = null, string? placeOfService = null) => new
     {
@@ -196,6 +196,10 @@ public class BillingRuleTests
         // A plan type is not needed when the attorney's primary payer is not an insurer.
         Assert.Equal(HttpStatusCode.OK, await StatusAsync("CreateApplicabilityRuleCommand",
             Applicability(responsible: "Attorney", primary: "Employer", responsiblePlanType: null, displayName: "Employer primary")));
+        // Other responsible payers may leave the primary payer entity type out, on create and on update.
+        var withoutPrimary = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateApplicabilityRuleCommand",
+            Applicability(primary: null, displayName: "No primary")));
+        Assert.Equal(HttpStatusCode.OK, await StatusAsync("UpdateApplicabilityRuleCommand", Applicability(withoutPrimary, primary: null)));
 
         Assert.Equal(HttpStatusCode.BadRequest, await StatusAsync("DeleteApplicabilityRuleCommand", new { id = Guid.Empty }));
         Assert.Equal(HttpStatusCode.NotFound, await StatusAsync("DeleteApplicabilityRuleCommand", new { id = Guid.NewGuid() }));

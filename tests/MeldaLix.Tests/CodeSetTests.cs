@@ -72,6 +72,25 @@ public class CodeSetTests
         "shortDescription", "Critical care add-on");
 
     [Fact]
+    public async Task NdcCodes_sorted_by_a_shared_value_are_paged_without_repeats()
+    {
+        var packageSize = $"{Guid.NewGuid():N}"[..8];
+        for (var i = 0; i < 30; i++)
+            await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateNdcCodeCommand", new { ndcCodeValue = $"0002-{i:D4}-01", description = "Tie", packageSize }));
+
+        var seen = await _api.PageIdsAsync("GetNdcCodesQuery", page => new { filterPackageSize = packageSize, sortBy = "status", pageNumber = page, pageSize = 5 });
+        Assert.Equal(30, seen.Distinct().Count());
+    }
+
+    [Fact]
+    public async Task AddOnCode_is_created_and_updated_without_a_short_description()
+    {
+        var id = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreateAddOnCodeCommand", new { code = "99417", codeType = "CPT" }));
+        var updated = await _api.PostAsync("UpdateAddOnCodeCommand", new { id, code = "99418", codeType = "CPT", isActive = true });
+        Assert.True(updated.IsSuccessStatusCode, await updated.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task FinancialModifiers_are_seeded_and_take_an_update_and_a_delete()
     {
         var page = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFinancialModifiersQuery", new { search = "62", searchFields = "modifierCode" }));

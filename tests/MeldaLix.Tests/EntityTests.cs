@@ -86,6 +86,17 @@ public class EntityTests
     }
 
     [Fact]
+    public async Task Entities_sorted_by_a_shared_value_are_paged_without_repeats()
+    {
+        var (client, organizationId) = await OrganizationUserAsync(_api);
+        for (var i = 0; i < 30; i++)
+            await CreateEntityAsync(_api, client, organizationId, $"Paged {i}");
+
+        var seen = await _api.PageIdsAsync("GetEntitiesQuery", page => new { sortBy = "type", pageNumber = page, pageSize = 5 }, client);
+        Assert.Equal(30, seen.Distinct().Count());
+    }
+
+    [Fact]
     public async Task Entity_rules_and_other_organizations()
     {
         var (client, organizationId) = await OrganizationUserAsync(_api);
@@ -273,6 +284,11 @@ public class EntityTests
         {
             id, name = " North Clinic East ", facilityType = "Clinic", addressLine1 = "6 North Rd", zipCode = "10002", entityId = entity, isActive = false
         }));
+        // Even a SuperAdmin, who reaches every organization, cannot link the facility to another organization's entity.
+        Assert.Equal(HttpStatusCode.BadRequest, (await _api.PostAsync("UpdateFacilityCommand", new
+        {
+            id, name = "North Clinic East", facilityType = "Clinic", entityId = foreign, isActive = false
+        })).StatusCode);
         var list = await ReadAsync(client, "GetFacilitiesQuery", new { search = "east" });
         Assert.Equal(["North Clinic East"], Names(list, "name"));
         Assert.Equal("Mine", list.GetProperty("items")[0].GetProperty("entityDisplayName").GetString());

@@ -27,6 +27,17 @@ public class FeeScheduleTests
         (await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFeeScheduleLinesQuery", new { feeScheduleId, search }))).GetProperty("items");
 
     [Fact]
+    public async Task Schedules_sorted_by_a_shared_value_are_paged_without_repeats()
+    {
+        var prefix = $"TIE-{Guid.NewGuid():N}"[..12];
+        for (var i = 0; i < 30; i++)
+            await CreateAsync($"{prefix}-{i}");
+
+        var seen = await _api.PageIdsAsync("GetFeeSchedulesQuery", page => new { filterScheduleCode = prefix, sortBy = "status", pageNumber = page, pageSize = 5 });
+        Assert.Equal(30, seen.Distinct().Count());
+    }
+
+    [Fact]
     public async Task Schedule_is_created_counted_listed_updated_fetched_and_deleted()
     {
         var before = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFeeScheduleCategoryCountsQuery"));
@@ -44,7 +55,7 @@ public class FeeScheduleTests
         var lookups = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFeeScheduleLookupsQuery"));
         Assert.Contains("NY", lookups.GetProperty("states").EnumerateArray().Select(s => s.GetString()));
         Assert.Contains(2025, lookups.GetProperty("years").EnumerateArray().Select(y => y.GetInt32()));
-        Assert.Equal(4, lookups.GetProperty("categories").GetArrayLength());
+        Assert.Equal(7, lookups.GetProperty("categories").GetArrayLength());
 
         var update = await _api.PostAsync("UpdateFeeScheduleCommand", new
         {
@@ -56,6 +67,10 @@ public class FeeScheduleTests
         var got = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFeeScheduleByIdQuery", new { id }));
         Assert.Equal("FS-ROUND-2", got.GetProperty("scheduleCode").GetString());
         Assert.Equal("OPPS", got.GetProperty("category").GetString());
+        // OPPS is one of Medicare's payment systems, so the schedule still counts as Medicare.
+        var counts = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetFeeScheduleCategoryCountsQuery"));
+        Assert.Equal((before.GetProperty("medicare").GetInt32() + 1, before.GetProperty("mva").GetInt32()),
+            (counts.GetProperty("medicare").GetInt32(), counts.GetProperty("mva").GetInt32()));
         Assert.Equal(JsonValueKind.Null, got.GetProperty("state").ValueKind);
         Assert.Equal(JsonValueKind.Null, got.GetProperty("source").ValueKind);
 

@@ -73,8 +73,9 @@ public class PayerPlanTests
         var detail = await ReadAsync("GetPayerDetailQuery", new { id });
         Assert.Equal(name + " Co", detail.GetProperty("payerName").GetString());
         Assert.Equal("Inactive", detail.GetProperty("status").GetString());
-        Assert.Equal(0, detail.GetProperty("addresses").GetArrayLength());
-        Assert.Equal(0, detail.GetProperty("phoneNumbers").GetArrayLength());
+        // Contact lists left out of the update keep what is stored.
+        Assert.Equal("1 Main St", detail.GetProperty("addresses")[0].GetProperty("addressLine1").GetString());
+        Assert.Equal(1, detail.GetProperty("phoneNumbers").GetArrayLength());
         Assert.Equal("new@payer.test", detail.GetProperty("emails")[0].GetProperty("emailAddress").GetString());
         Assert.Equal(plan, detail.GetProperty("linkedPlans")[0].GetProperty("id").GetGuid());
 
@@ -196,13 +197,24 @@ public class PayerPlanTests
         var payerId = await CreatePayerAsync(_api, $"Private {Guid.NewGuid():N}");
         var planId = await CreatePlanAsync(_api, payerId, "Private plan");
         var email = $"{Guid.NewGuid():N}@example.com";
-        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
+        var otherOrganizationId = Guid.NewGuid();
+        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = otherOrganizationId);
         var other = await _api.SignInAsync(email, "secret1");
 
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPayerDetailQuery", new { id = payerId }, other)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPlanDetailQuery", new { id = planId }, other)).StatusCode);
         Assert.Equal(0, (await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetPayersQuery", new { }, other))).GetProperty("totalCount").GetInt32());
         Assert.Empty((await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetPlansLookupQuery", new { }, other))).EnumerateArray());
+
+        // A payer naming another organization's plan is refused whole, so its name stays free.
+        var theirPayer = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreatePayerCommand",
+            new { payerName = "Theirs", entityType = "Insurance", organizationId = otherOrganizationId }, other));
+        var theirPlan = await ApiFactory.ReadAsync<Guid>(await _api.PostAsync("CreatePlanCommand", Plan(theirPayer, otherOrganizationId, "Their plan"), other));
+        var name = $"Taker {Guid.NewGuid():N}";
+        var organizationId = await OrganizationIdAsync(_api);
+        Assert.Equal(HttpStatusCode.BadRequest, (await _api.PostAsync("CreatePayerCommand",
+            new { payerName = name, entityType = "Insurance", organizationId, planIds = new[] { theirPlan } })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _api.PostAsync("CreatePayerCommand", new { payerName = name, entityType = "Insurance", organizationId })).StatusCode);
     }
 
     [Fact]

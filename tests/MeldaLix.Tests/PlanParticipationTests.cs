@@ -83,6 +83,12 @@ public class PlanParticipationTests
         var row = list.GetProperty("items")[0];
         Assert.Equal(id, row.GetProperty("id").GetGuid());
         Assert.Equal("Participation plan", row.GetProperty("planName").GetString());
+        // The kinds that search their active flag find an active row by the word "active".
+        if (kind != "RenderingProvider")
+            Assert.Equal(1, (await ApiFactory.ReadAsync<JsonElement>(await PostAsync(kind, "Get", new Dictionary<string, object?>
+            {
+                [key] = owner, ["search"] = "active", ["searchField"] = "status"
+            }))).GetProperty("totalCount").GetInt32());
 
         var detail = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync($"Get{kind}PlanParticipationDetailQuery", new { id }));
         Assert.Equal("OutOfNetwork", detail.GetProperty("participationStatus").GetString());

@@ -31,7 +31,7 @@ public class RecoveryServiceFeeTierTests
     public async Task Fee_tiers_are_built_in_until_replaced_and_then_read_back()
     {
         var defaults = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetRecoveryServiceFeeTiersQuery"));
-        Assert.Equal(new[] { "<=1y", "1-2y", "2-3y", "4+y" }, defaults.EnumerateArray().Select(t => t.GetProperty("label").GetString()));
+        Assert.Equal(new[] { "<=1y", "1-2y", "2-3y", "3+y" }, defaults.EnumerateArray().Select(t => t.GetProperty("label").GetString()));
         Assert.Equal(JsonValueKind.Null, defaults[0].GetProperty("id").ValueKind);
 
         var client = await OrganizationClientAsync();
@@ -47,6 +47,10 @@ public class RecoveryServiceFeeTierTests
         Assert.Equal(JsonValueKind.Null, tiers[1].GetProperty("toMonths").ValueKind);
         Assert.Equal(25m, tiers[1].GetProperty("feePct").GetDecimal());
         Assert.NotEqual(JsonValueKind.Null, tiers[0].GetProperty("id").ValueKind);
+
+        // Another organization still reads the built-in tiers.
+        var others = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetRecoveryServiceFeeTiersQuery"));
+        Assert.Equal(JsonValueKind.Null, others[0].GetProperty("id").ValueKind);
     }
 
     [Fact]

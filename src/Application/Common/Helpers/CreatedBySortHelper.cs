@@ -9,7 +9,7 @@ public static class CreatedBySortHelper
     /// Sorts by the creator's user name (e-mail when it has none); rows without a known creator
     /// sort as null.
     /// </summary>
-    public static IQueryable<T> OrderByCreatedByName<T>(this IQueryable<T> query, IApplicationDbContext context, bool descending)
+    public static IOrderedQueryable<T> OrderByCreatedByName<T>(this IQueryable<T> query, IApplicationDbContext context, bool descending)
         where T : BaseAuditableEntity
     {
         var users = context.Users;

@@ -25,7 +25,7 @@ public class CreateAddOnCodeCommandHandler : IRequestHandler<CreateAddOnCodeComm
         {
             Id = Guid.NewGuid(),
             Code = request.Code.Trim(),
-            ShortDescription = request.ShortDescription.Trim(),
+            ShortDescription = request.ShortDescription?.Trim() ?? string.Empty,
             LongDescription = string.IsNullOrWhiteSpace(request.LongDescription) ? null : request.LongDescription.Trim(),
             CodeType = request.CodeType,
             EffectiveStartDate = request.EffectiveStartDate,

@@ -27,7 +27,7 @@ public class UpdateAddOnCodeCommandHandler : IRequestHandler<UpdateAddOnCodeComm
 
         // Code and ShortDescription are stored trimmed.
         entity.Code = request.Code.Trim();
-        entity.ShortDescription = request.ShortDescription.Trim();
+        entity.ShortDescription = request.ShortDescription?.Trim() ?? string.Empty;
         // A LongDescription that is null, empty or all whitespace is stored as null rather than as
         // an empty string.
         entity.LongDescription = string.IsNullOrWhiteSpace(request.LongDescription) ? null : request.LongDescription.Trim();

@@ -27,7 +27,7 @@ public class CreateApplicabilityRuleCommandHandler : IRequestHandler<CreateAppli
             DisplayName = request.DisplayName.Trim(),
             ResponsiblePayerEntityType = request.ResponsiblePayerEntityType.Trim(),
             ResponsiblePlanType = request.ResponsiblePlanType,
-            PrimaryPayerEntityType = request.PrimaryPayerEntityType.Trim(),
+            PrimaryPayerEntityType = request.PrimaryPayerEntityType?.Trim() ?? string.Empty,
             PrimaryPlanType = request.PrimaryPlanType,
             ProviderParticipation = request.ProviderParticipation,
             PayerCategory = request.PayerCategory,

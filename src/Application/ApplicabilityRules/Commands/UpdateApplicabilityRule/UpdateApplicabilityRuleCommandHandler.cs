@@ -24,12 +24,13 @@ public class UpdateApplicabilityRuleCommandHandler : IRequestHandler<UpdateAppli
 
         entity.SortOrder = request.SortOrder;
         // Required text fields are trimmed but not null-checked, so a null value here throws a
-        // NullReferenceException before anything is saved.
+        // NullReferenceException before anything is saved. The primary payer entity type is
+        // optional and is stored empty when left out.
         entity.RuleSetName = request.RuleSetName.Trim();
         entity.DisplayName = request.DisplayName.Trim();
         entity.ResponsiblePayerEntityType = request.ResponsiblePayerEntityType.Trim();
         entity.ResponsiblePlanType = request.ResponsiblePlanType;
-        entity.PrimaryPayerEntityType = request.PrimaryPayerEntityType.Trim();
+        entity.PrimaryPayerEntityType = request.PrimaryPayerEntityType?.Trim() ?? string.Empty;
         entity.PrimaryPlanType = request.PrimaryPlanType;
         entity.ProviderParticipation = request.ProviderParticipation;
         entity.PayerCategory = request.PayerCategory;

@@ -20,6 +20,7 @@ public class SaveColumnPreferencesCommandValidator : AbstractValidator<SaveColum
             .WithMessage("tableKey must contain only letters, digits, hyphens or underscores.");
 
         RuleFor(x => x.Columns)
+            .Cascade(CascadeMode.Stop)
             .NotEmpty().WithMessage("At least one column is required.")
             .Must(c => c.Count <= MaxColumns)
                 .WithMessage($"A grid cannot have more than {MaxColumns} columns.")

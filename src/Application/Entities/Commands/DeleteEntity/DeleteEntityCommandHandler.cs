@@ -75,6 +75,11 @@ public class DeleteEntityCommandHandler : IRequestHandler<DeleteEntityCommand, R
             _logger.LogInformation("DeleteEntity succeeded. EntityId: {EntityId}, Name: {Name}", request.Id, entity.LegalName);
             return Result.Success();
         }
+        catch (DbUpdateConcurrencyException)
+        {
+            // Another request deleted the entity between the read and the save.
+            return Result.NotFound();
+        }
         catch (DbUpdateException dbEx)
         {
             // Catches any FK we missed (e.g. a future link table) so EF Core doesn't emit a 500.

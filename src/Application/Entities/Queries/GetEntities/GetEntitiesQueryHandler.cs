@@ -209,7 +209,8 @@ public class GetEntitiesQueryHandler : IRequestHandler<GetEntitiesQuery, Paginat
         // Any value other than "desc", including null, sorts ascending.
         bool desc = string.Equals(sortOrder, "desc", StringComparison.OrdinalIgnoreCase);
 
-        return sortBy switch
+        // The id breaks ties, so rows with equal sort values keep one order across pages.
+        return (sortBy switch
         {
             "legalName" => desc ? query.OrderByDescending(e => e.LegalName) : query.OrderBy(e => e.LegalName),
             "dba"       => desc ? query.OrderByDescending(e => e.Dba)       : query.OrderBy(e => e.Dba),
@@ -220,6 +221,6 @@ public class GetEntitiesQueryHandler : IRequestHandler<GetEntitiesQuery, Paginat
             "createdAt" => desc ? query.OrderByDescending(e => e.CreatedAt) : query.OrderBy(e => e.CreatedAt),
             "createdBy" => CreatedBySortHelper.OrderByCreatedByName(query, _context, desc),
             _ => query.OrderBy(e => e.LegalName)
-        };
+        }).ThenBy(e => e.Id);
     }
 }

@@ -218,7 +218,8 @@ public class GetEntityFeeSchedulesQueryHandler
         // Any value other than "desc", null included, sorts ascending.
         var descending = string.Equals(sortOrder, "desc", StringComparison.OrdinalIgnoreCase);
 
-        return sortBy switch
+        // The entity id breaks ties, so rows with equal sort values keep one order across pages.
+        return (sortBy switch
         {
             "entityName" => descending
                 ? query.OrderByDescending(r => r.EntityName)
@@ -250,6 +251,6 @@ public class GetEntityFeeSchedulesQueryHandler
                     .Select(u => string.IsNullOrEmpty(u.UserName) ? u.Email : u.UserName)
                     .FirstOrDefault()),
             _ => query.OrderBy(r => r.EntityName),
-        };
+        }).ThenBy(r => r.EntityId);
     }
 }

@@ -28,9 +28,13 @@ public class UpdateFacilityCommandHandler : IRequestHandler<UpdateFacilityComman
             return Result.NotFound();
 
         // A missing facility and a missing business unit both return the same NotFound result, so
-        // a caller cannot tell which id was unknown.
-        if (!await _context.Entities.AnyAsync(e => e.Id == request.EntityId, cancellationToken))
+        // a caller cannot tell which id was unknown. As on create, the unit must belong to the
+        // facility's organization.
+        var entity = await _context.Entities.FirstOrDefaultAsync(e => e.Id == request.EntityId, cancellationToken);
+        if (entity is null)
             return Result.NotFound();
+        if (entity.OrganizationId != facility.OrganizationId)
+            return Result.Invalid(new List<ValidationError> { new("Entity does not belong to the current organization.") });
 
         // Values are stored trimmed, so "  Clinic A " becomes "Clinic A". Null optional fields
         // stay null.

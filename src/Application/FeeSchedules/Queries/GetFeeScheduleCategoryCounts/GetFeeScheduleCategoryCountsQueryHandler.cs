@@ -6,8 +6,8 @@ using Microsoft.EntityFrameworkCore;
 namespace MeldaLix.Application.FeeSchedules.Queries.GetFeeScheduleCategoryCounts;
 
 /// <summary>
-/// Counts fee schedules per payer category for PFS, IPPS, OPPS and ASC. Categories outside these
-/// four are counted by the query but not returned.
+/// Counts fee schedules per payer category: Medicare (its payment systems PFS, IPPS, OPPS and ASC
+/// together), UCR, MVA and WC.
 /// </summary>
 public class GetFeeScheduleCategoryCountsQueryHandler : IRequestHandler<GetFeeScheduleCategoryCountsQuery, FeeScheduleCategoryCountsDto>
 {
@@ -31,9 +31,9 @@ public class GetFeeScheduleCategoryCountsQueryHandler : IRequestHandler<GetFeeSc
         // A category with no schedules has no group row, so the null-conditional with ?? 0 reports
         // zero instead of throwing.
         return new FeeScheduleCategoryCountsDto(
-            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.PFS)?.Count ?? 0,
-            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.IPPS)?.Count ?? 0,
-            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.OPPS)?.Count ?? 0,
-            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.ASC)?.Count ?? 0);
+            counts.Where(c => c.Category is FeeScheduleCategory.PFS or FeeScheduleCategory.IPPS or FeeScheduleCategory.OPPS or FeeScheduleCategory.ASC).Sum(c => c.Count),
+            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.UCR)?.Count ?? 0,
+            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.MVA)?.Count ?? 0,
+            counts.FirstOrDefault(c => c.Category == FeeScheduleCategory.WC)?.Count ?? 0);
     }
 }

@@ -254,8 +254,9 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
         // ascending.
         var descending = string.Equals(sortOrder, "desc", StringComparison.OrdinalIgnoreCase);
 
-        // Sort keys are matched case-sensitively; an unknown key uses the default order.
-        return sortBy switch
+        // Sort keys are matched case-sensitively; an unknown key uses the default order. The id
+        // breaks ties, so rows with equal sort values keep one order across pages.
+        return (sortBy switch
         {
             "scheduleId" => descending
                 ? query.OrderByDescending(f => f.ScheduleCode)
@@ -304,6 +305,6 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
                       .ThenBy(f => f.State)
                       .ThenByDescending(f => f.CreatedAt)
                       .ThenBy(f => f.Id)
-        };
+        }).ThenBy(f => f.Id);
     }
 }

@@ -46,5 +46,9 @@ public class CreateZipGeoMappingCommandValidator : AbstractValidator<CreateZipGe
 
         RuleFor(c => c.Year)
             .InclusiveBetween(2000, 2100);
+
+        // A quarter is optional; when given it is 1 to 4.
+        RuleFor(c => c.Quarter)
+            .InclusiveBetween(1, 4);
     }
 }

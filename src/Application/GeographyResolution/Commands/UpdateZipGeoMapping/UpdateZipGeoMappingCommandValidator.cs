@@ -41,8 +41,11 @@ public class UpdateZipGeoMappingCommandValidator : AbstractValidator<UpdateZipGe
             .MaximumLength(200)
             .When(c => !string.IsNullOrEmpty(c.GeoName));
 
-        // Quarter has no rule here, so any integer passes validation.
         RuleFor(c => c.Year)
             .InclusiveBetween(2000, 2100);
+
+        // A quarter is optional; when given it is 1 to 4.
+        RuleFor(c => c.Quarter)
+            .InclusiveBetween(1, 4);
     }
 }

@@ -81,13 +81,13 @@ public class GetGroupProviderPlanParticipationsQueryHandler : IRequestHandler<Ge
                     break;
                 }
                 case "status":
-                    // "inactive" is tested first because "active" is a substring of it; a term
-                    // such as "act" or "tive" therefore matches inactive rows only, while
-                    // "inactive" itself never reaches the active branch.
-                    if ("inactive".Contains(s, StringComparison.OrdinalIgnoreCase))
-                        query = query.Where(p => !p.IsActive);
-                    else if ("active".Contains(s, StringComparison.OrdinalIgnoreCase))
+                    // "active" is tested first because it is a substring of "inactive"; a term
+                    // such as "act" or "tive" therefore matches active rows, while "in" or
+                    // "inactive" reaches the inactive branch.
+                    if ("active".Contains(s, StringComparison.OrdinalIgnoreCase))
                         query = query.Where(p => p.IsActive);
+                    else if ("inactive".Contains(s, StringComparison.OrdinalIgnoreCase))
+                        query = query.Where(p => !p.IsActive);
                     else
                         query = query.Where(_ => false);
                     break;

@@ -39,7 +39,7 @@ public class EstimateRecoveryServiceValueCommandHandler
         new("<=1y", 0, 12, 20m),
         new("1-2y", 12, 24, 30m),
         new("2-3y", 24, 36, 40m),
-        new("4+y", 36, null, 50m),
+        new("3+y", 36, null, 50m),
     };
 
     public EstimateRecoveryServiceValueCommandHandler(
@@ -66,7 +66,7 @@ public class EstimateRecoveryServiceValueCommandHandler
 
         // Org tiers come back in SortOrder, but NormalizeTiers re-sorts them by FromMonths, so
         // SortOrder does not decide band order.
-        var orgTiers = await LoadOrgTiersAsync(cancellationToken);
+        var orgTiers = await LoadOrgTiersAsync(session.OrganizationId, cancellationToken);
         // Normalize ONCE so the resolved schedule (what we use AND what we persist) matches
         // exactly, and so the later tier loop can index positionally into this same list.
         var tiers = NormalizeTiers(request.Tiers, orgTiers);
@@ -177,9 +177,11 @@ public class EstimateRecoveryServiceValueCommandHandler
     }
 
     private async Task<IReadOnlyList<RecoveryFeeTierInput>> LoadOrgTiersAsync(
+        Guid organizationId,
         CancellationToken cancellationToken)
     {
         return await _context.RecoveryServiceFeeTiers
+            .Where(t => t.OrganizationId == organizationId)
             .OrderBy(t => t.SortOrder)
             .Select(t => new RecoveryFeeTierInput(t.Label, t.FromMonths, t.ToMonths, t.FeePct))
             .ToListAsync(cancellationToken);

@@ -56,7 +56,7 @@ public class SkipPayerNotFoundCommandHandler : IRequestHandler<SkipPayerNotFound
         MergeExcludedClaimIds(session, claimIds);
         StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.PayerValidation);
 
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, "PayerValidation", cancellationToken: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "PayerValidation", cancellationToken: cancellationToken);
         // Exclusions and acknowledgment are committed while still paused; Processing is set only
         // in the following save.
         await _context.SaveChangesAsync(cancellationToken);

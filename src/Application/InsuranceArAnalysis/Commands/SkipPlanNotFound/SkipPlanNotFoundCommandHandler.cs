@@ -58,7 +58,7 @@ public class SkipPlanNotFoundCommandHandler : IRequestHandler<SkipPlanNotFoundCo
         MergeExcludedClaimIds(session, claimIds);
         StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.PlanValidation);
 
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, "PlanValidation", cancellationToken: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "PlanValidation", cancellationToken: cancellationToken);
         // The first save commits the exclusions and acknowledgment while the session is still
         // paused; the status change follows in a second save.
         await _context.SaveChangesAsync(cancellationToken);

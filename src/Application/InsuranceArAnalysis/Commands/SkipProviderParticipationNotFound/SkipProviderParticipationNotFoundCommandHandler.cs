@@ -69,7 +69,7 @@ public class SkipProviderParticipationNotFoundCommandHandler : IRequestHandler<S
 
         // Mark Stage 4 as acknowledged.
         StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ProviderParticipationValidation);
-        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.PipelineResumed, "ProviderParticipation", cancellationToken: cancellationToken);
+        await _eventLogger.LogAsync(request.SessionId, ArSessionEventType.Skip, stage: "ProviderParticipation", cancellationToken: cancellationToken);
 
         // Acknowledgment and the status map are saved before the status flips to Processing, so a
         // failure here leaves the session paused rather than marked as processing without its skip

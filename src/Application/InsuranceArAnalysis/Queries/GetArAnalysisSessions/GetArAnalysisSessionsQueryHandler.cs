@@ -143,16 +143,17 @@ public class GetArAnalysisSessionsQueryHandler
         }
         if (request.FilterProcessedFrom.HasValue)
         {
-            // The time part is dropped, so the range starts at midnight of the chosen day.
-            var from = request.FilterProcessedFrom.Value.Date;
+            // The time part is dropped, so the range starts at midnight of the chosen day in the
+            // caller's offset.
+            var from = new DateTimeOffset(request.FilterProcessedFrom.Value.Date, request.FilterProcessedFrom.Value.Offset).ToUniversalTime();
             query = query.Where(s => s.UploadedAt >= from);
         }
         if (request.FilterProcessedTo.HasValue)
         {
             // Widening the end date to the next midnight and comparing with < keeps the whole
-            // chosen day. A To value of day D at 15:00 becomes 00:00 on D+1, so an upload at 23:59
-            // on D still matches.
-            var toExclusive = request.FilterProcessedTo.Value.Date.AddDays(1);
+            // chosen day. A To value of day D at 15:00 becomes 00:00 on D+1 in the caller's offset,
+            // so an upload at 23:59 on D still matches.
+            var toExclusive = new DateTimeOffset(request.FilterProcessedTo.Value.Date.AddDays(1), request.FilterProcessedTo.Value.Offset).ToUniversalTime();
             query = query.Where(s => s.UploadedAt < toExclusive);
         }
         return query;

@@ -31,7 +31,7 @@ public class GetEntityProvidersLookupQueryHandler : IRequestHandler<GetEntityPro
             .Select(p => new EntityProviderLookupDto(
                 p.Id,
                 p.ProviderName,
-                p.EntityLinks.Select(l => l.EntityId).FirstOrDefault()))
+                request.EntityId ?? p.EntityLinks.Select(l => l.EntityId).FirstOrDefault()))
             .ToListAsync(cancellationToken);
     }
 }

@@ -176,6 +176,7 @@ public class GetNdcCodesQueryHandler : IRequestHandler<GetNdcCodesQuery, Paginat
             _ => query.OrderBy(c => c.NdcCodeValue)
         };
 
-        return ordered;
+        // The id breaks ties, so rows with equal sort values keep one order across pages.
+        return ordered.ThenBy(c => c.Id);
     }
 }

@@ -33,13 +33,14 @@ public class GetOrganizationsQueryHandler
             request.PageSize
         );
 
-        // Ordering by name before paging keeps page boundaries stable; without it, rows could
-        // repeat or be skipped between pages. Page values are normalized first so out-of-range
+        // Ordering by name, then id for equal names, before paging keeps page boundaries stable;
+        // without it, rows could repeat or be skipped between pages. Page values are normalized first so out-of-range
         // input never reaches the query.
         return await PaginatedList<OrganizationDto>.CreateAsync(
             _context
                 .Organizations.AsNoTracking()
                 .OrderBy(o => o.Name)
+                .ThenBy(o => o.Id)
                 .Select(o => new OrganizationDto(o.Id, o.Name, o.IsActive)),
             pageNumber,
             pageSize,

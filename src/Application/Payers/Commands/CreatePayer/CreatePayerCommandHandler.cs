@@ -120,6 +120,10 @@ public class CreatePayerCommandHandler : IRequestHandler<CreatePayerCommand, Res
             }
         }
 
+        // A plan from another organization is refused before anything is saved.
+        if (request.PlanIds?.Count > 0 && await _context.Plans.AnyAsync(pl => request.PlanIds.Contains(pl.Id) && pl.OrganizationId != request.OrganizationId, cancellationToken))
+            return Result.Invalid(new ValidationError("One or more plans do not belong to the current organization."));
+
         _context.Payers.Add(payer);
 
         // Save payer first so it has a persistent Id for FK references
@@ -132,8 +136,7 @@ public class CreatePayerCommandHandler : IRequestHandler<CreatePayerCommand, Res
                 .Where(pl => request.PlanIds.Contains(pl.Id))
                 .ToListAsync(cancellationToken);
 
-            // Ids matching no plan are ignored; a plan from another organization returns Invalid,
-            // but the payer is already saved and plans before it may already be reassigned.
+            // Ids matching no plan are ignored; a plan from another organization was refused above.
             foreach (var plan in plans)
             {
                 if (plan.OrganizationId != request.OrganizationId)

@@ -59,8 +59,8 @@ public class UpdatePayerCommandHandler : IRequestHandler<UpdatePayerCommand, Res
         payer.Status = request.Status;
         payer.OrganizationId = request.OrganizationId;
 
-        // Update Addresses
-        var existingAddrs = payer.PayerAddresses.ToList();
+        // Update Addresses; a list left out (null) keeps the stored records.
+        var existingAddrs = request.Addresses is null ? [] : payer.PayerAddresses.ToList();
         foreach (var ea in existingAddrs)
         {
             _context.PayerAddresses.Remove(ea);
@@ -88,7 +88,7 @@ public class UpdatePayerCommandHandler : IRequestHandler<UpdatePayerCommand, Res
         }
 
         // Update Phones
-        var existingPhones = payer.PayerPhones.ToList();
+        var existingPhones = request.PhoneNumbers is null ? [] : payer.PayerPhones.ToList();
         foreach (var ep in existingPhones)
         {
             _context.PayerPhones.Remove(ep);
@@ -112,7 +112,7 @@ public class UpdatePayerCommandHandler : IRequestHandler<UpdatePayerCommand, Res
         }
 
         // Update Emails
-        var existingEmails = payer.PayerEmails.ToList();
+        var existingEmails = request.Emails is null ? [] : payer.PayerEmails.ToList();
         foreach (var ee in existingEmails)
         {
             _context.PayerEmails.Remove(ee);

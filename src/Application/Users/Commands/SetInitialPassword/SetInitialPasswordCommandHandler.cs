@@ -27,8 +27,8 @@ public class SetInitialPasswordCommandHandler : IRequestHandler<SetInitialPasswo
             return Result.Invalid(new ValidationError("Token is required."));
 
         // Repeats the validator's checks so the handler rejects bad input even when called without
-        // validation.
-        if (string.IsNullOrWhiteSpace(request.NewPassword) || request.NewPassword.Length < 6)
+        // validation; the length is that of the trimmed password that is hashed.
+        if (string.IsNullOrWhiteSpace(request.NewPassword) || request.NewPassword.Trim().Length < 6)
             return Result.Invalid(new ValidationError("Password must be at least 6 characters."));
 
         var now = DateTime.UtcNow;

@@ -139,9 +139,6 @@ public class CreatePayerCommandHandler : IRequestHandler<CreatePayerCommand, Res
             // Ids matching no plan are ignored; a plan from another organization was refused above.
             foreach (var plan in plans)
             {
-                if (plan.OrganizationId != request.OrganizationId)
-                    return Result.Invalid(new ValidationError("One or more plans do not belong to the current organization."));
-
                 // This moves the plan off any payer it was linked to before.
                 plan.PayerId = payer.Id;
             }

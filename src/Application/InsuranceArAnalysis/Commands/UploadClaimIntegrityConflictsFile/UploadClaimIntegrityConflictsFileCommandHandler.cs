@@ -50,12 +50,12 @@ public class UploadClaimIntegrityConflictsFileCommandHandler
         MergeExcludedClaimIds(session, excludedClaimIdsFromWorkbook);
 
         copy.Position = 0;
-        var groupId = $"ARAnalysis/{request.SessionId}";
+        var folder = $"ARAnalysis/{request.SessionId}";
         var uploadResult = await _fileStorage.UploadAsync(
             copy,
             request.FileName,
             "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-            groupId,
+            folder,
             cancellationToken);
 
         if (!uploadResult.Success || string.IsNullOrEmpty(uploadResult.Key))

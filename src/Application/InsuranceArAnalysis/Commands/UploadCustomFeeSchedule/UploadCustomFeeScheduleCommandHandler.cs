@@ -59,12 +59,12 @@ public class UploadCustomFeeScheduleCommandHandler
         // The parser read to the end of the buffer; without rewinding, the upload would send an
         // empty stream.
         copy.Position = 0;
-        var groupId = $"ARAnalysis/{request.SessionId}";
+        var folder = $"ARAnalysis/{request.SessionId}";
         var uploadResult = await _fileStorage.UploadAsync(
             copy,
             request.FileName,
             "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-            groupId,
+            folder,
             cancellationToken);
 
         if (!uploadResult.Success || string.IsNullOrEmpty(uploadResult.Key))

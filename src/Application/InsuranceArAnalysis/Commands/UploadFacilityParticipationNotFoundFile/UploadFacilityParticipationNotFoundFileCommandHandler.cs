@@ -61,12 +61,12 @@ public class UploadFacilityParticipationNotFoundFileCommandHandler
         var unfilledCount = totalCombos - inCount - oonCount;
 
         copy.Position = 0;
-        var groupId = $"ARAnalysis/{request.SessionId}";
+        var folder = $"ARAnalysis/{request.SessionId}";
         var uploadResult = await _fileStorage.UploadAsync(
             copy,
             request.FileName,
             "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-            groupId,
+            folder,
             cancellationToken);
 
         if (!uploadResult.Success || string.IsNullOrEmpty(uploadResult.Key))

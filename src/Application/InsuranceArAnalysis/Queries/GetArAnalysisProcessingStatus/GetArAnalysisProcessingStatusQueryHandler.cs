@@ -129,7 +129,7 @@ public class GetArAnalysisProcessingStatusQueryHandler : IRequestHandler<GetArAn
         var pmFileCount = CountPmFiles(session.PmSourceFilesJson);
         var steps = new List<ArAnalysisProcessingStatusStep>
         {
-            new("Creating AR Session", (int)session.SessionStatus >= (int)ArAnalysisSessionStatus.IntakeUploaded ? ArValidationStepStatus.Completed : ArValidationStepStatus.NotStarted, null, null, false, null),
+            new("Creating AR Session", session.SessionStatus >= ArAnalysisSessionStatus.IntakeUploaded ? ArValidationStepStatus.Completed : ArValidationStepStatus.NotStarted, null, null, false, null),
             new("Validation results", validationResultsStatus, uploadErrorsMessage, session.TotalRowCount, validationsAcked, Summarize(ArAnalysisPipelineStage.ValidationResults)),
             new("PM Source Reports", pmReportsStatus, pmReportsUploaded ? null : "Upload PM source reports to start analysis.", pmFileCount, pmReportsAcked, Summarize(ArAnalysisPipelineStage.PmSourceReports)),
             new("Claim matching", claimMatchingStatus, null, session.ClaimsPassedCount, claimMatchingAcked, Summarize(ArAnalysisPipelineStage.ClaimMatching)),

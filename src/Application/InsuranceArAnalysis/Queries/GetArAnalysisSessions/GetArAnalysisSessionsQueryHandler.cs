@@ -33,7 +33,7 @@ public class GetArAnalysisSessionsQueryHandler
             query = query.Where(s => s.OrganizationId == orgId);
 
         if (request.Status is { } status)
-            query = query.Where(s => (int)s.SessionStatus == (int)status);
+            query = query.Where(s => s.SessionStatus == status);
 
         if (!string.IsNullOrWhiteSpace(request.Search))
         {

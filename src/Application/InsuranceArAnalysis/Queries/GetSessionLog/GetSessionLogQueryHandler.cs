@@ -93,7 +93,7 @@ public class GetSessionLogQueryHandler : IRequestHandler<GetSessionLogQuery, Res
             .Where(s => s.ARAnalysisSessionId == request.SessionId)
             .OrderBy(s => s.CreatedAt)
             .ToListAsync(cancellationToken);
-        var grouped = summaries.Select(s => new ArSessionStageSummaryDto(
+        var stageSummaries = summaries.Select(s => new ArSessionStageSummaryDto(
                 s.Stage.ToString(),
                 s.RowsAnalyzed,
                 s.RowsFlagged,
@@ -106,6 +106,6 @@ public class GetSessionLogQueryHandler : IRequestHandler<GetSessionLogQuery, Res
             .ToList();
 
         // A session with no events still succeeds, with an empty summary and an empty event list.
-        return Result<ArSessionLogResponseDto>.Success(new ArSessionLogResponseDto(events, grouped));
+        return Result<ArSessionLogResponseDto>.Success(new ArSessionLogResponseDto(events, stageSummaries));
     }
 }

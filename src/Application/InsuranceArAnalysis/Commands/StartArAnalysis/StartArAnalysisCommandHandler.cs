@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.InsuranceArAnalysis.Commands.StartArAnalysis;
 
-public partial class StartArAnalysisCommandHandler : IRequestHandler<StartArAnalysisCommand, Result>
+public class StartArAnalysisCommandHandler : IRequestHandler<StartArAnalysisCommand, Result>
 {
     private readonly IApplicationDbContext _context;
     private readonly IArAnalysisPipelineResumer _pipelineResumer;

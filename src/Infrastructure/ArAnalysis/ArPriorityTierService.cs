@@ -20,14 +20,13 @@ public class ArPriorityTierService : IArPriorityTierService
     public ArPriorityTierResult GetPriorityTier(decimal claimUnderpaymentAmount, ArPriorityTierThresholds? thresholds = null)
     {
         var t = thresholds ?? ArPriorityTierThresholds.Default;
-        var amount = claimUnderpaymentAmount;
-        if (amount <= t.UrgentFrom)
+        if (claimUnderpaymentAmount <= t.UrgentFrom)
             return new ArPriorityTierResult(Low, 0m, t.UrgentFrom);
-        if (amount <= t.HighFrom)
+        if (claimUnderpaymentAmount <= t.HighFrom)
             return new ArPriorityTierResult(Urgent, t.UrgentFrom, t.HighFrom);
-        if (amount <= t.MediumFrom)
+        if (claimUnderpaymentAmount <= t.MediumFrom)
             return new ArPriorityTierResult(High, t.HighFrom, t.MediumFrom);
-        if (amount < t.LowFrom)
+        if (claimUnderpaymentAmount < t.LowFrom)
             return new ArPriorityTierResult(Medium, t.MediumFrom, t.LowFrom);
         return new ArPriorityTierResult(Low, t.LowFrom, 0m);
     }

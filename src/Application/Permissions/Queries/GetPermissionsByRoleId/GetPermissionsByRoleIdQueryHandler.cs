@@ -13,10 +13,10 @@ public class GetPermissionsByRoleIdQueryHandler(IApplicationDbContext context) :
     public async Task<Result<List<PermissionDto>>> Handle(GetPermissionsByRoleIdQuery request, CancellationToken cancellationToken)
     {
         // Check if role exists
-        var roleExists = await context.Roles.FindAsync([request.RoleId], cancellationToken);
+        var role = await context.Roles.FindAsync([request.RoleId], cancellationToken);
         // An unknown role gives NotFound rather than an empty list, so defaults are never saved
         // for a missing role.
-        if (roleExists == null)
+        if (role == null)
         {
             return Result.NotFound();
         }

@@ -70,7 +70,6 @@ public class CreateUserCommandHandler : IRequestHandler<CreateUserCommand, Resul
         // hash so the account cannot match any real password — they can only
         // sign in once they complete the invite flow.
         var isInviteFlow = string.IsNullOrWhiteSpace(request.Password);
-        var status = request.Status;
         var passwordHash = isInviteFlow
             ? _passwordHasher.Hash(Guid.NewGuid().ToString("N"))
             : _passwordHasher.Hash(request.Password!);
@@ -84,7 +83,7 @@ public class CreateUserCommandHandler : IRequestHandler<CreateUserCommand, Resul
             OrganizationId = request.OrganizationId,
             RoleId = request.RoleId,
             Role = roleName,
-            Status = status,
+            Status = request.Status,
             CreatedAt = DateTime.UtcNow,
             CreatedBy = _user.Id
         };

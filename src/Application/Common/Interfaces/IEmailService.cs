@@ -1,15 +1,16 @@
 namespace MeldaLix.Application.Common.Interfaces;
 
-public record EmailResult(bool Success, string? Message = null);
-
-public record EmailMessage(
-    string To,
-    string Subject,
-    string HtmlBody,
-    string? ReplyTo = null,
-    IReadOnlyList<EmailAttachment>? Attachments = null);
-
 /// <summary>
-/// Record equality compares Content by array reference, not by its bytes.
+/// Defines the contract for transactional email processing.
 /// </summary>
-public record EmailAttachment(string FileName, byte[] Content, string MimeType);
+public interface IEmailService {
+    /// <summary>
+    /// Sends an email to the given recipient with the given subject and HTML body.
+    /// </summary>
+    Task<EmailResult> SendAsync(string to, string subject, string htmlBody, CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Sends an email using the provided message data.
+    /// </summary>
+    Task<EmailResult> SendAsync(EmailMessage message, CancellationToken cancellationToken = default);
+}

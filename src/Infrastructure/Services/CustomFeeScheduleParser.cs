@@ -102,7 +102,7 @@ public class CustomFeeScheduleParser : ICustomFeeScheduleParser
         return Task.FromResult(new CustomFeeScheduleTemplateResponse(
             stream.ToArray(),
             "CustomFeeScheduleTemplate.xlsx",
-            "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"));
+            ExcelSheet.ContentType));
     }
 
     private static CustomFeeScheduleParseResult Failed(string error) => new(false, 0, [], [error]);

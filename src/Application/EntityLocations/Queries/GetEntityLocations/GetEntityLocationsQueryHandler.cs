@@ -68,24 +68,24 @@ public class GetEntityLocationsQueryHandler
 
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
-            var s = request.SearchField?.Trim();
-            var location = request.Search.Trim();
+            var searchField = request.SearchField?.Trim();
+            var searchValue = request.Search.Trim();
 
             // A known SearchField searches only that column. Any other value, including null,
             // falls through to the multi-column search driven by SearchFields.
-            switch (s)
+            switch (searchField)
             {
                 case "locationName":
-                    query = query.Where(l => l.LocationName.Contains(location));
+                    query = query.Where(l => l.LocationName.Contains(searchValue));
                     break;
                 case "physicalAddress":
-                    query = query.Where(l => l.PhysicalAddress != null && l.PhysicalAddress.Contains(location));
+                    query = query.Where(l => l.PhysicalAddress != null && l.PhysicalAddress.Contains(searchValue));
                     break;
                 case "posCode":
-                    query = query.Where(l => l.PosCode != null && l.PosCode.Contains(location));
+                    query = query.Where(l => l.PosCode != null && l.PosCode.Contains(searchValue));
                     break;
                 case "locationType":
-                    var matchingTypes = GridSearchHelper.MatchEnum<LocationType>(location);
+                    var matchingTypes = GridSearchHelper.MatchEnum<LocationType>(searchValue);
                     // If the term matches no enum name, the result is forced to be empty. Without
                     // this, an empty list would still give an always-false clause, but this branch
                     // states the intent directly.
@@ -96,8 +96,8 @@ public class GetEntityLocationsQueryHandler
                 case "status":
                     // The check runs in memory against the literal words. "in" matches only
                     // "inactive", while "act" matches both words.
-                    var matchesActive = "active".Contains(location, StringComparison.OrdinalIgnoreCase);
-                    var matchesInactive = "inactive".Contains(location, StringComparison.OrdinalIgnoreCase);
+                    var matchesActive = "active".Contains(searchValue, StringComparison.OrdinalIgnoreCase);
+                    var matchesInactive = "inactive".Contains(searchValue, StringComparison.OrdinalIgnoreCase);
                     if (matchesActive && !matchesInactive)
                     {
                         query = query.Where(l => l.IsActive);
@@ -112,7 +112,7 @@ public class GetEntityLocationsQueryHandler
                     }
                     break;
                 case "createdBy":
-                    var userIds = GridSearchHelper.CreatedByUserIds(_context, location);
+                    var userIds = GridSearchHelper.CreatedByUserIds(_context, searchValue);
                     query = query.Where(l => l.CreatedBy != null && userIds.Contains(l.CreatedBy));
                     break;
                 default:
@@ -130,23 +130,23 @@ public class GetEntityLocationsQueryHandler
                     // expression therefore only uses plain lists and booleans, and a disabled
                     // column's lookup never runs.
                     var locationTypeMatches = includeLocationType
-                        ? GridSearchHelper.MatchEnum<LocationType>(location)
+                        ? GridSearchHelper.MatchEnum<LocationType>(searchValue)
                         : [];
                     // ToList runs the user lookup now, so the ids are passed as a fixed list
                     // rather than a nested query.
                     var createdByIds = includeCreatedBy
-                        ? GridSearchHelper.CreatedByUserIds(_context, location).ToList()
+                        ? GridSearchHelper.CreatedByUserIds(_context, searchValue).ToList()
                         : [];
                     var wantActive = includeStatus
-                        && "active".Contains(location, StringComparison.OrdinalIgnoreCase);
+                        && "active".Contains(searchValue, StringComparison.OrdinalIgnoreCase);
                     var wantInactive = includeStatus
-                        && "inactive".Contains(location, StringComparison.OrdinalIgnoreCase);
+                        && "inactive".Contains(searchValue, StringComparison.OrdinalIgnoreCase);
                     // The columns are ORed together inside this single clause. The whole search
                     // still combines with AND against the entity-link, status and field filters.
                     query = query.Where(l =>
-                        (includeLocationName && l.LocationName.Contains(location))
-                        || (includePhysicalAddress && l.PhysicalAddress != null && l.PhysicalAddress.Contains(location))
-                        || (includePosCode && l.PosCode != null && l.PosCode.Contains(location))
+                        (includeLocationName && l.LocationName.Contains(searchValue))
+                        || (includePhysicalAddress && l.PhysicalAddress != null && l.PhysicalAddress.Contains(searchValue))
+                        || (includePosCode && l.PosCode != null && l.PosCode.Contains(searchValue))
                         || (includeLocationType && locationTypeMatches.Contains(l.LocationType))
                         || (wantActive && l.IsActive)
                         || (wantInactive && !l.IsActive)
@@ -278,7 +278,7 @@ public class GetEntityLocationsQueryHandler
             // Created by sorts by user name rather than the raw GUID id.
             "createdBy" => query.OrderByCreatedByName(_context, desc),
 
-            var _ => query.OrderBy(l => l.LocationName),
+            _ => query.OrderBy(l => l.LocationName),
         };
     }
 }

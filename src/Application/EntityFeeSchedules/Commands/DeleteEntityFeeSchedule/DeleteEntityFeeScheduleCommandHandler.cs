@@ -16,14 +16,14 @@ public class DeleteEntityFeeScheduleCommandHandler : IRequestHandler<DeleteEntit
     {
         // Looks up by EntityId, not by the schedule's own key; if several rows matched, only the
         // first is removed.
-        var entity = await _context.EntityFeeSchedules
+        var schedule = await _context.EntityFeeSchedules
             .FirstOrDefaultAsync(f => f.EntityId == request.EntityId, cancellationToken);
 
         // A missing schedule returns NotFound rather than success, so a repeated delete is not
         // silently accepted.
-        if (entity is null) return Result.NotFound();
+        if (schedule is null) return Result.NotFound();
 
-        _context.EntityFeeSchedules.Remove(entity);
+        _context.EntityFeeSchedules.Remove(schedule);
         await _context.SaveChangesAsync(cancellationToken);
         return Result.Success();
     }

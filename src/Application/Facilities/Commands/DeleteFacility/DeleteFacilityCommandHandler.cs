@@ -18,12 +18,12 @@ public class DeleteFacilityCommandHandler : IRequestHandler<DeleteFacilityComman
     {
         // The facility is loaded first so Remove gets a tracked instance. An unknown id returns
         // NotFound instead of failing at save.
-        var entity = await _context.Facilities
+        var facility = await _context.Facilities
             .FirstOrDefaultAsync(f => f.Id == request.Id, cancellationToken);
-        if (entity is null)
+        if (facility is null)
             return Result.NotFound();
 
-        _context.Facilities.Remove(entity);
+        _context.Facilities.Remove(facility);
         await _context.SaveChangesAsync(cancellationToken);
         return Result.Success();
     }

@@ -23,9 +23,9 @@ public class DeleteFacilityPlanParticipationCommandHandler : IRequestHandler<Del
     {
         // The lookup sits outside the try, so a missing record returns NotFound before any delete
         // is attempted.
-        var entity = await _context.FacilityPlanParticipations
+        var participation = await _context.FacilityPlanParticipations
             .FirstOrDefaultAsync(p => p.Id == request.Id, cancellationToken);
-        if (entity is null)
+        if (participation is null)
         {
             _logger.LogWarning("DeleteFacilityPlanParticipation: participation {ParticipationId} not found", request.Id);
             return Result.NotFound();
@@ -35,7 +35,7 @@ public class DeleteFacilityPlanParticipationCommandHandler : IRequestHandler<Del
         {
             // Remove only marks the entity. The row is deleted at SaveChangesAsync, which is where
             // references from other records cause a failure.
-            _context.FacilityPlanParticipations.Remove(entity);
+            _context.FacilityPlanParticipations.Remove(participation);
             await _context.SaveChangesAsync(cancellationToken);
             _logger.LogInformation(
                 "DeleteFacilityPlanParticipation succeeded. ParticipationId: {ParticipationId}",

@@ -27,11 +27,11 @@ public class DeleteRenderingProviderPlanParticipationCommandHandler : IRequestHa
 
     public async Task<Result> Handle(DeleteRenderingProviderPlanParticipationCommand request, CancellationToken cancellationToken)
     {
-        var entity = await _context.RenderingProviderPlanParticipations
+        var participation = await _context.RenderingProviderPlanParticipations
             .FirstOrDefaultAsync(p => p.Id == request.Id, cancellationToken);
 
         // A missing id is a normal NotFound result, not an exception.
-        if (entity is null)
+        if (participation is null)
         {
             _logger.LogWarning("DeleteRenderingProviderPlanParticipation: participation {ParticipationId} not found", request.Id);
             return Result.NotFound();
@@ -41,7 +41,7 @@ public class DeleteRenderingProviderPlanParticipationCommandHandler : IRequestHa
         // refused.
         try
         {
-            _context.RenderingProviderPlanParticipations.Remove(entity);
+            _context.RenderingProviderPlanParticipations.Remove(participation);
             await _context.SaveChangesAsync(cancellationToken);
 
             _logger.LogInformation("DeleteRenderingProviderPlanParticipation succeeded. ParticipationId: {ParticipationId}", request.Id);

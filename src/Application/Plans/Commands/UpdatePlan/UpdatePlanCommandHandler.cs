@@ -61,11 +61,11 @@ public class UpdatePlanCommandHandler : IRequestHandler<UpdatePlanCommand, Resul
             }
         }
 
-        var organizationExists = await _context.Organizations.FindAsync(
+        var organization = await _context.Organizations.FindAsync(
             new object[] { request.OrganizationId },
             cancellationToken);
 
-        if (organizationExists == null)
+        if (organization == null)
             return Result.NotFound();
 
         plan.PayerId = request.PayerId;

@@ -42,12 +42,12 @@ public class CreateRenderingProviderPlanParticipationCommandHandler : IRequestHa
         // Same overlap test as on update, with no Id to exclude. Null ends count as open, e.g. a
         // stored range with no EffectiveTo blocks any later start date. A null PlanId matches
         // other null-plan entries for the same provider.
-        var duplicateGuard = await _context.RenderingProviderPlanParticipations
+        var duplicateExists = await _context.RenderingProviderPlanParticipations
             .AnyAsync(p => p.EntityProviderId == request.EntityProviderId
                            && p.PlanId == request.PlanId
                            && (p.EffectiveFrom == null || request.EffectiveTo == null || p.EffectiveFrom <= request.EffectiveTo)
                            && (p.EffectiveTo == null || request.EffectiveFrom == null || p.EffectiveTo >= request.EffectiveFrom), cancellationToken);
-        if (duplicateGuard)
+        if (duplicateExists)
         {
             return Result.Invalid(new List<ValidationError>
             {

@@ -55,13 +55,13 @@ public class UpdateRenderingProviderPlanParticipationCommandHandler : IRequestHa
         // each starts on or before the other ends; e.g. stored 2024-01-01..2024-06-30 and request
         // 2024-06-30..null overlap on 2024-06-30. Excluding this row's own Id lets an edit keep
         // its current dates.
-        var duplicateGuard = await _context.RenderingProviderPlanParticipations
+        var duplicateExists = await _context.RenderingProviderPlanParticipations
             .AnyAsync(p => p.EntityProviderId == request.EntityProviderId
                            && p.PlanId == request.PlanId
                            && p.Id != request.Id
                            && (p.EffectiveFrom == null || request.EffectiveTo == null || p.EffectiveFrom <= request.EffectiveTo)
                            && (p.EffectiveTo == null || request.EffectiveFrom == null || p.EffectiveTo >= request.EffectiveFrom), cancellationToken);
-        if (duplicateGuard)
+        if (duplicateExists)
         {
             return Result.Invalid(new List<ValidationError>
             {

@@ -43,7 +43,7 @@ public class GetEntitiesQueryHandler : IRequestHandler<GetEntitiesQuery, Paginat
 
         // Exact status filter
         if (request.Status.HasValue)
-            query = query.Where(e => (int)e.Status == (int)request.Status.Value);
+            query = query.Where(e => e.Status == request.Status.Value);
 
         // Apply generic search (field-specific or multi-field)
         if (!string.IsNullOrWhiteSpace(request.Search))
@@ -172,7 +172,7 @@ public class GetEntitiesQueryHandler : IRequestHandler<GetEntitiesQuery, Paginat
             query = query.Where(e => e.GroupNpi.Contains(v));
         }
         if (request.FilterType.HasValue)
-            query = query.Where(e => (int)e.Type == (int)request.FilterType.Value);
+            query = query.Where(e => e.Type == request.FilterType.Value);
 
         if (!string.IsNullOrWhiteSpace(request.FilterCreatedBy))
         {

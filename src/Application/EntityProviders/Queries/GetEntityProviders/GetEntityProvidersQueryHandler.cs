@@ -164,10 +164,10 @@ public class GetEntityProvidersQueryHandler
         }
 
         if (request.FilterProviderType.HasValue)
-            query = query.Where(p => (int)p.Credential == (int)request.FilterProviderType.Value);
+            query = query.Where(p => p.Credential == request.FilterProviderType.Value);
 
         if (request.FilterPrimarySpecialty.HasValue)
-            query = query.Where(p => (int?)p.PrimarySpecialty == (int?)request.FilterPrimarySpecialty.Value);
+            query = query.Where(p => p.PrimarySpecialty == request.FilterPrimarySpecialty.Value);
 
         if (!string.IsNullOrWhiteSpace(request.FilterCreatedBy))
         {

@@ -139,11 +139,11 @@ public class GetPayersQueryHandler : IRequestHandler<GetPayersQuery, PaginatedLi
         }
 
         if (request.FilterPayerEntityType.HasValue)
-            query = query.Where(p => (int)p.EntityType == (int)request.FilterPayerEntityType.Value);
+            query = query.Where(p => p.EntityType == request.FilterPayerEntityType.Value);
 
         if (request.FilterInsuranceSubCategory.HasValue)
             query = query.Where(p => p.InsuranceSubCategory != null &&
-                                     (int)p.InsuranceSubCategory == (int)request.FilterInsuranceSubCategory.Value);
+                                     p.InsuranceSubCategory == request.FilterInsuranceSubCategory.Value);
 
         if (!string.IsNullOrWhiteSpace(request.FilterCreatedBy))
         {

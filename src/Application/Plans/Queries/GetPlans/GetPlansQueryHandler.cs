@@ -37,7 +37,7 @@ public class GetPlansQueryHandler : IRequestHandler<GetPlansQuery, PaginatedList
             query = query.Where(p => p.OrganizationId == request.OrganizationId.Value);
 
         if (request.Status.HasValue)
-            query = query.Where(p => (int)p.Status == (int)request.Status.Value);
+            query = query.Where(p => p.Status == request.Status.Value);
 
         if (!string.IsNullOrWhiteSpace(request.Search))
         {

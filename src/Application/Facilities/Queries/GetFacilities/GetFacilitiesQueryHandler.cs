@@ -131,7 +131,7 @@ public class GetFacilitiesQueryHandler : IRequestHandler<GetFacilitiesQuery, Pag
 
         // The total count and the page values come from the paged query, so the DTO list keeps the
         // paging of the entity page while only its items are mapped.
-        PaginatedList<FacilityListItemDto> dtos = new PaginatedList<FacilityListItemDto>(
+        return new PaginatedList<FacilityListItemDto>(
             pagedEntities.Items.Select(f => new FacilityListItemDto(
                 f.Id,
                 f.Name,
@@ -151,8 +151,6 @@ public class GetFacilitiesQueryHandler : IRequestHandler<GetFacilitiesQuery, Pag
             pagedEntities.TotalCount,
             pageNumber,
             pageSize);
-
-        return dtos;
     }
 
     private IQueryable<Domain.Entities.Facility> ApplyFilters(

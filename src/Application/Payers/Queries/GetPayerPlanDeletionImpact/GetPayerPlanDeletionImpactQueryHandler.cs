@@ -6,10 +6,6 @@ using Microsoft.EntityFrameworkCore;
 
 namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
 {
-    // =========================================================================
-    // 4️⃣ QUERY HANDLER
-    // =========================================================================
-
     public class GetPayerPlanDeletionImpactQueryHandler
         : IRequestHandler<GetPayerPlanDeletionImpactQuery, Result<PayerPlanDeletionImpactDto>>
     {
@@ -33,7 +29,7 @@ namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
             GetPayerPlanDeletionImpactQuery request,
             CancellationToken cancellationToken)
         {
-            // 1️⃣ Verify Payer exists
+            // Verify Payer exists
             var payerExists = await _context.Payers
                 .AnyAsync(p => p.Id == request.PayerId, cancellationToken);
 
@@ -44,7 +40,7 @@ namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
                 return Result.NotFound();
             }
 
-            // 2️⃣ Load all plans under the payer (main query)
+            // Load all plans under the payer (main query)
             var plans = await _context.Plans
                 .AsNoTracking()
                 .Where(pl => pl.PayerId == request.PayerId)
@@ -73,7 +69,7 @@ namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
             // regardless of plan count.
             var planIds = plans.Select(p => p.Id).ToList();
 
-            // 3️⃣ Load Rendering participation (separate query)
+            // Load Rendering participation (separate query)
             var rendering = await _context.RenderingProviderPlanParticipations
                 .AsNoTracking()
                 .Where(p => p.PlanId != null && planIds.Contains(p.PlanId.Value))
@@ -88,7 +84,7 @@ namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
                 })
                 .ToListAsync(cancellationToken);
 
-            // 4️⃣ Load Group participation (separate query)
+            // Load Group participation (separate query)
             var group = await _context.GroupProviderPlanParticipations
                 .AsNoTracking()
                 .Where(p => p.PlanId != null && planIds.Contains(p.PlanId.Value))
@@ -103,7 +99,7 @@ namespace MeldaLix.Application.Payers.Queries.GetPayerPlanDeletionImpact
                 })
                 .ToListAsync(cancellationToken);
 
-            // 5️⃣ Aggregate in memory
+            // Aggregate in memory
             var result = new PayerPlanDeletionImpactDto(
                 request.PayerId,
                 plans

@@ -1,7 +1,6 @@
-using ClinicalCode = MeldaLix.Domain.Enums.CptHcpcsCodeType;
-
 using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
+using MeldaLix.Domain.Enums;
 using FluentValidation;
 using MediatR;
 
@@ -23,7 +22,7 @@ public class CreateCptHcpcsCodeCommand : IRequest<Guid>
     public string? LongDescription { get; init; }
 
     /// <summary>Classification: CPT or HCPCS.</summary>
-    public ClinicalCode CodeType { get; init; }
+    public CptHcpcsCodeType CodeType { get; init; }
 
     /// <summary>True for add-on codes.</summary>
     public bool IsAddOn { get; init; } = false;

@@ -1,4 +1,3 @@
-using ClinicalCode = MeldaLix.Domain.Enums.CptHcpcsCodeType;
 using FluentValidation;
 
 namespace MeldaLix.Application.CptHcpcsCodes.Commands.CreateCptHcpcsCode;

@@ -32,7 +32,7 @@ public class GetApplicabilityRulesQueryHandler
 
         // ── WHERE ─────────────────────────────────────────────────────────────
         if (request.PayerCategory.HasValue)
-            query = query.Where(r => (int)r.PayerCategory == (int)request.PayerCategory.Value);
+            query = query.Where(r => r.PayerCategory == request.PayerCategory.Value);
 
         if (request.IsActive.HasValue)
             query = query.Where(r => r.IsActive == request.IsActive.Value);
@@ -41,11 +41,11 @@ public class GetApplicabilityRulesQueryHandler
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
             var s = request.Search.Trim();
-            var f = request.SearchField?.Trim();
+            var searchField = request.SearchField?.Trim();
 
             // A null or unrecognized search field falls to the default branch and searches across
             // fields.
-            switch (f)
+            switch (searchField)
             {
                 case "displayName":
                     query = query.Where(r => r.DisplayName.Contains(s));
@@ -182,7 +182,7 @@ public class GetApplicabilityRulesQueryHandler
             query = query.Where(r => r.ResponsiblePlanType == request.FilterResponsiblePlanType.Value);
 
         if (request.FilterFeeScheduleApplied.HasValue)
-            query = query.Where(r => (int)r.FeeScheduleApplied == (int)request.FilterFeeScheduleApplied.Value);
+            query = query.Where(r => r.FeeScheduleApplied == request.FilterFeeScheduleApplied.Value);
 
         if (!string.IsNullOrWhiteSpace(request.FilterCreatedBy))
         {

@@ -32,7 +32,7 @@ public class GetBundlingReductionRulesQueryHandler : IRequestHandler<GetBundling
         if (!string.IsNullOrWhiteSpace(request.SecondaryCptCode))
             query = query.Where(c => c.SecondaryCptCode.Contains(request.SecondaryCptCode.Trim()));
         if (request.RuleType.HasValue)
-            query = query.Where(c => (int?)c.RuleType == (int?)request.RuleType);
+            query = query.Where(c => c.RuleType == request.RuleType);
         if (request.IsActive.HasValue)
             query = query.Where(c => c.IsActive == request.IsActive.Value);
 

@@ -32,18 +32,18 @@ public class GetCptHcpcsCodesQueryHandler : IRequestHandler<GetCptHcpcsCodesQuer
         }
 
         if (request.CodeType.HasValue)
-            query = query.Where(c => (int)c.CodeType == (int)request.CodeType.Value);
+            query = query.Where(c => c.CodeType == request.CodeType.Value);
         if (request.IsActive.HasValue)
             query = query.Where(c => c.IsActive == request.IsActive.Value);
 
         if (!string.IsNullOrWhiteSpace(request.Search))
         {
             var s = request.Search.Trim();
-            var sf = request.SearchField?.Trim();
+            var searchField = request.SearchField?.Trim();
 
             // An explicit searchField takes priority over searchFields; an unknown or missing
             // searchField falls through to the multi-column search.
-            switch (sf)
+            switch (searchField)
             {
                 case "code":
                     query = query.Where(c => c.Code.Contains(s));
@@ -117,7 +117,7 @@ public class GetCptHcpcsCodesQueryHandler : IRequestHandler<GetCptHcpcsCodesQuer
         }
 
         if (request.FilterCodeType.HasValue)
-            query = query.Where(c => (int)c.CodeType == (int)request.FilterCodeType.Value);
+            query = query.Where(c => c.CodeType == request.FilterCodeType.Value);
         if (request.FilterIsAddOn.HasValue)
             query = query.Where(c => c.IsAddOn == request.FilterIsAddOn.Value);
 

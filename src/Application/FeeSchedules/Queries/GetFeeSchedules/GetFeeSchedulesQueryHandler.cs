@@ -54,13 +54,13 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
             .AsQueryable();
 
         if (request.Category.HasValue)
-            query = query.Where(f => (int?)f.Category == (int?)request.Category.Value);
+            query = query.Where(f => f.Category == request.Category.Value);
 
         if (!string.IsNullOrWhiteSpace(request.State))
             query = query.Where(f => f.State == request.State);
 
         if (request.Status.HasValue)
-            query = query.Where(f => (int?)f.Status == (int?)request.Status.Value);
+            query = query.Where(f => f.Status == request.Status.Value);
 
         // This and FilterEffectiveYear both test Years; when both are set, a row must contain both
         // years.
@@ -194,7 +194,7 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
 
         if (request.FilterGeoType.HasValue)
         {
-            query = query.Where(f => (int)f.GeoType == (int)request.FilterGeoType.Value);
+            query = query.Where(f => f.GeoType == request.FilterGeoType.Value);
         }
 
         if (!string.IsNullOrWhiteSpace(request.FilterGeoCode))
@@ -211,7 +211,7 @@ public class GetFeeSchedulesQueryHandler : IRequestHandler<GetFeeSchedulesQuery,
 
         if (request.FilterBillingType.HasValue)
         {
-            query = query.Where(f => (int)f.BillingType == (int)request.FilterBillingType.Value);
+            query = query.Where(f => f.BillingType == request.FilterBillingType.Value);
         }
 
         if (request.FilterEffectiveYear.HasValue)

@@ -26,7 +26,7 @@ public class GetModifiersQueryHandler : IRequestHandler<GetModifiersQuery, Pagin
         if (!string.IsNullOrWhiteSpace(request.ModifierCode))
             query = query.Where(c => c.ModifierCode.Contains(request.ModifierCode.Trim()));
         if (request.ModifierType.HasValue)
-            query = query.Where(c => (int?)c.ModifierType == (int?)request.ModifierType);
+            query = query.Where(c => c.ModifierType == request.ModifierType);
         if (request.IsActive.HasValue)
             query = query.Where(c => c.IsActive == request.IsActive.Value);
         if (!string.IsNullOrWhiteSpace(request.Search))
@@ -115,7 +115,7 @@ public class GetModifiersQueryHandler : IRequestHandler<GetModifiersQuery, Pagin
         }
         if (request.FilterModifierType.HasValue)
         {
-            query = query.Where(c => (int)c.ModifierType == (int)request.FilterModifierType.Value);
+            query = query.Where(c => c.ModifierType == request.FilterModifierType.Value);
         }
         if (!string.IsNullOrWhiteSpace(request.FilterCreatedBy))
         {

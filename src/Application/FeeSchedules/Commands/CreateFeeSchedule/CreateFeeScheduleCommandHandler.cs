@@ -24,10 +24,10 @@ public class CreateFeeScheduleCommandHandler : IRequestHandler<CreateFeeSchedule
             // Trimmed so a code with stray spaces still matches the stored, trimmed ScheduleCode.
             var code = request.AdoptFeeScheduleId!.Trim();
             // Read without tracking because only the Id is needed and the row is never changed.
-            var dependency = await _context.FeeSchedules
+            var adoptSource = await _context.FeeSchedules
                 .AsNoTracking()
                 .FirstOrDefaultAsync(f => f.ScheduleCode == code, cancellationToken);
-            adoptFeeScheduleId = dependency?.Id;
+            adoptFeeScheduleId = adoptSource?.Id;
         }
 
         // Blank or whitespace text fields are stored as null, never as empty strings, and kept

@@ -25,8 +25,8 @@ public class ImportFeeScheduleLinesCommandHandler : IRequestHandler<ImportFeeSch
     {
         // Only existence is checked, so the schedule row is never loaded or tracked before the
         // import service runs.
-        var schedule = await _context.FeeSchedules.AnyAsync(f => f.Id == request.FeeScheduleId, cancellationToken);
-        if (!schedule)
+        var scheduleExists = await _context.FeeSchedules.AnyAsync(f => f.Id == request.FeeScheduleId, cancellationToken);
+        if (!scheduleExists)
         {
             return new FeeScheduleLineImportResult(false, 0, new List<string> { "Fee schedule not found." });
         }

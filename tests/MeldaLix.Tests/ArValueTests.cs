@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace MeldaLix.Tests;
 
 /// <summary>
-/// The value stage of the A/R pipeline and the jobs that read what it leaves: expected
+/// The value stage of the A/R pipeline and the requests that read what it leaves: expected
 /// reimbursement and underpayment per claim and line, the dry run, diagnostics and the recovery
 /// estimate. Amounts in the comments are worked out by hand from the fee schedule lines set up.
 /// </summary>

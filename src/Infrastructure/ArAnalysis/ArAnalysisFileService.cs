@@ -203,18 +203,18 @@ public class ArAnalysisFileService : IArAnalysisFileService
         return sheet == null ? [] : Distinct(sheet.Rows.Select(r => r.GetValueOrDefault(ExcelSheet.Key(idColumnName))));
     }
 
-    public IReadOnlyList<ClaimIntegrityConflictRowDto> ParseClaimIntegrityResolveRows(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<string> ParsePayerNotFoundExclusions(Stream fileStream) => throw NotYet();
-    public (IReadOnlyList<string> Exclusions, string? Error) TryParsePayerNotFoundExclusions(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<(string IntakePayerName, string IntakePayerId)> ParsePayerNotFoundResolveRows(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<string> ParsePlanNotFoundExclusions(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<(string IntakePayerName, string IntakePlanDescription, string IntakePlanTypeCode, string IntakePlanId)> ParsePlanNotFoundResolveRows(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<string> ParseRenderingProviderParticipationExclusions(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<string> ParsePayerNamesFromPayerNotFoundFile(Stream fileStream) => throw NotYet();
-    public IReadOnlyList<(string IntakePayerKey, string IntakePlanDescription, string IntakePlanTypeCode)> ParsePlanNotFoundFileToGetPayerPlanKeys(Stream fileStream) => throw NotYet();
-    public Task<IReadOnlyList<(string IntakeClaimId, string IntakePayerName, string IntakePlanDescription, string IntakePlanTypeCode)>> ReadIntakeClaimIdPayerPlanAsync(string intakeFileStoragePath, CancellationToken cancellationToken = default) => throw NotYet();
-    public IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakeProviderKey)> ParseProviderParticipationFileToGetProviderPayerPlanKeys(Stream fileStream) => throw NotYet();
-    public Task<IReadOnlyList<(string IntakeClaimId, string IntakePayerName, string IntakePlanName, string IntakeProviderName)>> ReadIntakeClaimIdProviderPayerPlanAsync(string intakeFileStoragePath, CancellationToken cancellationToken = default) => throw NotYet();
+    public IReadOnlyList<ClaimIntegrityConflictRowDto> ParseClaimIntegrityResolveRows(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<string> ParsePayerNotFoundExclusions(Stream fileStream) => throw NotRead();
+    public (IReadOnlyList<string> Exclusions, string? Error) TryParsePayerNotFoundExclusions(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<(string IntakePayerName, string IntakePayerId)> ParsePayerNotFoundResolveRows(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<string> ParsePlanNotFoundExclusions(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<(string IntakePayerName, string IntakePlanDescription, string IntakePlanTypeCode, string IntakePlanId)> ParsePlanNotFoundResolveRows(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<string> ParseRenderingProviderParticipationExclusions(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<string> ParsePayerNamesFromPayerNotFoundFile(Stream fileStream) => throw NotRead();
+    public IReadOnlyList<(string IntakePayerKey, string IntakePlanDescription, string IntakePlanTypeCode)> ParsePlanNotFoundFileToGetPayerPlanKeys(Stream fileStream) => throw NotRead();
+    public Task<IReadOnlyList<(string IntakeClaimId, string IntakePayerName, string IntakePlanDescription, string IntakePlanTypeCode)>> ReadIntakeClaimIdPayerPlanAsync(string intakeFileStoragePath, CancellationToken cancellationToken = default) => throw NotRead();
+    public IReadOnlyList<(string IntakePayerKey, string IntakePlanName, string IntakeProviderKey)> ParseProviderParticipationFileToGetProviderPayerPlanKeys(Stream fileStream) => throw NotRead();
+    public Task<IReadOnlyList<(string IntakeClaimId, string IntakePayerName, string IntakePlanName, string IntakeProviderName)>> ReadIntakeClaimIdProviderPayerPlanAsync(string intakeFileStoragePath, CancellationToken cancellationToken = default) => throw NotRead();
 
     private const string ClaimIntegrityConflictsFileName = "ClaimIntegrityConflicts.xlsx";
     private const string PayerNotFoundFileName = "PayerNotFound.xlsx";
@@ -307,6 +307,6 @@ public class ArAnalysisFileService : IArAnalysisFileService
         return new ArAnalysisFileResponse(content, fileName, ArIntakeValidationService.XlsxContentType);
     }
 
-    /// <summary>The parsers that no job calls are not written.</summary>
-    private static NotImplementedException NotYet() => new("No job reads this file format.");
+    /// <summary>The parsers that nothing calls are not written.</summary>
+    private static NotImplementedException NotRead() => new("Nothing reads this file format.");
 }

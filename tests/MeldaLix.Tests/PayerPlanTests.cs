@@ -247,7 +247,7 @@ public class PayerPlanTests
             Assert.Equal(labels, string.Join(",", items.EnumerateArray().Select(i => i.GetProperty("label").GetString())));
         }
 
-        // The values are the ones the plan and participation jobs take.
+        // The values are the ones the plan and participation requests take.
         var nsa = await ReadAsync("GetNsaCategoriesLookupQuery", new { });
         var body = Plan(payerId, await OrganizationIdAsync(_api), "By value");
         body["nsaCategory"] = int.Parse(nsa[2].GetProperty("value").GetString()!);

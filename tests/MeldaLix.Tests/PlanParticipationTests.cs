@@ -58,8 +58,8 @@ public class PlanParticipationTests
         };
     }
 
-    private Task<HttpResponseMessage> PostAsync(string kind, string job, object body) =>
-        _api.PostAsync($"{job}{kind}PlanParticipation{(job == "Get" ? "s" : "")}{(job.StartsWith("Get") ? "Query" : "Command")}", body);
+    private Task<HttpResponseMessage> PostAsync(string kind, string action, object body) =>
+        _api.PostAsync($"{action}{kind}PlanParticipation{(action == "Get" ? "s" : "")}{(action.StartsWith("Get") ? "Query" : "Command")}", body);
 
     [Theory]
     [InlineData("Entity")]

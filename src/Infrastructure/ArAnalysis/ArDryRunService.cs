@@ -81,26 +81,18 @@ public class ArDryRunService : IArDryRunService
         return ids;
     }
 
-    private async Task<IEnumerable<DryRunIssue>> FeeScheduleModeIssuesAsync(ARAnalysisSession session, CancellationToken cancellationToken)
-    {
-        if (session.FsApplicationMode == null)
-            return [new DryRunIssue(DryRunIssueSeverity.Warning, null,
-                "No fee schedule application mode is chosen; in-network commercial claims are priced by the applicability rules.", DryRunActionType.UpdateConfig)];
-        if (session.FsApplicationMode != FeeScheduleApplicationMode.CustomFs)
-            return [];
-
-        if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent)
+    /// <summary>What the value stage would wait for, said as an issue.</summary>
+    private async Task<IEnumerable<DryRunIssue>> FeeScheduleModeIssuesAsync(ARAnalysisSession session, CancellationToken cancellationToken) =>
+        await ArValueStage.WaitingForAsync(_context, session, cancellationToken) switch
         {
-            return session.CommercialMedicareMultiplierPct != null ? [] :
-                [new DryRunIssue(DryRunIssueSeverity.Warning, null,
-                    "No Medicare percentage is given for in-network commercial claims; their rule multipliers are used.", DryRunActionType.UpdateConfig)];
-        }
-        return await _context.ArSessionCustomFeeScheduleLines.AnyAsync(
-                l => l.ArAnalysisSessionId == session.Id && l.Scope == CustomFeeScheduleScope.Expected, cancellationToken)
-            ? []
-            : [new DryRunIssue(DryRunIssueSeverity.Error, null,
-                "No custom fee schedule of expected amounts is uploaded for in-network commercial claims.", DryRunActionType.UploadCorrectedFile)];
-    }
+            ArValidationStepStatus.AwaitingFsModeSelection => [new DryRunIssue(DryRunIssueSeverity.Warning, null,
+                "No fee schedule application mode is chosen; in-network commercial claims are priced by the applicability rules.", DryRunActionType.UpdateConfig)],
+            ArValidationStepStatus.AwaitingMedicarePercentage => [new DryRunIssue(DryRunIssueSeverity.Warning, null,
+                "No Medicare percentage is given for in-network commercial claims; their rule multipliers are used.", DryRunActionType.UpdateConfig)],
+            ArValidationStepStatus.AwaitingCustomFs => [new DryRunIssue(DryRunIssueSeverity.Error, null,
+                "No custom fee schedule of expected amounts is uploaded for in-network commercial claims.", DryRunActionType.UploadCorrectedFile)],
+            _ => []
+        };
 
     private static ArAnalysisClaimDetailDto ToDto(ArAnalysisClaimDetail d) => new(
         Guid.Empty,

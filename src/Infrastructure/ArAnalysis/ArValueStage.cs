@@ -7,11 +7,10 @@ using Microsoft.EntityFrameworkCore;
 namespace MeldaLix.Infrastructure.ArAnalysis;
 
 /// <summary>
-/// The pipeline's value stage: waits (saving the waiting status and returning false) until the
-/// session has a fee schedule application mode and what that mode needs. Then prices the claims, replaces the session's
-/// earlier results with them, sets the value, underpayment and recovery steps done with their stage
-/// summaries and the session's totals, and completes the session. Diagnostics, when enabled, are
-/// written after the results.
+/// The pipeline's value stage: waits (saving the waiting status) until the session has a fee
+/// schedule application mode and what that mode needs. Then prices the claims, replaces the session's
+/// earlier results with them, and sets the value, underpayment and recovery steps done with their
+/// stage summaries and the session's totals. Diagnostics, when enabled, are written after the results.
 /// </summary>
 public class ArValueStage
 {
@@ -28,7 +27,7 @@ public class ArValueStage
 
     public async Task RunAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
     {
-        var waitingFor = await WaitingForAsync(session, cancellationToken);
+        var waitingFor = await WaitingForAsync(_context, session, cancellationToken);
         if (waitingFor != null)
         {
             session.ValueCalculationStatus = waitingFor;
@@ -70,7 +69,7 @@ public class ArValueStage
     /// What the stage waits for: the mode; in CustomFs mode, for in-network commercial claims, the
     /// Medicare percentage under that strategy, else a custom fee schedule of expected amounts.
     /// </summary>
-    private async Task<ArValidationStepStatus?> WaitingForAsync(ARAnalysisSession session, CancellationToken cancellationToken)
+    public static async Task<ArValidationStepStatus?> WaitingForAsync(IApplicationDbContext context, ARAnalysisSession session, CancellationToken cancellationToken)
     {
         if (session.FsApplicationMode == null)
             return ArValidationStepStatus.AwaitingFsModeSelection;
@@ -78,7 +77,7 @@ public class ArValueStage
             return null;
         if (session.CommercialInStrategy == CommercialInStrategy.MedicarePercent)
             return session.CommercialMedicareMultiplierPct == null ? ArValidationStepStatus.AwaitingMedicarePercentage : null;
-        return await _context.ArSessionCustomFeeScheduleLines.AnyAsync(
+        return await context.ArSessionCustomFeeScheduleLines.AnyAsync(
                 l => l.ArAnalysisSessionId == session.Id && l.Scope == CustomFeeScheduleScope.Expected, cancellationToken)
             ? null
             : ArValidationStepStatus.AwaitingCustomFs;

@@ -152,7 +152,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
     private void MatchClaims(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> allRows, IReadOnlyList<ArIntakeRowDto> rows)
     {
         if (session.ClaimsPassedCount == null)
-            AddSummary(session, ArAnalysisPipelineStage.ClaimMatching, allRows.Count, allRows.Count - rows.Count, rows.Count, null, CountClaims(rows));
+            AddSummary(_context, session, ArAnalysisPipelineStage.ClaimMatching, allRows.Count, allRows.Count - rows.Count, rows.Count, null, CountClaims(rows));
         session.ClaimsPassedCount = CountClaims(rows);
         StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ClaimMatching);
     }
@@ -176,7 +176,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
         if (conflicts.Count == 0)
         {
             if (!wasPassed)
-                AddSummary(session, ArAnalysisPipelineStage.ClaimIntegrity, rows.Count, 0, rows.Count, 0, CountClaims(rows));
+                AddSummary(_context, session, ArAnalysisPipelineStage.ClaimIntegrity, rows.Count, 0, rows.Count, 0, CountClaims(rows));
             session.ConflictFileStoragePath = null;
             StageAcknowledgmentHelper.Acknowledge(session, ArAnalysisPipelineStage.ClaimIntegrity);
             return false;
@@ -188,7 +188,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
                 r.DateOfService, r.PrimaryPayerName, r.PrimaryPlanName, r.SecondaryPayerName, r.SecondaryPlanName, r.LocationName,
                 string.Join("; ", c.Fields.Select(f => $"{f} differs between the claim's lines")))))
             .ToList();
-        AddSummary(session, ArAnalysisPipelineStage.ClaimIntegrity, rows.Count, fileRows.Count, rows.Count - fileRows.Count, conflicts.Count, CountClaims(rows));
+        AddSummary(_context, session, ArAnalysisPipelineStage.ClaimIntegrity, rows.Count, fileRows.Count, rows.Count - fileRows.Count, conflicts.Count, CountClaims(rows));
         await PauseAsync(session, key => session.ConflictFileStoragePath = key, ArAnalysisPipelineStage.ClaimIntegrity, ClaimIntegrityStage,
             _fileService.GenerateClaimIntegrityConflictsFile(fileRows), ArSessionFileKind.ClaimIntegrityConflicts, cancellationToken);
         return true;
@@ -201,7 +201,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
         await EnterStageAsync(session, PayerStage, cancellationToken);
 
         var unmatched = rows.Where(r => matches.Payer(r) == null).ToList();
-        AddSummary(session, ArAnalysisPipelineStage.PayerValidation, rows.Count, unmatched.Count, rows.Count - unmatched.Count,
+        AddSummary(_context, session, ArAnalysisPipelineStage.PayerValidation, rows.Count, unmatched.Count, rows.Count - unmatched.Count,
             unmatched.Select(r => Norm(r.PrimaryPayerName)).Distinct().Count(), CountClaims(rows));
         if (unmatched.Count == 0)
         {
@@ -229,7 +229,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
 
         var checkedRows = rows.Where(r => matches.Payer(r) != null).ToList();
         var unmatched = checkedRows.Where(r => matches.Plan(r) == null).ToList();
-        AddSummary(session, ArAnalysisPipelineStage.PlanValidation, checkedRows.Count, unmatched.Count, checkedRows.Count - unmatched.Count,
+        AddSummary(_context, session, ArAnalysisPipelineStage.PlanValidation, checkedRows.Count, unmatched.Count, checkedRows.Count - unmatched.Count,
             unmatched.Select(r => (Norm(r.PrimaryPayerName), Norm(r.PrimaryPlanName))).Distinct().Count(), CountClaims(checkedRows));
         if (unmatched.Count == 0)
         {
@@ -268,7 +268,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
             .Where(r => !matches.HasProviderParticipation(r) && !map.ContainsKey(ComboKey(r.RenderingProviderName, r)))
             .ToList();
         var combos = PendingCombos(unmatched, r => r.RenderingProviderName, matches);
-        AddSummary(session, ArAnalysisPipelineStage.ProviderParticipationValidation, checkedRows.Count, unmatched.Count,
+        AddSummary(_context, session, ArAnalysisPipelineStage.ProviderParticipationValidation, checkedRows.Count, unmatched.Count,
             checkedRows.Count - unmatched.Count, combos.Count, CountClaims(checkedRows));
         if (combos.Count == 0)
         {
@@ -306,7 +306,7 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
             .Where(r => !matches.HasFacilityParticipation(r) && !map.ContainsKey(ComboKey(r.LocationName, r)))
             .ToList();
         var combos = PendingCombos(unmatched, r => r.LocationName, matches);
-        AddSummary(session, ArAnalysisPipelineStage.FacilityParticipationValidation, checkedRows.Count, unmatched.Count,
+        AddSummary(_context, session, ArAnalysisPipelineStage.FacilityParticipationValidation, checkedRows.Count, unmatched.Count,
             checkedRows.Count - unmatched.Count, combos.Count, CountClaims(checkedRows));
         if (combos.Count == 0)
         {
@@ -403,10 +403,10 @@ public partial class ArAnalysisPipelineService : IArAnalysisPipelineService
         await _notifier.NotifyStageChangedAsync(session.Id, stageName, ArValidationStepStatus.CompletedWithErrors.ToString(), "Waiting for the user.", cancellationToken);
     }
 
-    private void AddSummary(ARAnalysisSession session, ArAnalysisPipelineStage stage, int rowsAnalyzed, int rowsFlagged, int rowsFinalized,
-        int? itemsNotFound, int itemsProcessed)
+    internal static void AddSummary(IApplicationDbContext context, ARAnalysisSession session, ArAnalysisPipelineStage stage, int rowsAnalyzed,
+        int rowsFlagged, int rowsFinalized, int? itemsNotFound, int itemsProcessed)
     {
-        _context.ARAnalysisStageSummaries.Add(new ARAnalysisStageSummary
+        context.ARAnalysisStageSummaries.Add(new ARAnalysisStageSummary
         {
             Id = Guid.NewGuid(),
             ARAnalysisSessionId = session.Id,

@@ -45,10 +45,10 @@ public class ArValueStage
         var claims = calculation.Claims;
         var priced = claims.Where(c => c.IsMerApplicable).ToList();
         var uncategorized = claims.Count(c => c.PlanCategory.Length == 0);
-        AddSummary(session, ArAnalysisPipelineStage.ClaimCategorization, claims.Count, uncategorized, claims.Count - uncategorized, claims.Count);
-        AddSummary(session, ArAnalysisPipelineStage.ValueCalculation, claims.Count, calculation.SkipLogs.Count, priced.Count, claims.Sum(c => c.ServiceLineCount));
-        AddSummary(session, ArAnalysisPipelineStage.Underpayment, priced.Count, priced.Count(c => c.ClaimUnderpayment > 0m), priced.Count, priced.Count);
-        AddSummary(session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, priced.Count);
+        ArAnalysisPipelineService.AddSummary(_context, session, ArAnalysisPipelineStage.ClaimCategorization, claims.Count, uncategorized, claims.Count - uncategorized, null, claims.Count);
+        ArAnalysisPipelineService.AddSummary(_context, session, ArAnalysisPipelineStage.ValueCalculation, claims.Count, calculation.SkipLogs.Count, priced.Count, null, claims.Sum(c => c.ServiceLineCount));
+        ArAnalysisPipelineService.AddSummary(_context, session, ArAnalysisPipelineStage.Underpayment, priced.Count, priced.Count(c => c.ClaimUnderpayment > 0m), priced.Count, null, priced.Count);
+        ArAnalysisPipelineService.AddSummary(_context, session, ArAnalysisPipelineStage.ContingencyRecovery, priced.Count, 0, priced.Count, null, priced.Count);
 
         session.TotalUnderpayment = calculation.TotalUnderpayment;
         session.UnderbilledClaimCount = calculation.UnderbilledClaimCount;
@@ -82,16 +82,4 @@ public class ArValueStage
             ? null
             : ArValidationStepStatus.AwaitingCustomFs;
     }
-
-    private void AddSummary(ARAnalysisSession session, ArAnalysisPipelineStage stage, int analyzed, int flagged, int finalized, int processed) =>
-        _context.ARAnalysisStageSummaries.Add(new ARAnalysisStageSummary
-        {
-            Id = Guid.NewGuid(),
-            ARAnalysisSessionId = session.Id,
-            Stage = stage,
-            RowsAnalyzed = analyzed,
-            RowsFlagged = flagged,
-            RowsFinalized = finalized,
-            ItemsProcessed = processed
-        });
 }

@@ -107,7 +107,7 @@ public sealed class ArAnalysisMasterData
         list.AddRange(found);
     }
 
-    private static IEnumerable<string> Names(string name, string? aliases)
+    internal static IEnumerable<string> Names(string name, string? aliases)
         => new[] { name }.Concat((aliases ?? string.Empty).Split([',', ';']))
             .Select(Norm)
             .Where(n => n.Length > 0);

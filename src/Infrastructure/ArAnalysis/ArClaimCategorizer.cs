@@ -4,6 +4,7 @@ using MeldaLix.Application.Common.Models;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
+using static MeldaLix.Infrastructure.ArAnalysis.ArAnalysisPipelineService;
 
 namespace MeldaLix.Infrastructure.ArAnalysis;
 
@@ -69,11 +70,11 @@ public class ArClaimCategorizer
         var data = new Data();
 
         foreach (var payer in await _context.Payers.AsNoTracking().Where(p => p.OrganizationId == organizationId).ToListAsync(cancellationToken))
-            foreach (var name in Names(payer.PayerName, payer.Aliases))
+            foreach (var name in ArAnalysisMasterData.Names(payer.PayerName, payer.Aliases))
                 data.Payers.TryAdd(name, payer);
 
         foreach (var plan in await _context.Plans.AsNoTracking().Where(p => p.OrganizationId == organizationId && p.PayerId != null).ToListAsync(cancellationToken))
-            foreach (var name in Names(plan.PlanName, plan.Aliases))
+            foreach (var name in ArAnalysisMasterData.Names(plan.PlanName, plan.Aliases))
                 data.Plans.TryAdd((plan.PayerId!.Value, name), plan);
 
         foreach (var entity in await _context.Entities.AsNoTracking().Where(e => e.OrganizationId == organizationId).ToListAsync(cancellationToken))
@@ -94,11 +95,6 @@ public class ArClaimCategorizer
         }
         return data;
     }
-
-    private static IEnumerable<string> Names(string name, string? aliases) =>
-        new[] { name }.Concat((aliases ?? string.Empty).Split([',', ';'])).Select(Norm).Where(n => n.Length > 0);
-
-    private static string Norm(string? value) => (value ?? string.Empty).Trim().ToLowerInvariant();
 
     private sealed record Participation(string ProviderName, Guid PayerId, Guid? PlanId, ParticipationStatus Status, DateTime? EffectiveFrom, DateTime? EffectiveTo);
 

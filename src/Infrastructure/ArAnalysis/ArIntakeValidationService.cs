@@ -14,7 +14,7 @@ public class ArIntakeValidationService : IArIntakeValidationService
 {
     public const string XlsxContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
 
-    private static readonly string[] DateFormats = ["M/d/yyyy", "MM/dd/yyyy", "M/d/yy", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss"];
+    internal static readonly string[] DateFormats = ["M/d/yyyy", "MM/dd/yyyy", "M/d/yy", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss"];
 
     public Task<ArIntakeValidationResult> ValidateAsync(Stream intakeStream, string fileName, CancellationToken cancellationToken = default)
     {

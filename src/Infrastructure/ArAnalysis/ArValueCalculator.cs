@@ -19,7 +19,6 @@ namespace MeldaLix.Infrastructure.ArAnalysis;
 public class ArValueCalculator
 {
     private const string InvalidDateReason = "Date of service '{0}' is not a valid date.";
-    private static readonly string[] DateFormats = ["M/d/yyyy", "MM/dd/yyyy", "M/d/yy", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss"];
 
     private readonly IApplicationDbContext _context;
     private readonly IArNoPayDenialService _noPayDenial;
@@ -62,7 +61,7 @@ public class ArValueCalculator
         {
             var lines = group.OrderBy(r => r.RowIndex).ToList();
             var first = lines[0];
-            var hasDate = DateTime.TryParseExact(first.DateOfService.Trim(), DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var serviceDate);
+            var hasDate = DateTime.TryParseExact(first.DateOfService.Trim(), ArIntakeValidationService.DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out var serviceDate);
             var category = await _categorizer.CategorizeAsync(session, first, hasDate ? serviceDate : null, cancellationToken);
             var noPay = _noPayDenial.ComputeForClaim(lines.Select(r => new ArCptLineNoPayDenialInput(
                 r.CptHcpcs, AmountOrZero(r.InsurancePayment), Amount(r.AdjustmentAmount), Amount(r.InsuranceWriteOff),

@@ -2,6 +2,7 @@ using MeldaLix.Application.Common.Interfaces;
 using MeldaLix.Domain.Entities;
 using MeldaLix.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
+using static MeldaLix.Infrastructure.ArAnalysis.FeeScheduleSelectionService;
 
 namespace MeldaLix.Infrastructure.ArAnalysis;
 
@@ -319,9 +320,6 @@ public class ArMerCalculationService : IArMerCalculationService
     private static decimal Money(decimal amount) => Math.Round(amount, 2, MidpointRounding.AwayFromZero);
 
     private static decimal? Percentile(decimal? fee, decimal factor) => fee is { } f ? Money(f * factor) : null;
-
-    private static bool Same(string? a, string? b) =>
-        string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 
     private sealed record CustomLine(string Cpt, string? Modifier, decimal Fee);
 

@@ -275,6 +275,6 @@ public class FeeScheduleSelectionService : IFeeScheduleSelectionService
             ? []
             : modifiers.Split([',', ';', ' ', '/'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-    private static bool Same(string? a, string? b) =>
+    internal static bool Same(string? a, string? b) =>
         string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 }

@@ -42,11 +42,7 @@ public class ArValueCalculator
 
     public async Task<ArValueCalculation> CalculateAsync(ARAnalysisSession session, IReadOnlyList<ArIntakeRowDto> rows, CancellationToken cancellationToken)
     {
-        var orgTiers = await _context.RecoveryServiceFeeTiers.AsNoTracking()
-            .Where(t => t.OrganizationId == session.OrganizationId)
-            .OrderBy(t => t.SortOrder)
-            .Select(t => new RecoveryFeeTierInput(t.Label, t.FromMonths, t.ToMonths, t.FeePct))
-            .ToListAsync(cancellationToken);
+        var orgTiers = await EstimateRecoveryServiceValueCommandHandler.LoadOrgTiersAsync(_context, session.OrganizationId, cancellationToken);
         var tiers = EstimateRecoveryServiceValueCommandHandler.NormalizeTiers(null, orgTiers);
         var tierFees = new decimal[tiers.Count];
 

@@ -66,7 +66,7 @@ public class EstimateRecoveryServiceValueCommandHandler
 
         // Org tiers come back in SortOrder, but NormalizeTiers re-sorts them by FromMonths, so
         // SortOrder does not decide band order.
-        var orgTiers = await LoadOrgTiersAsync(session.OrganizationId, cancellationToken);
+        var orgTiers = await LoadOrgTiersAsync(_context, session.OrganizationId, cancellationToken);
         // Normalize ONCE so the resolved schedule (what we use AND what we persist) matches
         // exactly, and so the later tier loop can index positionally into this same list.
         var tiers = NormalizeTiers(request.Tiers, orgTiers);
@@ -176,11 +176,12 @@ public class EstimateRecoveryServiceValueCommandHandler
             breakdown));
     }
 
-    private async Task<IReadOnlyList<RecoveryFeeTierInput>> LoadOrgTiersAsync(
+    public static async Task<IReadOnlyList<RecoveryFeeTierInput>> LoadOrgTiersAsync(
+        IApplicationDbContext context,
         Guid organizationId,
         CancellationToken cancellationToken)
     {
-        return await _context.RecoveryServiceFeeTiers
+        return await context.RecoveryServiceFeeTiers
             .Where(t => t.OrganizationId == organizationId)
             .OrderBy(t => t.SortOrder)
             .Select(t => new RecoveryFeeTierInput(t.Label, t.FromMonths, t.ToMonths, t.FeePct))

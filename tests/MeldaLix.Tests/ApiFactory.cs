@@ -146,6 +146,25 @@ public class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return ids;
     }
 
+    public async Task<JsonElement> ProcessingStatusAsync(Guid sessionId)
+        => await ReadAsync<JsonElement>(await PostAsync("GetArAnalysisProcessingStatusQuery", new { sessionId }));
+
+    /// <summary>Polls the A/R session's processing status until it reaches the status (and stage, and condition), or fails.</summary>
+    public async Task<JsonElement> WaitForSessionAsync(Guid sessionId, string sessionStatus, string? currentStage = null, Func<JsonElement, bool>? until = null)
+    {
+        for (var i = 0; i < 150; i++)
+        {
+            var status = await ProcessingStatusAsync(sessionId);
+            var reached = status.GetProperty("sessionStatus").GetString();
+            if (reached == "Failed")
+                throw new Exception((await ReadAsync<JsonElement>(await PostAsync("GetSessionLogQuery", new { sessionId }))).ToString());
+            if (reached == sessionStatus && (currentStage == null || status.GetProperty("currentStage").GetString() == currentStage) && (until == null || until(status)))
+                return status;
+            await Task.Delay(100);
+        }
+        throw new TimeoutException($"Session {sessionId} did not reach {sessionStatus} {currentStage}.");
+    }
+
     public static async Task<T> ReadAsync<T>(HttpResponseMessage response)
     {
         var text = await response.Content.ReadAsStringAsync();

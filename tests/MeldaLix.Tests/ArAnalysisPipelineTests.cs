@@ -80,25 +80,6 @@ public class ArAnalysisPipelineTests
         });
     }
 
-    private async Task<JsonElement> StatusAsync(Guid sessionId)
-        => await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetArAnalysisProcessingStatusQuery", new { sessionId }));
-
-    /// <summary>Polls the processing status until the session reaches the status (and stage, and condition), or fails.</summary>
-    private async Task<JsonElement> WaitForAsync(Guid sessionId, string sessionStatus, string? currentStage = null, Func<JsonElement, bool>? until = null)
-    {
-        for (var i = 0; i < 150; i++)
-        {
-            var status = await StatusAsync(sessionId);
-            var reached = status.GetProperty("sessionStatus").GetString();
-            if (reached == "Failed")
-                throw new Exception((await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }))).ToString());
-            if (reached == sessionStatus && (currentStage == null || status.GetProperty("currentStage").GetString() == currentStage) && (until == null || until(status)))
-                return status;
-            await Task.Delay(100);
-        }
-        throw new TimeoutException($"Session {sessionId} did not reach {sessionStatus} {currentStage}.");
-    }
-
     private static ArValidationStepStatus Step(JsonElement status, string name)
         => Enum.Parse<ArValidationStepStatus>(status.GetProperty("steps").EnumerateArray()
             .Single(s => s.GetProperty("name").GetString() == name).GetProperty("status").GetString()!);
@@ -146,7 +127,7 @@ public class ArAnalysisPipelineTests
         await PayerAsync(organizationId, "Integrity Mutual", "Gold");
 
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
-        var paused = await WaitForAsync(sessionId, "ConflictResolution", "Claim Integrity");
+        var paused = await _api.WaitForSessionAsync(sessionId, "ConflictResolution", "Claim Integrity");
         Assert.Equal(ArValidationStepStatus.CompletedWithErrors, Step(paused, "Claim integrity (conflicts)"));
         var file = await DownloadAsync("DownloadClaimIntegrityConflictsFileQuery", sessionId);
         var rows = Rows(file);
@@ -157,11 +138,11 @@ public class ArAnalysisPipelineTests
         // The uploaded file keeps only I1's lines: I1 is excluded and the run stops again on I2.
         var onlyI1 = Workbook(file, sheet => sheet.RowsUsed().Skip(1).Where(r => r.Cell(1).GetString() == "I2").ToList().ForEach(r => r.Delete()));
         Assert.True((await _api.PostAsync("UploadClaimIntegrityConflictsFileCommand", new { sessionId, fileStream = onlyI1, fileName = "conflicts.xlsx" })).IsSuccessStatusCode);
-        await WaitForAsync(sessionId, "ConflictResolution", "Claim Integrity");
+        await _api.WaitForSessionAsync(sessionId, "ConflictResolution", "Claim Integrity");
         Assert.Equal(["I2", "I2"], Rows(await DownloadAsync("DownloadClaimIntegrityConflictsFileQuery", sessionId)).Select(r => r["Client Claim ID"]));
 
         Assert.True((await _api.PostAsync("SkipClaimIntegrityConflictsCommand", new { sessionId })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Completed, Step(done, "Claim integrity (conflicts)"));
         Assert.Equal(["I1", "I2"], (await ExcludedAsync(sessionId)).Order());
         Assert.Equal(1, done.GetProperty("steps")[3].GetProperty("count").GetInt32());
@@ -182,7 +163,7 @@ public class ArAnalysisPipelineTests
         })).IsSuccessStatusCode);
 
         Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
-        var paused = await WaitForAsync(sessionId, "EnrichmentPending", "Payer Validation");
+        var paused = await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Payer Validation");
         Assert.Equal(ArValidationStepStatus.CompletedWithErrors, Step(paused, "Payer Validation"));
         Assert.Equal("Payer Validation", paused.GetProperty("currentStepName").GetString());
         Assert.Equal(2, paused.GetProperty("steps")[2].GetProperty("count").GetInt32());
@@ -197,12 +178,12 @@ public class ArAnalysisPipelineTests
             sheet.Range("B2:B3").Clear();
         });
         Assert.True((await _api.PostAsync("UploadPayerNotFoundFileCommand", new { sessionId, fileStream = byPayer, fileName = "payers.xlsx" })).IsSuccessStatusCode);
-        paused = await WaitForAsync(sessionId, "EnrichmentPending", "Payer Validation");
+        paused = await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Payer Validation");
         Assert.Contains("still have unmatched payers", paused.GetProperty("steps")[5].GetProperty("message").GetString());
         Assert.Equal(["P4"], Rows(await DownloadAsync("DownloadPayerNotFoundFileQuery", sessionId)).Select(r => r["Client Claim ID"]));
 
         Assert.True((await _api.PostAsync("SkipPayerNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         var log = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }));
         Assert.Contains(log.GetProperty("events").EnumerateArray(),
             e => (e.GetProperty("eventType").GetString(), e.GetProperty("stage").GetString()) == ("Skip", "PayerValidation"));
@@ -224,7 +205,7 @@ public class ArAnalysisPipelineTests
         var (payerId, _) = await PayerAsync(organizationId, "Plan Stage Health", "Bronze");
 
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
-        await WaitForAsync(sessionId, "EnrichmentPending", "Plan Validation");
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Plan Validation");
         var file = await DownloadAsync("DownloadPlanNotFoundFileQuery", sessionId);
         Assert.Equal([("Gold", "L2"), ("Silver", "L3"), ("Platinum", "L4")], Rows(file).Select(r => (r["Plan Name"], r["Client Claim ID"])));
 
@@ -236,11 +217,11 @@ public class ArAnalysisPipelineTests
         });
         var corrected = Workbook(file, sheet => sheet.RowsUsed().Skip(1).Where(r => r.Cell(4).GetString() != "L3").ToList().ForEach(r => r.Delete()));
         Assert.True((await _api.PostAsync("UploadPlanNotFoundFileCommand", new { sessionId, fileStream = corrected, fileName = "plans.xlsx" })).IsSuccessStatusCode);
-        await WaitForAsync(sessionId, "EnrichmentPending", "Plan Validation");
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Plan Validation");
         Assert.Equal(["L4"], Rows(await DownloadAsync("DownloadPlanNotFoundFileQuery", sessionId)).Select(r => r["Client Claim ID"]));
 
         Assert.True((await _api.PostAsync("SkipPlanNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Plan Validation"));
         Assert.Equal(["L3", "L4"], (await ExcludedAsync(sessionId)).Order());
     }
@@ -266,7 +247,7 @@ public class ArAnalysisPipelineTests
         });
 
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
-        await WaitForAsync(sessionId, "EnrichmentPending", "Provider Participation Validation");
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Provider Participation Validation");
         var file = await DownloadAsync("DownloadProviderParticipationNotFoundFileQuery", sessionId);
         var rows = Rows(file);
         Assert.Equal(["Dr Newcomer", "Dr Stranger"], rows.Select(r => r["Rendering Provider Name"]));
@@ -280,11 +261,11 @@ public class ArAnalysisPipelineTests
 
         Assert.True((await _api.PostAsync("ConfirmContinueStageCommand", new { sessionId, stage = "ProviderParticipationValidation" })).IsSuccessStatusCode);
         // Confirming acknowledges the stage; the run that stops there again takes the acknowledgment back.
-        await WaitForAsync(sessionId, "EnrichmentPending", "Provider Participation Validation", s => !s.GetProperty("steps")[7].GetProperty("isAcknowledged").GetBoolean());
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Provider Participation Validation", s => !s.GetProperty("steps")[7].GetProperty("isAcknowledged").GetBoolean());
         Assert.Equal(["Dr Stranger"], Rows(await DownloadAsync("DownloadProviderParticipationNotFoundFileQuery", sessionId)).Select(r => r["Rendering Provider Name"]));
 
         Assert.True((await _api.PostAsync("SkipProviderParticipationNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Provider Participation Validation"));
         Assert.Empty(await ExcludedAsync(sessionId));
         var map = await ReadSessionAsync(sessionId, s => s.ProviderParticipationStatusMapJson);
@@ -308,7 +289,7 @@ public class ArAnalysisPipelineTests
         })).IsSuccessStatusCode);
 
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
-        await WaitForAsync(sessionId, "EnrichmentPending", "Facility Participation Validation");
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Facility Participation Validation");
         var file = await DownloadAsync("DownloadFacilityParticipationNotFoundFileQuery", sessionId);
         Assert.Equal("Northside Surgery Center", Assert.Single(Rows(file))["Facility Name"]);
 
@@ -317,10 +298,10 @@ public class ArAnalysisPipelineTests
             new { sessionId, fileStream = filled, fileName = "facilities.xlsx" }));
         Assert.Equal((1, 0, 1, 0), (preview.GetProperty("totalCombos").GetInt32(), preview.GetProperty("inNetworkCount").GetInt32(),
             preview.GetProperty("outOfNetworkCount").GetInt32(), preview.GetProperty("unfilledCount").GetInt32()));
-        Assert.Equal("EnrichmentPending", (await StatusAsync(sessionId)).GetProperty("sessionStatus").GetString());
+        Assert.Equal("EnrichmentPending", (await _api.ProcessingStatusAsync(sessionId)).GetProperty("sessionStatus").GetString());
 
         Assert.True((await _api.PostAsync("SkipFacilityParticipationNotFoundCommand", new { sessionId })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Passed, Step(done, "Facility Participation Validation"));
         var map = await ReadSessionAsync(sessionId, s => s.FacilityParticipationStatusMapJson);
         Assert.Equal("OON", JsonSerializer.Deserialize<Dictionary<string, string>>(map!)!["northside surgery center|facility stage plans|gold"]);
@@ -340,7 +321,7 @@ public class ArAnalysisPipelineTests
             s.IntakeFileStoragePath = "ARAnalysis/missing.xlsx";
         });
         Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
-        for (var i = 0; i < 50 && (await StatusAsync(sessionId)).GetProperty("sessionStatus").GetString() != "Failed"; i++)
+        for (var i = 0; i < 50 && (await _api.ProcessingStatusAsync(sessionId)).GetProperty("sessionStatus").GetString() != "Failed"; i++)
             await Task.Delay(100);
         var log = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetSessionLogQuery", new { sessionId }));
         var failure = log.GetProperty("events").EnumerateArray().Last();
@@ -354,7 +335,7 @@ public class ArAnalysisPipelineTests
         var (sessionId, organizationId) = await SessionAsync(Claim("V1", "Value Stage Mutual", "Gold"));
         await PayerAsync(organizationId, "Value Stage Mutual", "Gold");
         await _api.PostAsync("StartArAnalysisCommand", new { sessionId });
-        await WaitForAsync(sessionId, "Completed");
+        await _api.WaitForSessionAsync(sessionId, "Completed");
 
         // As the value stage leaves a session waiting for a custom fee schedule: a mode is stored without a
         // run, and the back button returns to the mode choice, whose answer resumes the run.
@@ -366,7 +347,7 @@ public class ArAnalysisPipelineTests
         Assert.Equal(HttpStatusCode.BadRequest, (await _api.PostAsync("RevertToFsModeSelectionCommand", new { sessionId })).StatusCode);
 
         Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "CustomFs", commercialInStrategy = "CustomFeeSchedule" })).IsSuccessStatusCode);
-        await WaitForAsync(sessionId, "EnrichmentPending", "Value Calculation");
+        await _api.WaitForSessionAsync(sessionId, "EnrichmentPending", "Value Calculation");
         Assert.Equal(FeeScheduleApplicationMode.CustomFs, await ReadSessionAsync(sessionId, s => s.FsApplicationMode));
         Assert.Equal(CommercialInStrategy.CustomFeeSchedule, await ReadSessionAsync(sessionId, s => s.CommercialInStrategy));
 
@@ -379,13 +360,13 @@ public class ArAnalysisPipelineTests
         Assert.Equal((2, "Expected"), (uploaded.GetProperty("lineCount").GetInt32(), uploaded.GetProperty("scope").GetString()));
         Assert.Equal("session-fees.xlsx", await ReadSessionAsync(sessionId, s => s.CustomFeeScheduleName));
         // The schedule the value stage waited for lets the run finish.
-        await WaitForAsync(sessionId, "Completed");
+        await _api.WaitForSessionAsync(sessionId, "Completed");
 
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).StatusCode);
         await UpdateAsync(sessionId, s => s.ValueCalculationStatus = ArValidationStepStatus.AwaitingMedicarePercentage);
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 0 })).StatusCode);
         Assert.True((await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 120 })).IsSuccessStatusCode);
-        var done = await WaitForAsync(sessionId, "Completed");
+        var done = await _api.WaitForSessionAsync(sessionId, "Completed");
         Assert.Equal(ArValidationStepStatus.Completed, Step(done, "Value Calculation"));
         Assert.Equal(120m, await ReadSessionAsync(sessionId, s => s.CommercialMedicareMultiplierPct));
     }

@@ -212,9 +212,7 @@ public class ArAnalysisSessionTests
     public async Task Session_of_another_organization_is_hidden()
     {
         var sessionId = (await CreateAsync(await IntakeAsync([Claim("O1")]), "Hidden Practice")).GetProperty("sessionId").GetGuid();
-        var email = $"{Guid.NewGuid():N}@example.com";
-        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
-        var other = await _api.SignInAsync(email, "secret1");
+        var (other, _) = await EntityTests.OrganizationUserAsync(_api);
 
         var page = await ApiFactory.ReadAsync<JsonElement>(await _api.PostAsync("GetArAnalysisSessionsQuery", new { search = "Hidden Practice" }, other));
         Assert.Equal(0, page.GetProperty("totalCount").GetInt32());

@@ -22,14 +22,6 @@ public class ArValueTests
         _api = api;
     }
 
-    /// <summary>A client signed in as an admin of an organization of its own.</summary>
-    private async Task<HttpClient> OrganizationClientAsync()
-    {
-        var email = $"{Guid.NewGuid():N}@example.com";
-        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
-        return await _api.SignInAsync(email, "secret1");
-    }
-
     private async Task<T> ReadAsync<T>(string name, object body, HttpClient? client = null) =>
         await ApiFactory.ReadAsync<T>(await _api.PostAsync(name, body, client));
 
@@ -123,23 +115,6 @@ public class ArValueTests
         if (patientResponsibility != null)
             line["Patient Responsibility"] = patientResponsibility.Value;
         return line;
-    }
-
-    private async Task<JsonElement> StatusAsync(Guid sessionId) =>
-        await ReadAsync<JsonElement>("GetArAnalysisProcessingStatusQuery", new { sessionId });
-
-    /// <summary>Polls the processing status until the session reaches the status, or fails.</summary>
-    private async Task<JsonElement> WaitForAsync(Guid sessionId, string sessionStatus)
-    {
-        for (var i = 0; i < 150; i++)
-        {
-            var status = await StatusAsync(sessionId);
-            Assert.NotEqual("Failed", status.GetProperty("sessionStatus").GetString());
-            if (status.GetProperty("sessionStatus").GetString() == sessionStatus)
-                return status;
-            await Task.Delay(100);
-        }
-        throw new TimeoutException($"Session {sessionId} did not reach {sessionStatus}: {await StatusAsync(sessionId)}");
     }
 
     private static string Step(JsonElement status, string name) =>
@@ -244,7 +219,7 @@ public class ArValueTests
         try
         {
             Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
-            status = await WaitForAsync(sessionId, "Completed");
+            status = await _api.WaitForSessionAsync(sessionId, "Completed");
         }
         finally
         {
@@ -296,10 +271,10 @@ public class ArValueTests
         ]);
         Assert.True((await _api.PostAsync("SetFsApplicationModeCommand", new { sessionId, mode = "CustomFs", commercialInStrategy = "MedicarePercent" })).IsSuccessStatusCode);
         Assert.True((await _api.PostAsync("StartArAnalysisCommand", new { sessionId })).IsSuccessStatusCode);
-        Assert.Equal("AwaitingMedicarePercentage", Step(await WaitForAsync(sessionId, "EnrichmentPending"), "Value Calculation"));
+        Assert.Equal("AwaitingMedicarePercentage", Step(await _api.WaitForSessionAsync(sessionId, "EnrichmentPending"), "Value Calculation"));
 
         Assert.True((await _api.PostAsync("SubmitArAnalysisInputsCommand", new { sessionId, commercialMedicareMultiplierPct = 150m })).IsSuccessStatusCode);
-        await WaitForAsync(sessionId, "Completed");
+        await _api.WaitForSessionAsync(sessionId, "Completed");
         var claims = (await ReadAsync<JsonElement>("GetArAnalysisClaimDetailsQuery", new { sessionId })).GetProperty("items");
 
         // In network: 150% of 100, less 100 paid.
@@ -315,7 +290,7 @@ public class ArValueTests
     [Fact]
     public async Task Recovery_estimate_charges_each_claim_the_fee_of_its_age_band()
     {
-        var client = await OrganizationClientAsync();
+        var (client, _) = await EntityTests.OrganizationUserAsync(_api);
         var tiers = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new
         {
             tiers = new object[]

@@ -196,10 +196,7 @@ public class PayerPlanTests
     {
         var payerId = await CreatePayerAsync(_api, $"Private {Guid.NewGuid():N}");
         var planId = await CreatePlanAsync(_api, payerId, "Private plan");
-        var email = $"{Guid.NewGuid():N}@example.com";
-        var otherOrganizationId = Guid.NewGuid();
-        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = otherOrganizationId);
-        var other = await _api.SignInAsync(email, "secret1");
+        var (other, otherOrganizationId) = await EntityTests.OrganizationUserAsync(_api);
 
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPayerDetailQuery", new { id = payerId }, other)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await _api.PostAsync("GetPlanDetailQuery", new { id = planId }, other)).StatusCode);

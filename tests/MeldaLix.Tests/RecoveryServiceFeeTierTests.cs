@@ -13,17 +13,6 @@ public class RecoveryServiceFeeTierTests
         _api = api;
     }
 
-    /// <summary>
-    /// A client signed in as an admin of an organization of its own: the fee tiers are kept per
-    /// organization.
-    /// </summary>
-    private async Task<HttpClient> OrganizationClientAsync()
-    {
-        var email = $"{Guid.NewGuid():N}@example.com";
-        await _api.CreateUserAsync(email, "secret1", "Admin", u => u.OrganizationId = Guid.NewGuid());
-        return await _api.SignInAsync(email, "secret1");
-    }
-
     private static object Tier(string label, int from, int? to, decimal feePct, int sortOrder) =>
         new { label, fromMonths = from, toMonths = to, feePct, sortOrder };
 
@@ -34,7 +23,7 @@ public class RecoveryServiceFeeTierTests
         Assert.Equal(new[] { "<=1y", "1-2y", "2-3y", "3+y" }, defaults.EnumerateArray().Select(t => t.GetProperty("label").GetString()));
         Assert.Equal(JsonValueKind.Null, defaults[0].GetProperty("id").ValueKind);
 
-        var client = await OrganizationClientAsync();
+        var (client, _) = await EntityTests.OrganizationUserAsync(_api);
         var first = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand",
             new { tiers = new[] { Tier("<=1y", 0, 12, 20m, 0), Tier(">1y", 12, null, 35m, 1) } }, client);
         Assert.True(first.IsSuccessStatusCode, await first.Content.ReadAsStringAsync());
@@ -62,7 +51,7 @@ public class RecoveryServiceFeeTierTests
         var withoutOrganization = await _api.SignInAsync(email, "secret1");
         Assert.Equal(HttpStatusCode.Unauthorized, (await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", tiers, withoutOrganization)).StatusCode);
 
-        var empty = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new { tiers = Array.Empty<object>() }, await OrganizationClientAsync());
+        var empty = await _api.PostAsync("ReplaceRecoveryServiceFeeTiersCommand", new { tiers = Array.Empty<object>() }, (await EntityTests.OrganizationUserAsync(_api)).Client);
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
     }
 }

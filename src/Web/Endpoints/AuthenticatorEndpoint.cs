@@ -8,7 +8,7 @@ namespace MeldaLix.Web.Endpoints;
 /// <summary>
 /// POST /api/authenticator/{action} for a signed-in caller: action is the name of an
 /// IAuthenticatorService method without "Async", the body its request as JSON (a small record below
-/// where the method takes plain values); the caller is the one who performs the change.
+/// where the method takes plain values); the service records the caller as the one who performs the change.
 /// </summary>
 public static class AuthenticatorEndpoint
 {
@@ -26,11 +26,9 @@ public static class AuthenticatorEndpoint
         string action,
         HttpRequest httpRequest,
         IAuthenticatorService authenticator,
-        IUser user,
         IServiceProvider services,
         CancellationToken ct)
     {
-        Guid? performedBy = Guid.TryParse(user.Id, out var callerId) ? callerId : null;
         try
         {
             switch (action.ToLowerInvariant())
@@ -43,10 +41,10 @@ public static class AuthenticatorEndpoint
                     return (await authenticator.RemoveAuthenticatorAsync(await AuthEndpoint.ReadAsync<ProfileUserIdRequest>(httpRequest, services, ct), ct)).ToMinimalApiResult();
                 case "setadminmfaenforcement":
                     var enforcement = await AuthEndpoint.ReadAsync<MfaEnforcementRequest>(httpRequest, services, ct);
-                    return (await authenticator.SetAdminMfaEnforcementAsync(enforcement.UserId, enforcement.Enabled, performedBy, enforcement.Reason, ct)).ToMinimalApiResult();
+                    return (await authenticator.SetAdminMfaEnforcementAsync(enforcement.UserId, enforcement.Enabled, reason: enforcement.Reason, cancellationToken: ct)).ToMinimalApiResult();
                 case "generateresetpasskey":
                     var passkey = await AuthEndpoint.ReadAsync<ResetPasskeyRequest>(httpRequest, services, ct);
-                    return (await authenticator.GenerateResetPasskeyAsync(passkey.UserId, performedBy, passkey.Reason, ct)).ToMinimalApiResult();
+                    return (await authenticator.GenerateResetPasskeyAsync(passkey.UserId, reason: passkey.Reason, cancellationToken: ct)).ToMinimalApiResult();
                 case "getmfaauditlogs":
                     return (await authenticator.GetMfaAuditLogsAsync((await AuthEndpoint.ReadAsync<ProfileUserIdRequest>(httpRequest, services, ct)).UserId, ct)).ToMinimalApiResult();
                 default:
